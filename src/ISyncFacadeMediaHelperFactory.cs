@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using Ellemex.Framework.MediaLibrary;
+using Ellemex.DeviceManagerLibrary;
+using DeviceSync.MediaSync;
+
+namespace DeviceSync
+{
+   public interface ISyncFacadeMediaHelperFactory
+    {
+        /// <summary>
+        /// Gives the files to sync for the device under the given settings.
+        /// </summary>
+        IList<SyncFileItem> GetMediaItems(DeviceItem deviceItem, SyncSettingData syncSettingData);
+
+        /// <summary>
+        /// All cached data will be removed
+        /// </summary>
+        void CleanUp();
+    }
+}

@@ -1,0 +1,60 @@
+using DesktopClientLib.ServiceHttpClient;
+using DesktopClientLib.Services;
+using System;
+using System.Collections.Generic;
+
+namespace DeviceSync.MediaSync
+{
+    public sealed class MediaSyncHelper
+    {
+        private MediaSyncHelper()
+        {
+        }
+
+        /// <summary>
+        /// The cache is shared statically and unsynchronized, and entries are never removed.
+        /// </summary>
+        private static Dictionary<Uri, ServiceClient> serviceClient = new Dictionary<Uri, ServiceClient>();
+        public static ServiceClient GetServiceClient(Uri deviceUri)
+        {
+            if (deviceUri == null)
+            {
+                throw new ArgumentNullException("deviceUri");
+            }
+
+            ServiceClient sc = null;
+            try
+            {
+                // A client is cached before the liveness check, so an address that fails the check
+                // stays cached and later calls reuse that client and check it again.
+                if (serviceClient.ContainsKey(deviceUri))
+                {
+                    sc = serviceClient[deviceUri];
+                }
+                else
+                {
+                    sc = new ServiceClient(deviceUri);
+                    serviceClient.Add(deviceUri, sc);
+                }
+            }
+            catch (ServiceClientException)
+            {
+                return null;
+            }
+
+            try
+            {
+                // Any ServiceClientException from the liveness probe means the device is
+                // unreachable; the caller gets null, not the exception.
+                DiverseService.alive(sc, (OnReadyStateChangeListener)null);
+            }
+            catch (ServiceClientException)
+            {
+                return null;
+            }
+
+            return sc;
+
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using SyncLibrary.Framework;
+
+namespace DeviceSync
+{
+    /// <summary>
+    /// Uses the media transfer strategy where one exists for the mode, otherwise the framework
+    /// default.
+    /// </summary>
+    public class OlympSyncTransferStrategyFactory : SyncTransferStrategyFactory
+    {
+        #region Methods
+
+        public override SyncTransferStrategy CreateInstance(SyncDataType dateType,
+                                                            SyncMode syncMode,
+                                                            ISyncTransferProvider sourceProvider,
+                                                            ISyncTransferProvider targetProvider)
+        {
+            if (dateType == SyncDataType.Media)
+            {
+                SyncTransferStrategy strategy = MediaSyncTransferStrategyFactory.CreateInstance(syncMode,
+                                                                                                sourceProvider,
+                                                                                                targetProvider);
+                // A null media strategy for this mode falls through to the base factory rather
+                // than being returned.
+                if (strategy != null)
+                {
+                    return strategy;
+                }
+            }
+
+            return base.CreateInstance(dateType, syncMode, sourceProvider, targetProvider);
+        }
+
+        #endregion Methods
+    }
+}

@@ -1,0 +1,92 @@
+using System;
+using SyncLibrary;
+using System.IO;
+using SyncLibrary.PIM;
+using SyncLibrary.Provider;
+using SyncLibrary.Server.PIM;
+using DesktopClientLib.Services;
+using CommonUtils;
+using System.Diagnostics.CodeAnalysis;
+using System.Data.SQLite;
+
+namespace DeviceSync.PimSync
+{
+    /// <summary>
+    /// Create sqlite Connection
+    /// </summary>
+    class SqliteContainer:IDisposable
+    {
+        #region fields
+        private SQLiteConnection sqliteConnection = null;
+        private String dbFilePath = null;
+        #endregion fields
+
+        #region Methods
+        public SQLiteConnection GetSqliteConnect()
+        {
+            if (sqliteConnection != null)
+            {
+                return sqliteConnection;
+            }
+            // Double-checked lock: only one thread creates and opens the temporary database.
+            lock (this)
+            {
+                if (sqliteConnection == null)
+                {
+                    sqliteConnection = new SQLiteConnection();
+                    // Example: a temporary file named tmpAB12.tmp becomes tmpAB12.db; the empty
+                    // .tmp file created by GetTempFileName remains on disk.
+                    dbFilePath = Path.GetTempFileName().Replace(".tmp", ".db");
+                    sqliteConnection.ConnectionString = "Data Source=\"" + dbFilePath + "\"";
+                    sqliteConnection.Open();
+                }
+            }
+
+            return sqliteConnection;
+        }
+
+        private void DeleteDBFile()
+        {
+            if (dbFilePath != null)
+            {
+                try
+                {
+                    File.Delete(dbFilePath);
+                }
+                catch (IOException)
+                {
+                    //catch the exception here to make sure the delete sqlite database file error will not fail the app
+                }
+            }
+        }
+
+        ~SqliteContainer()
+        {
+            Dispose(false);
+        }
+
+        /// <summary>
+        /// The finalizer path does nothing, so the connection closes and the file is deleted only
+        /// through Dispose.
+        /// </summary>
+        void Dispose(Boolean disposing)
+        {
+            if (disposing)
+            {
+                if (sqliteConnection != null)
+                {
+                    sqliteConnection.Close();
+                    sqliteConnection = null;
+                }
+                DeleteDBFile();
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+        #endregion Methods
+    }
+}

@@ -1,0 +1,15 @@
+using Olymp.DeviceOperations;
+using Ellemex.MediaLibrary;namespace DeviceSync.SyncImpl
+{
+    /// <summary>
+    /// Used to be contained in SyncEngineData.SrcItems, to tell the source item according index in SyncCompareStrategy.SrcPaidPathList, in order to get update playlist fkitems
+    /// </summary>
+    public class SyncOperatingMediaItem : OperatingMediaItem
+    {
+        public SyncOperatingMediaItem(IUIMediaItem item) :base(item)
+        { }
+
+        //fk file in file-list
+        public long FKList { get; set; }
+    }
+}
