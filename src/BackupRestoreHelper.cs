@@ -13,25 +13,6 @@ using Ellemex.Framework.SmmContracts;
 namespace DeviceSync
 {
     /// <summary>
-    /// Indecate the state of local disk space
-    /// </summary>
-    public enum LocalDiskSpaceState
-    {
-        /// <summary>
-        /// Local disk space is enough for backup operation.
-        /// </summary>
-        DiskSpaceEnough,
-        /// <summary>
-        /// Local disk space is not enough for back, and backup file is saved in normal partition
-        /// </summary>
-        NormalPartitionNotEnough,
-        /// <summary>
-        /// Local disk space is not enough for back, and backup file is saved in system partition
-        /// </summary>
-        SystemPartitionNotEnough
-    }
-
-    /// <summary>
     /// Disk-space checks and shared helpers used by backup and restore.
     /// </summary>
     public static class BackupRestoreHelper

@@ -4,7 +4,6 @@ namespace DeviceSync
     using System.Collections.Generic;
     using System.Linq;
 
-    using DeviceSync.SyncEngine;
     using DeviceSync.SyncImpl;
 
     using Nero.Framework.SmmBasics;

@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SyncLibrary.Framework;
-using DeviceSync.SyncEngine;
 using DeviceSync.SyncImpl;
 using DeviceSync.MediaSync;
 using System.IO;
-using DeviceSync.Utilities;
-using Elnolin.Library;
 using Elnolin.DeviceOperations;
-using Ellemex.Settings;
 using System.Diagnostics;
 
 namespace DeviceSync

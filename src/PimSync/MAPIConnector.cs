@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Security.Principal;
 using DesktopClientLib.Services;
-using DeviceSync.Common;
 using NAddrBookAccessLib;
 using System.Diagnostics.CodeAnalysis;
 

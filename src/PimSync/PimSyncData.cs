@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using SyncLibrary.Framework;
 
 namespace DeviceSync.PimSync
 {

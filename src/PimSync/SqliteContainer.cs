@@ -1,11 +1,7 @@
 using System;
 using SyncLibrary;
 using System.IO;
-using SyncLibrary.PIM;
-using SyncLibrary.Provider;
-using SyncLibrary.Server.PIM;
 using DesktopClientLib.Services;
-using CommonUtils;
 using System.Diagnostics.CodeAnalysis;
 using System.Data.SQLite;
 

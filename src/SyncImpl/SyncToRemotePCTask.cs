@@ -9,7 +9,6 @@ namespace DeviceSync.SyncImpl
     using System.Linq;
     using System.Windows.Threading;
 
-    using DeviceSync.SyncEngine;
 
     using Nero.DeviceManagerLibrary;
     using Nero.Framework.MediaLibrary;
