@@ -159,9 +159,8 @@ namespace DeviceSync
                 if (null != item)
                 {
                     var fileSize = item.GetFileSize();
-                    // The high and low 32-bit parts are added, not combined with a shift. The sum
-                    // equals the true size only while the high part is 0.
-                    long size = fileSize.lHigh + fileSize.lLow;
+                    // The high and low 32-bit parts are combined into one 64-bit size.
+                    long size = ((long)fileSize.lHigh << 32) | (uint)fileSize.lLow;
                     return size;
                 }
             }

@@ -60,5 +60,13 @@ namespace DeviceSync
         /// file is invalid
         /// </summary>
         FileInvalid = 12,
+        /// <summary>
+        /// Canceled, under the name that the operator uses
+        /// </summary>
+        Cancel = Canceled,
+        /// <summary>
+        /// Disconnected, under the name that the operator uses
+        /// </summary>
+        DeviceDisconnected = Disconnected,
     }
 }

@@ -16,7 +16,17 @@ namespace DeviceSync
         /// WindowsMediaPlayer playlist type
         /// </summary>
         [SuppressMessage("Microsoft.Naming", "CA1709:IdentifiersShouldBeCasedCorrectly", MessageId = "WMP")]
-        WMP = 1
+        WMP = 1,
+
+        /// <summary>
+        /// iTunes playlist type, under the name that the callers use
+        /// </summary>
+        ITunes = ITune,
+
+        /// <summary>
+        /// WindowsMediaPlayer playlist type, under the name that the callers use
+        /// </summary>
+        WindowsMediaPlayer = WMP
     }
 
 }

@@ -2427,12 +2427,7 @@ namespace DeviceSync
                     // dispatcher. It must never be raised on the UI thread, because WaitOne would
                     // then block the very dispatcher that has to run the prompt. DeleteConfirm
                     // receives mre so the prompt can signal it too.
-                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
-                    {
-                        result = DeleteConfirm(mre);
-                        mre.Set();
-                    }));
-                    mre.WaitOne();
+                    result = ConfirmDeleteOnDispatcher();
 
                     isIgnoreDeleteItem = !result;
                     hasConfirmed = true;
@@ -2442,6 +2437,22 @@ namespace DeviceSync
 
                 e.IsCancel = isIgnoreDeleteItem;
             }
+        }
+
+        /// <summary>
+        /// Runs DeleteConfirm on the UI dispatcher and waits for the answer. Kept apart from
+        /// OnSyncItemWorking so that only this method names the WPF Application.
+        /// </summary>
+        private bool ConfirmDeleteOnDispatcher()
+        {
+            bool result = false;
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                result = DeleteConfirm(mre);
+                mre.Set();
+            }));
+            mre.WaitOne();
+            return result;
         }
 
         private void OnSyncCategoryCountChanged(object sender, SyncItemsTotalCountChangedEventArgs e)

@@ -739,7 +739,7 @@ namespace DeviceSync{
         private Nullable<global::System.Int64> _TargetPlaylist;
 
         #region Query
-        public static Playlist CreateNewPlaylist(SyncEntities syncEntities, long sourceDrive, long targetDrive, long playlistKeyFromSource, string playlistName, long type)
+        public static Playlist CreateNewPlaylist(SyncEntities syncEntities, long sourceDrive, long targetDrive, long playlistKeyFromSource, string playlistName, long type = 0)
         {
             var playlist = CreatePlaylist(0, sourceDrive, targetDrive, playlistKeyFromSource, playlistName, type);
 
