@@ -1,12 +1,12 @@
 using System;
-using Ellemex.DeviceManagerLibrary;
-using Ellemex.Framework.SmmBasics;
+using Nero.DeviceManagerLibrary;
+using Nero.Framework.SmmBasics;
 using Olymp.DeviceOperations;
 using System.Collections.Generic;
 using System.IO;
 using System.Globalization;
 using System.Runtime.InteropServices;
-using Ellemex.Framework.SmmContracts;
+using Nero.Framework.SmmContracts;
 
 
 
@@ -168,7 +168,10 @@ namespace DeviceSync
             {
                 if (null != item)
                 {
-                    Marshal.FinalReleaseComObject(item);
+                    if (Marshal.IsComObject(item))
+                    {
+                        Marshal.FinalReleaseComObject(item);
+                    }
                 }
             }
 

@@ -1,5 +1,5 @@
 using System;
-using Ellemex.DeviceManagerLibrary;
+using Nero.DeviceManagerLibrary;
 
 namespace DeviceSync
 {

@@ -6,6 +6,7 @@ using Nero.Framework.SmmContracts.MediaLibrary;
 using Olymp.DeviceOperations;
 using SyncLibrary;
 using SyncLibrary.Framework;
+using DeviceSync.SyncImpl;
 
 namespace DeviceSync
 {

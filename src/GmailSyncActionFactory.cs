@@ -1,5 +1,6 @@
 using System;
 
+using Google.Contacts;
 using Google.GData.Contacts;
 
 namespace DeviceSync

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using Ellemex.Framework.MediaLibrary;
-using Ellemex.DeviceManagerLibrary;
+using Nero.Framework.MediaLibrary;
+using Nero.DeviceManagerLibrary;
 using DeviceSync.MediaSync;
 
 namespace DeviceSync

@@ -1,4 +1,4 @@
-using Ellemex.DeviceManagerLibrary;
+using Nero.DeviceManagerLibrary;
 
 namespace DeviceSync
 {

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
-using Ellemex.DeviceManagerLibrary;
+using Nero.DeviceManagerLibrary;
 
 namespace DeviceSync
 {

@@ -5,7 +5,7 @@ using SyncLibrary.Framework;
 using DeviceSync.SyncImpl;
 using DeviceSync.MediaSync;
 using System.IO;
-using Elnolin.DeviceOperations;
+using Olymp.DeviceOperations;
 using System.Diagnostics;
 
 namespace DeviceSync
@@ -13,20 +13,20 @@ namespace DeviceSync
     /// <summary>
     /// two way sync compare strategy for media item.
     /// </summary>
-    public class MediaTwoWayFastSyncCompareStrategy : IElnolinSyncCompareStrategy, ISyncCompareStrategy
+    public class MediaTwoWayFastSyncCompareStrategy : IOlympSyncCompareStrategy, ISyncCompareStrategy
     {
         /// <summary>
         /// Gets or sets the engine data.
         /// </summary>
         /// <value>The engine data.</value>
-        public ElnolinSyncEngineData EngineData { get; set; }
+        public OlympSyncEngineData EngineData { get; set; }
 
         /// <summary>
         /// Finds source items that appear in no non-deleted change record and whose expected file
         /// is missing on the device, and reports each of them as New. The result replaces
         /// addedOnSource.
         /// </summary>
-        private static void GetExternalNewOnSourceItems(IEnumerable<SyncOperatingMediaItem> sourceData, IEnumerable<SyncCompareResultData<SyncOperatingMediaItem>> changedOnSource, ref IList<SyncCompareResultData<SyncOperatingMediaItem>> addedOnSource, Ellemex.DeviceManagerLibrary.DeviceItem deviceItem)
+        private static void GetExternalNewOnSourceItems(IEnumerable<SyncOperatingMediaItem> sourceData, IEnumerable<SyncCompareResultData<SyncOperatingMediaItem>> changedOnSource, ref IList<SyncCompareResultData<SyncOperatingMediaItem>> addedOnSource, Nero.DeviceManagerLibrary.DeviceItem deviceItem)
         {
             var sourceMediaData = changedOnSource.Where(item => item.ItemStatus != SyncItemStatus.Deleted)
                                                             .Select(item => item.Data)
@@ -88,7 +88,7 @@ namespace DeviceSync
             //get the files that changed on target for sync
             var changedOnTargetAfterCompare = GetDifferentFilesOnRight(targetProvider.GetData<SyncOperatingMediaItem>(), EngineData.TargetDrive, EngineData.SourceDrive);
             IList<SyncCompareResultData<SyncOperatingMediaItem>> addedOnSource = new List<SyncCompareResultData<SyncOperatingMediaItem>>();
-            GetExternalNewOnSourceItems(sourceProvider.GetData<SyncOperatingMediaItem>(), changedOnSourceAfterCompare, ref addedOnSource, EngineData.DeviceItem as Ellemex.DeviceManagerLibrary.DeviceItem);
+            GetExternalNewOnSourceItems(sourceProvider.GetData<SyncOperatingMediaItem>(), changedOnSourceAfterCompare, ref addedOnSource, EngineData.DeviceItem as Nero.DeviceManagerLibrary.DeviceItem);
             // When only one side produced a list, it is returned as is, which leaves out
             // addedOnSource and skips the priority rule.
             if (changedOnSourceAfterCompare != null && changedOnTargetAfterCompare == null)
@@ -292,7 +292,7 @@ namespace DeviceSync
 
                     // IsDeleted is set and the device is attached so that a later step can remove
                     // the file from that device.
-                    item.Device = deviceItem as Ellemex.DeviceManagerLibrary.DeviceItem;
+                    item.Device = deviceItem as Nero.DeviceManagerLibrary.DeviceItem;
                     item.IsDeleted = true;
                     realDeletedItems.Add(item);
                 });

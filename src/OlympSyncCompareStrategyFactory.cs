@@ -4,8 +4,8 @@ using SyncLibrary.Framework;
 namespace DeviceSync
 {
     /// <summary>
-    /// Media data gets a media compare strategy when one exists for the mode; every other case uses
-    /// the default.
+    /// Media data gets a media compare strategy when one exists for the mode, PIM data a PIM one;
+    /// every other case uses the default.
     /// </summary>
     public class OlympSyncCompareStrategyFactory : SyncCompareStrategyFactory
     {
@@ -26,9 +26,11 @@ namespace DeviceSync
                     }
 
                     break;
+                case SyncDataType.Pim:
+                    return PimSyncCompareStrategyFactory.CreateInstance(mode);
             }
 
-            // Logged for every non-media type as well as for media modes with no strategy.
+            // Logged for every other type as well as for media modes with no strategy.
             Trace.TraceInformation(
                 "Create Compare Strategy for {0} failed, SyncMode:{1}, Default Compare Strategy applied.",
                 dataType,

@@ -3,7 +3,7 @@ using SyncLibrary.Framework;
 namespace DeviceSync
 {
     /// <summary>
-    /// Media gets the PC and device data providers; other types use the base factory.
+    /// Media gets the PC and device data providers, PIM its own; other types use the base factory.
     /// </summary>
     public class OlympSyncDataProviderFactory : SyncDataProviderFactory
     {
@@ -13,6 +13,8 @@ namespace DeviceSync
             {
                 case SyncDataType.Media:
                     return new MediaDataProviderFactory(direction);
+                case SyncDataType.Pim:
+                    return new PimDataProviderFactory(direction);
             }
 
             return base.CreateProvider(type, direction);

@@ -5,7 +5,8 @@ using SyncLibrary.Framework;
 namespace DeviceSync
 {
     /// <summary>
-    /// Media data gets a MediaSyncExecutor; every other type is created by the base factory.
+    /// Media data gets a MediaSyncExecutor, PIM data a PimSyncExecutor; every other type is created
+    /// by the base factory.
     /// </summary>
     public class OlympSyncExecutorFactory : SyncExecutorFactory
     {
@@ -25,6 +26,8 @@ namespace DeviceSync
             {
                 case SyncDataType.Media:
                     return new MediaSyncExecutor(engineData);
+                case SyncDataType.Pim:
+                    return new PimSyncExecutor(engineData);
                 default:
                     return base.CreateInstance(engineData);
             }

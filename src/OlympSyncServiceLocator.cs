@@ -3,7 +3,7 @@ using SyncLibrary.Framework;
 namespace DeviceSync
 {
     /// <summary>
-    /// Supplies the media factories for the framework; any other type yields null.
+    /// Supplies the media and PIM factories for the framework; any other type yields null.
     /// </summary>
     public class OlympSyncServiceLocator : ServiceLocator
     {

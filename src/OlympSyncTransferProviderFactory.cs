@@ -3,7 +3,7 @@ using SyncLibrary.Framework;
 namespace DeviceSync
 {
     /// <summary>
-    /// Media gets its own transfer provider factory for the given direction.
+    /// Media and PIM get their own transfer provider factories for the given direction.
     /// </summary>
     public class OlympSyncTransferProviderFactory : SyncTransferProviderFactory
     {
@@ -13,6 +13,8 @@ namespace DeviceSync
             {
                 case SyncDataType.Media:
                     return new MediaTransferProviderFactory(direction);
+                case SyncDataType.Pim:
+                    return new PimTransferProviderFactory(direction);
             }
 
             return base.CreateProvider(type, direction);

@@ -3,8 +3,8 @@ using SyncLibrary.Framework;
 namespace DeviceSync
 {
     /// <summary>
-    /// Uses the media transfer strategy where one exists for the mode, otherwise the framework
-    /// default.
+    /// Uses the media transfer strategy where one exists for the mode, the PIM one for PIM data,
+    /// otherwise the framework default.
     /// </summary>
     public class OlympSyncTransferStrategyFactory : SyncTransferStrategyFactory
     {
@@ -26,6 +26,11 @@ namespace DeviceSync
                 {
                     return strategy;
                 }
+            }
+
+            if (dateType == SyncDataType.Pim)
+            {
+                return PimSyncTransferStrategyFactory.CreateInstance(syncMode, sourceProvider, targetProvider);
             }
 
             return base.CreateInstance(dateType, syncMode, sourceProvider, targetProvider);

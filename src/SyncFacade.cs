@@ -38,6 +38,7 @@ using Nero.Framework.SmmBasics;
 
 using File = Nero.Framework.MediaLibrary.File;
 using ServiceHttpClient = DesktopClientLib.ServiceHttpClient;
+using DeviceType = Nero.DeviceManagerLibrary.DeviceType;
 
 #endregion
 

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Olymp.DeviceOperations;
-using Ellemex.Framework.MediaLibrary;
-using Ellemex.MediaLibrary;
-using Ellemex.DeviceManagerLibrary;
+using Nero.Framework.MediaLibrary;
+using Nero.MediaLibrary;
+using Nero.DeviceManagerLibrary;
 using DeviceSync.MediaSync;
 using System.Linq;
 
@@ -35,7 +35,7 @@ namespace DeviceSync
             if (deviceItem.CurrentVolumeInfo != null)
             {
                 var driveKey = deviceItem.CurrentVolumeInfo.PKDrive;
-                MediaLibraries.LocalLibrary.Invoke(delegate(Ellemex.Framework.MediaLibrary.MediaLibrary mediaLibrary)
+                MediaLibraries.LocalLibrary.Invoke(delegate(Nero.Framework.MediaLibrary.MediaLibrary mediaLibrary)
                 {
                     if (syncSettingData.AlbumIdList != null)
                     {
@@ -124,7 +124,7 @@ namespace DeviceSync
                 return items;
             }
             var deviceKey = deviceItem.CurrentVolumeInfo.PKDrive;
-            MediaLibraries.LocalLibrary.Invoke(delegate(Ellemex.Framework.MediaLibrary.MediaLibrary mediaLibrary)
+            MediaLibraries.LocalLibrary.Invoke(delegate(Nero.Framework.MediaLibrary.MediaLibrary mediaLibrary)
             {
                 foreach (var mediaKindString in syncSettingData.PCSyncTypeList)
                 {

@@ -7,8 +7,9 @@ using System.Data.Objects.DataClasses;
 using System.Data.EntityClient;
 using System.Xml.Serialization;
 using System.Runtime.Serialization;
-using Ellemex.Framework.MediaLibrary;
+using Nero.Framework.MediaLibrary;
 
+[assembly: EdmSchemaAttribute()]
 namespace DeviceSync{
     public class SyncEntities : ObjectContext {
         private ObjectSet<Left> _Left;

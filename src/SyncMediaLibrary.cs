@@ -7,6 +7,7 @@ namespace DeviceSync
     using System.Diagnostics.CodeAnalysis;
     using System.Globalization;
     using System.IO;
+    using File = System.IO.File;
     using System.Security;
     using System.Threading;
     using System.Windows;
@@ -178,6 +179,18 @@ namespace DeviceSync
             SyncEntities.SaveChanges();
         }
 
+        /// <summary>
+        /// Throws if called from a thread other than the one that created this object (Mono's
+        /// DispatcherObject.VerifyAccess throws on every thread, so this one asks CheckAccess).
+        /// </summary>
+        public new void VerifyAccess()
+        {
+            if (!CheckAccess())
+            {
+                throw new InvalidOperationException("The calling thread is not the same as the creation thread");
+            }
+        }
+
         #region IDisposable
 
         /// <summary>
@@ -306,7 +319,7 @@ namespace DeviceSync
 
                 using (SQLiteDataReader rdr = storeCommandFetchVersion.ExecuteReader(System.Data.CommandBehavior.SingleRow))
                 {
-                    if (rdr.HasRows == true)
+                    if (rdr.Read() == true)
                     {
                         result = (long)rdr[0];
                     }

@@ -3,7 +3,7 @@ using System.Data.SQLite;
 using System.Diagnostics;
 using System.Threading;
 using System.Windows.Threading;
-using Ellemex.Framework.MediaLibrary.Helper;
+using Nero.Framework.MediaLibrary.Helper;
 using System.Diagnostics.CodeAnalysis;
 
 namespace DeviceSync
@@ -31,7 +31,7 @@ namespace DeviceSync
 
         private SyncMediaLibraryAdapter()
         {
-            Ellemex.Library.Diagnostics.Trace.SetMark(GetType().FullName + " (.ctor)");
+            Nero.Library.Diagnostics.Trace.SetMark(GetType().FullName + " (.ctor)");
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace DeviceSync
             static Singleton()
             {
                 instance = new SyncMediaLibraryAdapter();
-                Ellemex.Library.Diagnostics.Trace.SetMark(typeof (Singleton).FullName + " (.cctor)");
+                Nero.Library.Diagnostics.Trace.SetMark(typeof (Singleton).FullName + " (.cctor)");
             }
         }
 
@@ -58,7 +58,7 @@ namespace DeviceSync
 
         static SyncMediaLibraryAdapter()
         {
-            Ellemex.Library.Diagnostics.Trace.SetMark(typeof(SyncMediaLibraryAdapter).FullName + " (.cctor)");
+            Nero.Library.Diagnostics.Trace.SetMark(typeof(SyncMediaLibraryAdapter).FullName + " (.cctor)");
         }
 
         #endregion

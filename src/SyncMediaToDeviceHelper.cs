@@ -12,17 +12,17 @@ namespace DeviceSync
     using System.Linq.Expressions;
     using DeviceSync.SyncImpl;
     using Microsoft.Win32.SafeHandles;
-    using Ellemex.DeviceManagerLibrary;
-    using Ellemex.FileScannerLib;
-    using Ellemex.Framework.MediaLibrary;
-    using Ellemex.Framework.MediaLibrary.Extensions;
-    using Ellemex.Framework.MediaLibrary.Helper;
-    using Ellemex.Framework.Toolkit;
-    using Ellemex.Library.Extensions;
-    using Ellemex.MediaLibrary;
+    using Nero.DeviceManagerLibrary;
+    using Nero.FileScannerLib;
+    using Nero.Framework.MediaLibrary;
+    using Nero.Framework.MediaLibrary.Extensions;
+    using Nero.Framework.MediaLibrary.Helper;
+    using Nero.Framework.Toolkit;
+    using Nero.Library.Extensions;
+    using Nero.MediaLibrary;
     using Olymp.DeviceOperations;
     using Olymp.IndexingManager;
-    using File = Ellemex.Framework.MediaLibrary.File;
+    using File = Nero.Framework.MediaLibrary.File;
 
     internal class SyncMediaToDeviceHelper
     {
@@ -43,7 +43,7 @@ namespace DeviceSync
 
             // The playlist name is tried first. Only when it is null or empty is FKList treated as
             // a face group key. The result is null if neither exists.
-            Ellemex.MediaLibrary.MediaLibraries.LocalLibrary.Invoke(
+            Nero.MediaLibrary.MediaLibraries.LocalLibrary.Invoke(
                 mediaLibrary =>
                 {
                     virtualAlbumName = mediaLibrary.Entities.Playlist
@@ -144,7 +144,7 @@ namespace DeviceSync
                         // anything.
                         filePath = Path.Combine(rightEntity.FileLocation, Uri.EscapeDataString(rightEntity.FileName) + rightEntity.Extension);
                         fkFile = rightEntity.FKFile;
-                        if (operatingItem.MediaKind == Ellemex.Framework.SmmContracts.MediaLibrary.MediaKind.Audio && serviceClient != null)
+                        if (operatingItem.MediaKind == Nero.Framework.SmmContracts.MediaLibrary.MediaKind.Audio && serviceClient != null)
                         {
                             // The relative part is whatever follows the volume root URI,
                             // unescaped. This assumes FileLocation starts with deviceRootPath; a
@@ -186,12 +186,12 @@ namespace DeviceSync
                 {
                     deviceItem.DeleteFile(new Uri(filePath));
 
-                    if (operatingItem.MediaKind == Ellemex.Framework.SmmContracts.MediaLibrary.MediaKind.Audio && serviceClient != null)
+                    if (operatingItem.MediaKind == Nero.Framework.SmmContracts.MediaLibrary.MediaKind.Audio && serviceClient != null)
                     {
                         // The playlist ids come from the local library, keyed by the source
                         // FKFile. The device playlists use those same ids.
                         IList<long> playlistIds = new List<long>();
-                        Ellemex.MediaLibrary.MediaLibraries.LocalLibrary.Invoke(
+                        Nero.MediaLibrary.MediaLibraries.LocalLibrary.Invoke(
                             mediaLibrary =>
                             {
                                     playlistIds = mediaLibrary.Entities.PlaylistFile
@@ -209,7 +209,7 @@ namespace DeviceSync
             // was found, so there is no device library entry to remove.
             if (fkFile > 0)
             {
-                Ellemex.MediaLibrary.MediaLibraries.DeviceLibrary.Invoke(
+                Nero.MediaLibrary.MediaLibraries.DeviceLibrary.Invoke(
                     mediaLibrary =>
                     {
                         File file = File.GetFile(mediaLibrary.Entities, fkFile);
@@ -400,13 +400,13 @@ namespace DeviceSync
 
             switch (operatingItem.MediaKind)
             {
-                case Ellemex.Framework.SmmContracts.MediaLibrary.MediaKind.Audio:
-                case Ellemex.Framework.SmmContracts.MediaLibrary.MediaKind.Video:
+                case Nero.Framework.SmmContracts.MediaLibrary.MediaKind.Audio:
+                case Nero.Framework.SmmContracts.MediaLibrary.MediaKind.Video:
                     uri = GetTargetMediaFile(operatingItem, targetFileExtension, targetVolume, targetDeviceItem, isCheckAndCreate);
 
                     break;
 
-                case Ellemex.Framework.SmmContracts.MediaLibrary.MediaKind.Picture:
+                case Nero.Framework.SmmContracts.MediaLibrary.MediaKind.Picture:
 
                     uri = GetTargetImageFile(operatingItem, targetFileExtension, targetVolume, targetDeviceItem, isCheckAndCreate);
                     break;
@@ -553,7 +553,7 @@ namespace DeviceSync
             // Video albums use the sync list name. Audio albums use the album tag of the file, and
             // an invalid file-name character anywhere in the tag replaces the whole name with
             // "Unknown Album".
-            if (operatingItem.MediaKind == Ellemex.Framework.SmmContracts.MediaLibrary.MediaKind.Video)
+            if (operatingItem.MediaKind == Nero.Framework.SmmContracts.MediaLibrary.MediaKind.Video)
             {
                 var virtualAlbum = GetVirtualAlbumName(opItem.FKList);
                 album = string.IsNullOrEmpty(virtualAlbum) ? "Unknown Album" : virtualAlbum;
@@ -590,13 +590,13 @@ namespace DeviceSync
             Uri albumUri = null;
             switch (operatingItem.MediaKind)
             {
-                case Ellemex.Framework.SmmContracts.MediaLibrary.MediaKind.Audio:
+                case Nero.Framework.SmmContracts.MediaLibrary.MediaKind.Audio:
                     artistUri = new Uri(uri.OriginalString.AddTrailingAltDirectorySeparator() + artist);
                     artistUriWithTailingSlash = new Uri(artistUri.OriginalString.AddTrailingAltDirectorySeparator());
                     albumUri = new Uri(artistUriWithTailingSlash.OriginalString + album);
                     folderUri = new Uri(albumUri.OriginalString.AddTrailingAltDirectorySeparator());
                     break;
-                case Ellemex.Framework.SmmContracts.MediaLibrary.MediaKind.Video:
+                case Nero.Framework.SmmContracts.MediaLibrary.MediaKind.Video:
                     artistUri = new Uri(uri.OriginalString.AddTrailingAltDirectorySeparator() + monthAndYearString);
                     artistUriWithTailingSlash = new Uri(artistUri.OriginalString.AddTrailingAltDirectorySeparator());
                     albumUri = new Uri(artistUriWithTailingSlash.OriginalString + album);
@@ -655,7 +655,7 @@ namespace DeviceSync
             return (transcoderInfo != null) &&
                     (transcoderInfo.TranscoderProfile != null) &&
                     (!string.IsNullOrEmpty(transcoderInfo.DestinationFileExtension) &&
-                    ((sourceFile.MediaKind != Ellemex.Framework.SmmContracts.MediaLibrary.MediaKind.Audio) ||
+                    ((sourceFile.MediaKind != Nero.Framework.SmmContracts.MediaLibrary.MediaKind.Audio) ||
                         (!string.Equals(transcoderInfo.SourceFileExtension, ".mp3", StringComparison.CurrentCultureIgnoreCase)) ||
                         (!string.Equals(transcoderInfo.DestinationFileExtension, ".mp3", StringComparison.CurrentCultureIgnoreCase))));
         }

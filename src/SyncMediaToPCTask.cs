@@ -13,6 +13,8 @@ using System.Windows.Threading;
 using DeviceType = Olymp.DeviceOperations.DeviceType;
 using Nero.FileScannerLib;
 using Olymp.IndexingManager;
+using SyncLibrary.Framework;
+
 namespace DeviceSync
 {
     /// <summary>

@@ -1,5 +1,5 @@
 using Olymp.DeviceOperations;
-using Ellemex.MediaLibrary;namespace DeviceSync.SyncImpl
+using Nero.MediaLibrary;namespace DeviceSync.SyncImpl
 {
     /// <summary>
     /// Used to be contained in SyncEngineData.SrcItems, to tell the source item according index in SyncCompareStrategy.SrcPaidPathList, in order to get update playlist fkitems

@@ -224,7 +224,17 @@ namespace DeviceSync
         /// </summary>
         private static string ReminderKey(SyncReminder reminder)
         {
-            return reminder == SyncReminder.None ? string.Empty : reminder.ToString();
+            switch (reminder)
+            {
+                case SyncReminder.OverwriteSource:
+                    return "OverwriteSource";
+                case SyncReminder.OverwriteTarget:
+                    return "OverwriteTarget";
+                case SyncReminder.KeepTheNewerOne:
+                    return "KeepTheNewerOne";
+                default:
+                    return string.Empty;
+            }
         }
 
         #endregion

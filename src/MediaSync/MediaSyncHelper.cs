@@ -3,19 +3,15 @@ using DesktopClientLib.Services;
 using System;
 using System.Collections.Generic;
 
-namespace DeviceSync.MediaSync
+namespace DeviceSync
 {
-    public sealed class MediaSyncHelper
+    public static class DeviceExtensions
     {
-        private MediaSyncHelper()
-        {
-        }
-
         /// <summary>
         /// The cache is shared statically and unsynchronized, and entries are never removed.
         /// </summary>
         private static Dictionary<Uri, ServiceClient> serviceClient = new Dictionary<Uri, ServiceClient>();
-        public static ServiceClient GetServiceClient(Uri deviceUri)
+        public static ServiceClient GetServiceClient(this Uri deviceUri)
         {
             if (deviceUri == null)
             {

@@ -1,14 +1,14 @@
 using System;
 using System.Windows.Media;
-using Ellemex.Framework.MediaLibrary;
-using Ellemex.MediaLibrary.SmmComponents;
-using Ellemex.Framework.SmmContracts;
-using Ellemex.Framework.SmmBasics;
-using Ellemex.MediaLibrary;
-using Ellemex.Framework.SmmContracts.MediaLibrary;
+using Nero.Framework.MediaLibrary;
+using Nero.MediaLibrary.SmmComponents;
+using Nero.Framework.SmmContracts;
+using Nero.Framework.SmmBasics;
+using Nero.MediaLibrary;
+using Nero.Framework.SmmContracts.MediaLibrary;
 using System.IO;
 using System.Diagnostics;
-using File = Ellemex.Framework.MediaLibrary.File;
+using File = Nero.Framework.MediaLibrary.File;
 
 namespace DeviceSync.MediaSync
 {
@@ -494,7 +494,7 @@ namespace DeviceSync.MediaSync
                     }   // Log if any file operation/io exception.
                     catch (Exception ex)
                     {
-                        if (!Ellemex.Library.Extensions.ExceptionExtensions.IsSmmComException(ex) && !Ellemex.Framework.Toolkit.ExceptionExtensions.IsIORelatedException(ex))
+                        if (!Nero.Library.Extensions.ExceptionExtensions.IsSmmComException(ex) && !Nero.Framework.Toolkit.ExceptionExtensions.IsIORelatedException(ex))
                         {
                             // Any other exception type is passed on to the caller unchanged.
                             throw;

@@ -66,7 +66,10 @@ namespace DeviceSync.PimSync
 				{
 					// FinalReleaseComObject drops every runtime-callable-wrapper reference, so
 					// later use of group, including GroupName, throws.
-					Marshal.FinalReleaseComObject(group);
+					if (Marshal.IsComObject(group))
+					{
+						Marshal.FinalReleaseComObject(group);
+					}
 				}
 				contactLists.Clear();
 				disposed = true;

@@ -195,7 +195,10 @@ namespace DeviceSync.PimSync
                         newLastModTim = NContactItemAdapter.ToTimeInMillis(updatedInfo.LastModificationTime);
                         // The COM wrapper is released right after the time is read so the contact
                         // object is not held open.
-                        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(updatedInfo);
+                        if (System.Runtime.InteropServices.Marshal.IsComObject(updatedInfo))
+                        {
+                            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(updatedInfo);
+                        }
                     }
                 }
             }
@@ -227,7 +230,10 @@ namespace DeviceSync.PimSync
                     if (newInfo != null)
                     {
                         newLastModTim = NContactItemAdapter.ToTimeInMillis(newInfo.LastModificationTime);
-                        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(newInfo);
+                        if (System.Runtime.InteropServices.Marshal.IsComObject(newInfo))
+                        {
+                            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(newInfo);
+                        }
                     }
                 }
             }

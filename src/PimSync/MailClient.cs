@@ -148,14 +148,20 @@ namespace DeviceSync.PimSync
                 {
                     // Releases every COM contact even if a group still references it; the contacts
                     // must not be used after this.
-                    Marshal.FinalReleaseComObject( temp );
+                    if (Marshal.IsComObject(temp))
+                    {
+                        Marshal.FinalReleaseComObject( temp );
+                    }
                 }
 
                 this.ContactList.Clear( );
 
                 if ( this.addressBook != null )
                 {
-                    Marshal.FinalReleaseComObject( this.addressBook );
+                    if (Marshal.IsComObject(this.addressBook))
+                    {
+                        Marshal.FinalReleaseComObject( this.addressBook );
+                    }
                     this.addressBook = null;
                 }
 

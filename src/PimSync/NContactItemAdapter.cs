@@ -212,7 +212,7 @@ namespace DeviceSync.PimSync
                     // Invoke is synchronous, so psn.sNote is filled in before raw.notes is built
                     // below. This needs a running WPF Application; Application.Current must not be
                     // null here.
-                    System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, action);
+                    InvokeOnDispatcher(action);
                 }
                 else
                 {
@@ -356,6 +356,15 @@ namespace DeviceSync.PimSync
             }
 
             return raw;
+        }
+
+        /// <summary>
+        /// Runs the RTF note conversion synchronously on the WPF application's dispatcher. It is a method of its
+        /// own so that the converters around it compile and run where WPF is missing.
+        /// </summary>
+        private static void InvokeOnDispatcher(Action action)
+        {
+            System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, action);
         }
 
         /// <summary>
@@ -518,7 +527,7 @@ namespace DeviceSync.PimSync
                 // Runs synchronously on the UI thread, like the conversion in ToRawContact.
                 // Setting Text and reading Rtf turns the plain note into RTF, so the desktop side
                 // gets both Note and NoteRTF with the same content.
-                System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, action);
+                InvokeOnDispatcher(action);
             }
 
             // Photo

@@ -340,7 +340,10 @@ namespace DeviceSync.PimSync
             if (this.manager != null)
             {
                 //// Release unmanaed resources for COM interop
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(this.manager);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(this.manager))
+                {
+                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(this.manager);
+                }
                 this.manager = null;
             }
         }
@@ -403,14 +406,14 @@ namespace DeviceSync.PimSync
         /// </summary>
         /// <param name="engineData">The engineData to build services client</param>
         /// <returns>The pim service client</returns>
-        public static DesktopClientLib.ServiceHttpClient.ServiceClient BuildPimServiceClient(ElnolinSyncEngineData engineData)
+        public static DesktopClientLib.ServiceHttpClient.ServiceClient BuildPimServiceClient(OlympSyncEngineData engineData)
         {
             if (engineData == null)
             {
                 throw new ArgumentNullException("engineData");
             }
 
-            Uri deviceUri = ((Ellemex.DeviceManagerLibrary.DeviceItem)engineData.DeviceItem).DeviceUrl;
+            Uri deviceUri = ((Nero.DeviceManagerLibrary.DeviceItem)engineData.DeviceItem).DeviceUrl;
             if (deviceUri == null)
             {
                 throw new InvalidOperationException("Device Url");
@@ -427,7 +430,7 @@ namespace DeviceSync.PimSync
                 }
                 else
                 {
-                    pimServiceClient = new DesktopClientLib.ServiceHttpClient.ServiceClient(((Ellemex.DeviceManagerLibrary.DeviceItem)engineData.DeviceItem).DeviceUrl);
+                    pimServiceClient = new DesktopClientLib.ServiceHttpClient.ServiceClient(((Nero.DeviceManagerLibrary.DeviceItem)engineData.DeviceItem).DeviceUrl);
                     serviceClient.Add(deviceUri, pimServiceClient);
                 }
             }

@@ -9,6 +9,7 @@ namespace DeviceSync.SyncImpl
     using System.Linq;
     using System.Windows.Threading;
 
+    using SyncLibrary.Framework;
 
     using Nero.DeviceManagerLibrary;
     using Nero.Framework.MediaLibrary;

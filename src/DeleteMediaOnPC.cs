@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Threading;
+using Nero.MediaLibrary;
+using Olymp.DeviceOperations;
+using SyncLibrary.Framework;
+using DeviceType = Olymp.DeviceOperations.DeviceType;
+
+namespace DeviceSync
+{
+    /// <summary>
+    /// Deletes the PC copies of device items and their entries in the local media library. The
+    /// PC file is found the way SyncMediaToPCTask places it: the item's file name in the folder
+    /// of its ResultFile, or the item's own Uri when it has no ResultFile.
+    /// </summary>
+    internal class DeleteMediaOnPC : DeviceTask
+    {
+        internal DeleteMediaOnPC(IEnumerable<IOperatingMediaItem> items)
+            : base(items)
+        {
+            // Created with OperationType.DeleteFromDevice like the pull task, so its completion
+            // goes through the delete result reporting in DeviceTaskManagerExtensions.
+            OperationType = OperationType.DeleteFromDevice;
+            TargetDeviceType = DeviceType.Local;
+        }
+
+        protected override void ProcessItem(IOperatingMediaItem operatingItem)
+        {
+            if (null == operatingItem)
+            {
+                throw new ArgumentNullException("operatingItem");
+            }
+
+            if (SyncEngineHelper.Instance.IsCanceled || IsAborted)
+            {
+                operatingItem.Result = ItemResult.Cancelled;
+                return;
+            }
+
+            string targetPath = operatingItem.ResultFile != null
+                ? Path.Combine(operatingItem.ResultFile.LocalPath, operatingItem.FileName + operatingItem.Extension)
+                : operatingItem.Uri.LocalPath;
+            if (!System.IO.File.Exists(targetPath))
+            {
+                operatingItem.Result = ItemResult.FileNotExist;
+                return;
+            }
+
+            Uri targetUri = new Uri(targetPath);
+            MediaLibraries.LocalLibrary.Invoke(mediaLibrary =>
+                {
+                    foreach (Nero.Framework.MediaLibrary.File file in mediaLibrary.Entities.File)
+                    {
+                        if (file.Uri == targetUri)
+                        {
+                            mediaLibrary.Entities.DeleteObject(file);
+                            break;
+                        }
+                    }
+
+                    mediaLibrary.Save();
+                }, DispatcherPriority.Normal);
+            try
+            {
+                System.IO.File.Delete(targetPath);
+                operatingItem.Result = ItemResult.Success;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                operatingItem.Result = ItemResult.FailedToAccessFile;
+            }
+            catch (IOException)
+            {
+                operatingItem.Result = ItemResult.ErrorOfDelete;
+            }
+        }
+    }
+}
