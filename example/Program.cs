@@ -67,13 +67,18 @@ namespace DeviceSync.Example
             Directory.CreateDirectory(Path.Combine(phone, "storage"));
             CreateDatabase();
 
-            var device = new DeviceItem("example-phone", DeviceType.MediaHubDevice);
+            var device = new DeviceItem("example-phone", DeviceType.Phone) { SyncMode = 4 };
             long playlistId = 0;
-            MediaLibraries.LocalLibrary.Invoke(mediaLibrary => playlistId = mediaLibrary.Entities.Playlist.First(item => item.Name == "Favourites").PKPlaylist, DispatcherPriority.Normal);
+            long albumId = 0;
+            MediaLibraries.LocalLibrary.Invoke(mediaLibrary =>
+            {
+                playlistId = mediaLibrary.Entities.Playlist.First(item => item.Name == "Favourites").PKPlaylist;
+                albumId = mediaLibrary.Entities.Playlist.First(item => item.Name == "Holiday").PKPlaylist;
+            }, DispatcherPriority.Normal);
             var settings = new SyncSettingDataService(device.DeviceId);
             settings.SyncSettingData = new SyncSettingData("OverwriteTarget", string.Empty, media, new List<string> { "Road trip" },
-                new List<long> { playlistId }, new List<long>(), new List<long>(), new List<string>(), new List<string>(),
-                new List<string> { "picture", "video" });
+                new List<long> { playlistId }, new List<long> { albumId }, new List<long>(), new List<string>(), new List<string>(),
+                new List<string> { "picture", "audio", "video" });
             settings.SaveDataToXml();
 
             var roadTrip = new PlaylistViewModel
@@ -85,6 +90,17 @@ namespace DeviceSync.Example
             var oldList = new PlaylistViewModel { PlaylistName = "Old list", PlaylistKind = PlaylistKind.WindowsMediaPlayer, Items = new IPlaylistItem[0] };
 
             SyncFacade facade = SyncFacade.Instance;
+            facade.ItemTransferConfirm = item => true;
+            int handled = 0;
+            int total = 0;
+            facade.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == "HandledItemCount" || e.PropertyName == "TotalSyncItemCount")
+                {
+                    handled = Math.Max(handled, facade.HandledItemCount);
+                    total = Math.Max(total, facade.TotalSyncItemCount);
+                }
+            };
             facade.Execute(device, new[] { roadTrip }, new[] { oldList });
             DateTime deadline = DateTime.Now.AddMinutes(2);
             while (!facade.IsSyncFinished && DateTime.Now < deadline)
@@ -93,7 +109,7 @@ namespace DeviceSync.Example
             }
 
             Console.WriteLine("Finished: {0}, busy: {1}", facade.IsSyncFinished, facade.IsBusy);
-            Console.WriteLine("Items: {0} of {1} handled, {2} succeeded, {3} failed", facade.HandledItemCount, facade.TotalSyncItemCount,
+            Console.WriteLine("Items: {0} of {1} handled, {2} succeeded, {3} failed", handled, total,
                 facade.SuccessItemsCount, facade.FailItemsCount);
             foreach (var message in facade.Messages)
             {
@@ -112,7 +128,7 @@ namespace DeviceSync.Example
         }
 
         /// <summary>
-        /// Writes the PC media: pictures, audio, a video and a playlist of the audio.
+        /// Writes the PC media: pictures, audio, a video, a playlist of the audio and an album of the pictures and the video.
         /// </summary>
         private static void MakeInput(string media)
         {
@@ -125,6 +141,7 @@ namespace DeviceSync.Example
             }
 
             File.WriteAllLines(Path.Combine(media, "Music", "Favourites.m3u"), new[] { "Night.mp3", "Rain.mp3" });
+            File.WriteAllLines(Path.Combine(media, "Pictures", "Holiday.m3u"), new[] { "Beach.jpg", "Hills.png", "../Videos/Party.mp4" });
         }
 
         /// <summary>

@@ -54,10 +54,8 @@ namespace DeviceSync
             task.ProgressChanged -= task_ProgressChanged;
             task.StatusChanged -= task_StatusChanged;
 
-            //only receive message from task that delete file from device.
-            if (task.OperationType != OperationType.DeleteFromDevice)
-                return;
-
+            // Every task added through AddSyncTask reports the result of its first item: copies to the
+            // device as well as deletes and pulls.
             IOperatingMediaItem item = task.OperatingItems.FirstOrDefault();
             // A completed delete task with no items is reported as an abort.
             if (null == item)

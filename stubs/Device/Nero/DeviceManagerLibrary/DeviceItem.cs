@@ -24,6 +24,11 @@ namespace Nero.DeviceManagerLibrary
         MediaHubDevice,
 
         /// <summary>
+        /// A phone whose media follow the PC's playlists, albums and person groups.
+        /// </summary>
+        Phone,
+
+        /// <summary>
         /// Another computer.
         /// </summary>
         RemotePC,

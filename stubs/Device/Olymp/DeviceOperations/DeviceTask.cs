@@ -10,7 +10,7 @@ namespace Olymp.DeviceOperations
 {
     /// <summary>
     /// A task on operating items. The task manager runs it once: every item goes through CanProcessItem and
-    /// ProcessItem, then OnFinished runs and the status turns Completed.
+    /// ProcessItem, then OnFinished runs; the task manager then marks it Completed.
     /// </summary>
     public abstract class DeviceTask
     {
@@ -195,7 +195,14 @@ namespace Olymp.DeviceOperations
             {
                 System.Diagnostics.Trace.TraceError(e.ToString());
             }
+        }
 
+        /// <summary>
+        /// Marks the task completed and raises StatusChanged; the task manager calls it after the
+        /// task's transaction has taken its items.
+        /// </summary>
+        internal void Complete()
+        {
             SetStatus(TaskStatus.Completed);
         }
 

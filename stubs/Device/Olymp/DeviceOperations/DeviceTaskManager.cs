@@ -124,6 +124,8 @@ namespace Olymp.DeviceOperations
                 {
                     Transactions[task.OperationType].Complete(task);
                 }
+
+                task.Complete();
             }
         }
 
