@@ -11,7 +11,8 @@
 //       <StructuredPostalAddress ... />        (repeated; each property of the entry part as an attribute)
 //     </Contact>
 //   </Account>
-// A request whose user and password are not the file's (or with no file) fails with GDataRequestException.
+// A request whose user and password are not the file's (or with no file) fails with GDataRequestException (sign-in:
+// WebException, see Service).
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,9 +1,11 @@
 // Stand-in for the client library of the online contacts service and its sign-in service (not served, not rebuilt):
 // request settings, credentials, the sign-in service, feeds and the request error. Sign-in checks the user and
-// password configured in the account file on this machine (see GoogleAccount); no network is used.
+// password configured in the account file on this machine (see GoogleAccount) and refuses others with a WebException,
+// as a failed web request; no network is used.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 
 namespace Google.GData.Client
 {
@@ -123,11 +125,20 @@ namespace Google.GData.Client
         /// Signs in with the settings' credentials.
         /// </summary>
         /// <returns>A new session token.</returns>
-        /// <exception cref="GDataRequestException">The user or password is not the configured one, or no account
-        /// file is set.</exception>
+        /// <exception cref="WebException">The user or password is not the configured one (the sign-in service
+        /// answers 403), or no account file is set.</exception>
         public string QueryClientLoginToken()
         {
-            Google.Contacts.GoogleAccount.Open(settings);
+            try
+            {
+                Google.Contacts.GoogleAccount.Open(settings);
+            }
+            catch (GDataRequestException ex)
+            {
+                // The sign-in service refuses at the transport level, as a failed web request.
+                throw new WebException(ex.Message + " " + ex.ResponseString, ex, WebExceptionStatus.ProtocolError, null);
+            }
+
             return Guid.NewGuid().ToString("N");
         }
 
