@@ -92,7 +92,7 @@ namespace DeviceSync
 
                     foreach (var removeItem in itemsNeedToRemoveFromRight)
                     {
-                        var found = syncMediaLibrary.SyncEntities.Right.Where(item => item.FKSourceDrive == deviceKey && item.FKFile == removeItem.FKFile).FirstOrDefault();
+                        var found = syncMediaLibrary.SyncEntities.Right.Where(item => item.FKSourceDrive == deviceKey && item.FKSyncFrom == removeItem.FKFile).FirstOrDefault();
                         if (found != null)
                         {
                             Right.Delete(found);
