@@ -146,7 +146,11 @@ namespace DeviceSync
 
             set
             {
-                this.operatorResult = value;
+                // A cancel's result stays until the next operation starts.
+                if (!this.IsCanceled)
+                {
+                    this.operatorResult = value;
+                }
             }
         }
 
@@ -516,7 +520,11 @@ namespace DeviceSync
             CopyResult result = DeviceOperationHelper.Copy(this.DeviceItem, new Uri(fileFullName), new Uri(copyFileTo),
                 null, 4, new CopyProgress(client, tempFileName, false, this, handlers));
 
-            this.OperatorResult = BackupRestoreHelper.GetBackupRestoreResult(result.Result);
+            // The callback has set the restore's result; a failed copy replaces it.
+            if (result.Result != ItemResult.Succeeded)
+            {
+                this.OperatorResult = BackupRestoreHelper.GetBackupRestoreResult(result.Result);
+            }
         }
 
         /// <summary>
@@ -561,7 +569,7 @@ namespace DeviceSync
                     }
 
                     // Cancel is requested again on every poll until the device leaves the running
-                    // states, and the final status still decides the result.
+                    // states; the result stays as Cancel set it.
                     if (this.IsCanceled)
                     {
                         BackupRestoreService.cancel(client, null);
@@ -821,7 +829,7 @@ namespace DeviceSync
             // Running poll loops see IsCanceled on their next pass and ask the device to cancel.
             // The finished flag makes pending steps such as the copy callback stop.
             this.IsCanceled = true;
-            this.OperatorResult = isDisconnected ? BackupRestoreResult.DeviceDisconnected : BackupRestoreResult.Cancel;
+            this.operatorResult = isDisconnected ? BackupRestoreResult.DeviceDisconnected : BackupRestoreResult.Cancel;
             // Writes the field directly, so no PropertyChanged is raised for CurrentTotalProgress
             // here.
             Interlocked.Exchange(ref this.currentTotalProgress, 0);
@@ -1002,10 +1010,14 @@ namespace DeviceSync
                     string result = BackupRestoreService.remove(this.client, this.fileName, null);
                     if (string.Equals(result, LowerCaseTrue, StringComparison.OrdinalIgnoreCase))
                     {
-                        // Progress reaches 100 and Succeeded is set only when the device answers
-                        // "true"; the finished flag is set whatever the outcome.
+                        // Progress reaches 100 when the device answers "true", and a backup is
+                        // Succeeded (a restore keeps its own result); the finished flag is set
+                        // whatever the outcome.
                         this.curBackupRestoreFacade.CurrentTotalProgress = TotalTime;
-                        this.curBackupRestoreFacade.OperatorResult = BackupRestoreResult.Succeeded;
+                        if (this.isBackup)
+                        {
+                            this.curBackupRestoreFacade.OperatorResult = BackupRestoreResult.Succeeded;
+                        }
                     }
                     else
                     {

@@ -15,7 +15,8 @@ namespace DesktopClientLib.Services
     /// <summary>
     /// The phone's backup service. A backup or restore runs on the phone one handler at a time while the caller polls
     /// getStatus; the phone runs one of them at a time. The phone's id (written into its backups) is the name of the
-    /// phone folder.
+    /// phone folder; a DeviceItem of this phone carries it after four characters of any kind, which
+    /// BackupRestoreOperator drops before it compares.
     /// </summary>
     public static class BackupRestoreService
     {
@@ -57,9 +58,10 @@ namespace DesktopClientLib.Services
         public const int Failed = 6;
 
         /// <summary>
-        /// The time the phone takes for one handler, in milliseconds.
+        /// The time the phone takes for one handler, in milliseconds (a backup of both handlers outlasts the
+        /// caller's first one-second poll, so a cancel can reach it).
         /// </summary>
-        private const int StepTime = 500;
+        private const int StepTime = 750;
 
         #endregion
 
