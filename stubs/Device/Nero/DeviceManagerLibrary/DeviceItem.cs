@@ -3,6 +3,7 @@
 // volume is the folder <phone folder>/storage, whose Uri is "nc://phone/" (the device library's drive name); the
 // file "<phone folder>/storage/Music/A b/x.mp3" has the Uri "nc://phone/Music/A%20b/x.mp3".
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -361,11 +362,22 @@ namespace Nero.DeviceManagerLibrary
         public long PKDrive { get; private set; }
 
         /// <summary>
-        /// Gets the free space of the volume in bytes, read from the disk.
+        /// Gets the free space of the volume in bytes: read from the disk, or, when DEVICESYNC_PHONE_CAPACITY
+        /// gives the phone's size in bytes, that size less what its storage holds.
         /// </summary>
         public long FreeSpace
         {
-            get { return new DriveInfo(LocalRoot).AvailableFreeSpace; }
+            get
+            {
+                string capacity = Environment.GetEnvironmentVariable("DEVICESYNC_PHONE_CAPACITY");
+                if (string.IsNullOrEmpty(capacity))
+                {
+                    return new DriveInfo(LocalRoot).AvailableFreeSpace;
+                }
+
+                return long.Parse(capacity, CultureInfo.InvariantCulture)
+                    - Directory.GetFiles(LocalRoot, "*", SearchOption.AllDirectories).Sum(path => new FileInfo(path).Length);
+            }
         }
     }
 

@@ -1,8 +1,8 @@
 // Stand-in for the desktop program's device operation layer (not in this repo): the item a device task works on,
 // made from a media item, with the result of its work.
 using System;
-using System.IO;
 using System.Security.Cryptography;
+using System.Text;
 using Nero.DeviceManagerLibrary;
 using Nero.Framework.SmmContracts.MediaLibrary;
 using Nero.MediaLibrary;
@@ -45,7 +45,7 @@ namespace Olymp.DeviceOperations
         MediaKind MediaKind { get; }
 
         /// <summary>
-        /// Gets the id of the file's content (a hash of the file, null when it cannot be read).
+        /// Gets the id of the file's version (a hash of its size and last write time).
         /// </summary>
         string FileId { get; }
 
@@ -86,15 +86,6 @@ namespace Olymp.DeviceOperations
     /// </summary>
     public class OperatingMediaItem : IOperatingMediaItem
     {
-        #region Fields
-
-        /// <summary>
-        /// The hash of the file, once read.
-        /// </summary>
-        private string fileId;
-
-        #endregion
-
         #region Constructors
 
         /// <summary>
@@ -167,23 +158,18 @@ namespace Olymp.DeviceOperations
         public MediaKind MediaKind { get; private set; }
 
         /// <summary>
-        /// Gets the id of the file's content: the MD5 hash of the file, null when the file cannot be read.
+        /// Gets the id of the file's version: a hash of the size and the last write time that the media item
+        /// gives, so that an item made from a sync record tells whether the file has changed since.
         /// </summary>
         public string FileId
         {
             get
             {
-                string path = fileId == null && Uri != null ? DeviceOperationHelper.GetLocalPath(Uri) : null;
-                if (path != null && File.Exists(path))
+                using (MD5 md5 = MD5.Create())
                 {
-                    using (MD5 md5 = MD5.Create())
-                    using (FileStream stream = File.OpenRead(path))
-                    {
-                        fileId = BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", string.Empty);
-                    }
+                    byte[] version = Encoding.UTF8.GetBytes(FileSize + "|" + FileModificationTime.ToUniversalTime().Ticks);
+                    return BitConverter.ToString(md5.ComputeHash(version)).Replace("-", string.Empty);
                 }
-
-                return fileId;
             }
         }
 
