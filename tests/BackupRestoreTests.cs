@@ -16,6 +16,14 @@ namespace DeviceSync.Tests
     /// </summary>
     public class BackupRestoreTests
     {
+        /// <summary>
+        /// Gives each test a phone of its own.
+        /// </summary>
+        public BackupRestoreTests()
+        {
+            TestEnvironment.NewPhone();
+        }
+
         [Fact]
         public void BackupToComputerAndRestoreBringBackARemovedPlaylistAndABackupStaysOnThePhone()
         {

@@ -23,6 +23,14 @@ namespace DeviceSync.Tests
     /// </summary>
     public class ContactsSyncTests
     {
+        /// <summary>
+        /// Gives each test a phone of its own.
+        /// </summary>
+        public ContactsSyncTests()
+        {
+            TestEnvironment.NewPhone();
+        }
+
         private const string OutlookAccountName = @"Outlook account - DOMAIN\user";
 
         private const string ExpressAccountName = @"Express account - DOMAIN\user";

@@ -29,6 +29,14 @@ namespace DeviceSync.Tests
     /// </summary>
     public class DeviceTaskTests
     {
+        /// <summary>
+        /// Gives each test a phone of its own.
+        /// </summary>
+        public DeviceTaskTests()
+        {
+            TestEnvironment.NewPhone();
+        }
+
         private const BindingFlags NonPublic = BindingFlags.Instance | BindingFlags.NonPublic;
 
         private static readonly List<SyncItemOperationResult> reports = new List<SyncItemOperationResult>();

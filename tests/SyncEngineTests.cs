@@ -21,6 +21,14 @@ namespace DeviceSync.Tests
     /// </summary>
     public class SyncEngineTests
     {
+        /// <summary>
+        /// Gives each test a phone of its own.
+        /// </summary>
+        public SyncEngineTests()
+        {
+            TestEnvironment.NewPhone();
+        }
+
         private const BindingFlags NonPublic = BindingFlags.Instance | BindingFlags.NonPublic;
 
         [Fact]

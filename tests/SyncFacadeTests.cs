@@ -23,6 +23,14 @@ namespace DeviceSync.Tests
     /// </summary>
     public class SyncFacadeTests
     {
+        /// <summary>
+        /// Gives each test a phone of its own.
+        /// </summary>
+        public SyncFacadeTests()
+        {
+            TestEnvironment.NewPhone();
+        }
+
         #region Nested Types
 
         /// <summary>

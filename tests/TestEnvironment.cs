@@ -61,7 +61,7 @@ namespace DeviceSync.Tests
         /// </summary>
         public static string PhoneFolder
         {
-            get { return Path.Combine(Root, "phone"); }
+            get { return Root == null ? null : Environment.GetEnvironmentVariable("DEVICESYNC_PHONE_FOLDER"); }
         }
 
         /// <summary>
@@ -69,7 +69,18 @@ namespace DeviceSync.Tests
         /// </summary>
         public static string PhoneStorage
         {
-            get { return Path.Combine(Root, "phone", "storage"); }
+            get { return Path.Combine(PhoneFolder, "storage"); }
+        }
+
+        /// <summary>
+        /// Points the stand-in phone at a new empty folder, so that a test sees no files, playlists or sync
+        /// rows (which are kept per phone drive) of the tests before it.
+        /// </summary>
+        public static void NewPhone()
+        {
+            string folder = Path.Combine(Root, "phone-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "storage"));
+            Environment.SetEnvironmentVariable("DEVICESYNC_PHONE_FOLDER", folder);
         }
 
         /// <summary>
