@@ -19,8 +19,8 @@ namespace DeviceSync
         internal DeleteMediaOnPC(IEnumerable<IOperatingMediaItem> items)
             : base(items)
         {
-            // Created with OperationType.DeleteFromDevice like the pull task, so its completion
-            // goes through the delete result reporting in DeviceTaskManagerExtensions.
+            // Created with OperationType.DeleteFromDevice like the pull task: it copies nothing to
+            // the device, so it stays out of the Sync transaction.
             OperationType = OperationType.DeleteFromDevice;
             TargetDeviceType = DeviceType.Local;
         }

@@ -220,8 +220,8 @@ namespace DeviceSync
         public static void StartSyncToLocal(this DeviceTaskManager deviceManager,
               IEnumerable<IOperatingMediaItem> items, string targetFolder)
         {
-            // The pull task is created with OperationType.DeleteFromDevice, so its completion goes
-            // through the delete result reporting in task_StatusChanged.
+            // The pull task is created with OperationType.DeleteFromDevice, so it stays out of the
+            // Sync transaction and of the DeviceSync branch of SyncMediaToPCTask.
             DeviceTask pullTask = new SyncMediaToPCTask(items, targetFolder,OperationType.DeleteFromDevice, false);
             deviceManager.AddSyncTask(pullTask, items.Count());
         }
