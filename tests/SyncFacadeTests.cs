@@ -175,7 +175,8 @@ namespace DeviceSync.Tests
         }
 
         /// <summary>
-        /// Runs one sync as the host does and gives the highest handled and total counts it showed.
+        /// Runs one sync as the host does, until it is finished and no longer busy, and gives the highest
+        /// handled and total counts it showed.
         /// </summary>
         private static int[] RunSync(DeviceItem device, IEnumerable<IPlaylistViewModel> checkedLists, IEnumerable<IPlaylistViewModel> uncheckedLists, bool cancel = false)
         {
@@ -187,7 +188,7 @@ namespace DeviceSync.Tests
             {
                 counts[0] = Math.Max(counts[0], facade.HandledItemCount);
                 counts[1] = Math.Max(counts[1], facade.TotalSyncItemCount);
-                if (e.PropertyName == "IsSyncFinished" && facade.IsSyncFinished)
+                if (facade.IsSyncFinished && !facade.IsBusy)
                 {
                     finished.Set();
                 }
