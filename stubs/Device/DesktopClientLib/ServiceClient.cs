@@ -90,15 +90,5 @@ namespace DesktopClientLib.ServiceHttpClient
             : base(message)
         {
         }
-
-        /// <summary>
-        /// Creates the exception with a message and the inner exception.
-        /// </summary>
-        /// <param name="message">The message.</param>
-        /// <param name="inner">The inner exception.</param>
-        public ServiceClientException(string message, Exception inner)
-            : base(message, inner)
-        {
-        }
     }
 }

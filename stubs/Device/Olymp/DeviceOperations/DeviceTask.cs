@@ -128,14 +128,6 @@ namespace Olymp.DeviceOperations
         #region Methods
 
         /// <summary>
-        /// Aborts the task: the items not yet processed are not touched.
-        /// </summary>
-        public void Abort()
-        {
-            IsAborted = true;
-        }
-
-        /// <summary>
         /// Tells whether an item can be processed.
         /// </summary>
         /// <param name="operatingItem">The item.</param>

@@ -128,11 +128,6 @@ namespace Olymp.DeviceOperations
         FailedToOpenFile,
 
         /// <summary>
-        /// Same as <see cref="FailedToOpenFile"/>.
-        /// </summary>
-        FileOpenFailed = FailedToOpenFile,
-
-        /// <summary>
         /// The device has not enough free space.
         /// </summary>
         DeviceNotEnoughFreeSpace,

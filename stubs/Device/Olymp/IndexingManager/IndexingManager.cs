@@ -2,9 +2,6 @@
 // device media library, and which devices are being scanned now.
 using System;
 using System.Collections.Generic;
-using System.Threading;
-using System.Windows.Threading;
-using Nero.MediaLibrary;
 
 namespace Olymp.IndexingManager
 {
@@ -17,18 +14,6 @@ namespace Olymp.IndexingManager
         /// Raised when a scan starts and when it ends.
         /// </summary>
         public event EventHandler<IndexingStateChangeEventArgs> StateChanged;
-
-        /// <summary>
-        /// Raises StateChanged.
-        /// </summary>
-        protected void OnStateChanged()
-        {
-            EventHandler<IndexingStateChangeEventArgs> handler = StateChanged;
-            if (handler != null)
-            {
-                handler(this, new IndexingStateChangeEventArgs());
-            }
-        }
     }
 
     /// <summary>
@@ -39,7 +24,7 @@ namespace Olymp.IndexingManager
     }
 
     /// <summary>
-    /// Scans devices into the device media library, one scan per device at a time, on a worker thread.
+    /// The device media library's indexing manager: tells which devices are being scanned.
     /// </summary>
     public sealed class DeviceMediaLibraryIndexingManager : IndexingManagerBase
     {
@@ -82,59 +67,6 @@ namespace Olymp.IndexingManager
             {
                 return deviceUri != null && devicesInScan.Contains(deviceUri);
             }
-        }
-
-        /// <summary>
-        /// Starts a scan of a device's storage into the device media library on a worker thread; StateChanged
-        /// is raised when it starts and when it ends. Nothing happens while the device is being scanned.
-        /// </summary>
-        /// <param name="deviceUri">The device's Uri (the file: Uri of its storage root).</param>
-        public void ScanDevice(Uri deviceUri)
-        {
-            if (deviceUri == null)
-            {
-                throw new ArgumentNullException("deviceUri");
-            }
-
-            lock (devicesInScan)
-            {
-                if (!devicesInScan.Add(deviceUri))
-                {
-                    return;
-                }
-            }
-
-            OnStateChanged();
-            new Thread(() =>
-            {
-                try
-                {
-                    Scan(deviceUri);
-                }
-                catch (Exception e)
-                {
-                    System.Diagnostics.Trace.TraceError(e.ToString());
-                }
-                finally
-                {
-                    lock (devicesInScan)
-                    {
-                        devicesInScan.Remove(deviceUri);
-                    }
-
-                    OnStateChanged();
-                }
-            }) { IsBackground = true, Name = "DeviceScan" }.Start();
-        }
-
-        /// <summary>
-        /// Indexes the files of a device's storage into the device media library: the library reads its folder
-        /// again before each call, so one call on it is the scan.
-        /// </summary>
-        /// <param name="deviceUri">The device's Uri.</param>
-        private static void Scan(Uri deviceUri)
-        {
-            MediaLibraries.DeviceLibrary.Invoke(mediaLibrary => mediaLibrary.Save(), DispatcherPriority.Normal);
         }
 
         #endregion

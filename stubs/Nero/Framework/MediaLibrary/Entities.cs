@@ -40,22 +40,6 @@ namespace Nero.Framework.MediaLibrary
         #region Properties
 
         /// <summary>
-        /// Gets the drives.
-        /// </summary>
-        public IQueryable<Drive> Drive
-        {
-            get { return drives.ToList().AsQueryable(); }
-        }
-
-        /// <summary>
-        /// Gets the folders.
-        /// </summary>
-        public IQueryable<Folder> Folder
-        {
-            get { return folders.ToList().AsQueryable(); }
-        }
-
-        /// <summary>
         /// Gets the files, the deleted ones too (see <see cref="global::Nero.Framework.MediaLibrary.File.IsDeleted"/>).
         /// </summary>
         public IQueryable<File> File

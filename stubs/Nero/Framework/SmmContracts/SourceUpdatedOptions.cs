@@ -8,9 +8,5 @@ namespace Nero.Framework.SmmContracts
     /// </summary>
     public enum SourceUpdatedOptions
     {
-        /// <summary>
-        /// Nothing.
-        /// </summary>
-        None = 0
     }
 }
