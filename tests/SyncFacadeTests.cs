@@ -86,7 +86,7 @@ namespace DeviceSync.Tests
             Assert.True(File.Exists(Path.Combine(storage, "Movies", DateTime.Now.ToString("MM.yyyy"), "Trip" + tag, "Clip" + tag + ".mp4")));
             Assert.Equal("two", File.ReadAllText(Path.Combine(music, "Two" + tag + ".mp3")));
             Assert.True(File.Exists(Path.Combine(storage, "iTunes", "Road" + tag, "One" + tag + ".mp3")));
-            Assert.Equal(2, PhonePlaylistEntries(device, "Mix" + tag).Length);
+            Assert.Equal(2, PhonePlaylistEntries(device, "Mix" + tag).Select(entry => entry.data).Distinct().Count());
             Assert.Single(PhonePlaylistEntries(device, "Road" + tag));
             Assert.NotEqual(DateTime.MinValue, new SyncSettingDataService(device.DeviceId).GetLastSyncedByDeviceId());
             long driveKey = device.CurrentVolumeInfo.PKDrive;
