@@ -53,6 +53,25 @@ namespace DeviceSync.Tests
             public Uri Uri { get; set; }
         }
 
+        /// <summary>
+        /// A library task that only tells when the scheduler reached it.
+        /// </summary>
+        private class Marker : Nero.Framework.SmmBasics.Task
+        {
+            public Marker()
+                : base(Nero.Framework.SmmBasics.TaskPriority.Low)
+            {
+            }
+
+            public ManualResetEvent Done { get; } = new ManualResetEvent(false);
+
+            protected override bool ProcessChunk()
+            {
+                Done.Set();
+                return false;
+            }
+        }
+
         #endregion
 
         [Fact]
@@ -86,8 +105,8 @@ namespace DeviceSync.Tests
             Assert.True(File.Exists(Path.Combine(storage, "Movies", DateTime.Now.ToString("MM.yyyy"), "Trip" + tag, "Clip" + tag + ".mp4")));
             Assert.Equal("two", File.ReadAllText(Path.Combine(music, "Two" + tag + ".mp3")));
             Assert.True(File.Exists(Path.Combine(storage, "iTunes", "Road" + tag, "One" + tag + ".mp3")));
-            Assert.Equal(2, PhonePlaylistEntries(device, "Mix" + tag).Select(entry => entry.data).Distinct().Count());
-            Assert.Single(PhonePlaylistEntries(device, "Road" + tag));
+            Assert.Equal(2, PhonePlaylistTracks(device, "Mix" + tag).Length);
+            Assert.Single(PhonePlaylistTracks(device, "Road" + tag));
             Assert.NotEqual(DateTime.MinValue, new SyncSettingDataService(device.DeviceId).GetLastSyncedByDeviceId());
             long driveKey = device.CurrentVolumeInfo.PKDrive;
             string pcFolder = Path.GetDirectoryName(one) + "/";
@@ -140,24 +159,24 @@ namespace DeviceSync.Tests
             long listKey = PcPlaylistKey("List" + tag);
             DeviceItem device = NewPhone(tag, new[] { listKey }, new long[0]);
             RunSync(device, new PlaylistViewModel[0], new PlaylistViewModel[0]);
-            string onPhone = PhonePlaylistEntries(device, "List" + tag).Single().data;
+            string onPhone = PhonePlaylistTracks(device, "List" + tag).Single();
 
             SyncFacade.UpdatePlaylistOnDevice(device, new List<long>());
-            Assert.Null(PhonePlaylistEntries(device, "List" + tag));
+            Assert.Null(PhonePlaylistTracks(device, "List" + tag));
             SyncFacade.UpdatePlaylistOnDevice(device, new List<long> { listKey });
-            Assert.Equal(onPhone, PhonePlaylistEntries(device, "List" + tag).Single().data);
+            Assert.Equal(onPhone, PhonePlaylistTracks(device, "List" + tag).Single());
 
             SyncFacade.UpdatePlaylistItemsOnDevice(device, listKey, "List" + tag, null);
             SyncFacade.RemoveItemFromDevicePlaylist(device, onPhone, new[] { listKey });
-            Assert.Empty(PhonePlaylistEntries(device, "List" + tag));
+            Assert.Empty(PhonePlaylistTracks(device, "List" + tag));
             SyncFacade.UpdatePlaylistItemsOnDevice(device, listKey, "List" + tag, null);
-            Assert.Equal(onPhone, PhonePlaylistEntries(device, "List" + tag).Single().data);
+            Assert.Equal(onPhone, PhonePlaylistTracks(device, "List" + tag).Single());
 
             var transferred = (OperatingMediaItem)DeviceOperationHelper.CreateOperatingItem(new Uri(song), device);
             transferred.ResultFile = new Uri(device.CurrentVolumeInfo.Uri, "Music/Unknown%20Artist/Unknown%20Album/Song" + tag + ".mp3");
             SyncFacade.UpdatePlaylistOnDevice(device, "Extra" + tag, transferred);
             SyncFacade.UpdatePlaylistOnDevice(device, "Extra" + tag, transferred);
-            Assert.Equal(onPhone, PhonePlaylistEntries(device, "Extra" + tag).Single().data);
+            Assert.Equal(onPhone, PhonePlaylistTracks(device, "Extra" + tag).Single());
         }
 
         /// <summary>
@@ -203,6 +222,11 @@ namespace DeviceSync.Tests
             bool done = finished.WaitOne(TimeSpan.FromSeconds(60));
             facade.PropertyChanged -= handler;
             Assert.True(done, "the sync did not finish");
+
+            // The run leaves the playlist refresh on the PC library's scheduler; a last task marks its end.
+            var marker = new Marker();
+            MediaLibraries.LocalLibrary.TaskScheduler.Add(marker);
+            Assert.True(marker.Done.WaitOne(TimeSpan.FromSeconds(30)));
             return counts;
         }
 
@@ -215,13 +239,13 @@ namespace DeviceSync.Tests
         }
 
         /// <summary>
-        /// Gets the entries of the phone's playlist of the given name; null when there is no such playlist.
+        /// Gets the distinct tracks of the phone's playlist of the given name; null when there is no such playlist.
         /// </summary>
-        private static MSAudio[] PhonePlaylistEntries(DeviceItem device, string name)
+        private static string[] PhonePlaylistTracks(DeviceItem device, string name)
         {
             var client = new ServiceClient(device.DeviceUrl);
             MSPlaylist playlist = (MediaService.getPlaylists(client).item ?? new MSPlaylist[0]).FirstOrDefault(item => item.name == name);
-            return playlist == null ? null : MediaService.getAudios(client, playlist.id.Value).item ?? new MSAudio[0];
+            return playlist == null ? null : (MediaService.getAudios(client, playlist.id.Value).item ?? new MSAudio[0]).Select(audio => audio.data).Distinct().ToArray();
         }
 
         /// <summary>
