@@ -37,19 +37,7 @@ namespace DeviceSync
             }
 
             Uri targetUri = operatingItem.ResultFile ?? operatingItem.Uri;
-            MediaLibraries.DeviceLibrary.Invoke(mediaLibrary =>
-                {
-                    foreach (Nero.Framework.MediaLibrary.File file in mediaLibrary.Entities.File)
-                    {
-                        if (file.Uri == targetUri)
-                        {
-                            mediaLibrary.Entities.DeleteObject(file);
-                            break;
-                        }
-                    }
-
-                    mediaLibrary.Save();
-                }, DispatcherPriority.Normal);
+            RemoveFromLibrary(MediaLibraries.DeviceLibrary, targetUri);
             try
             {
                 TargetDevice.DeleteFile(targetUri);
@@ -74,6 +62,26 @@ namespace DeviceSync
                         break;
                 }
             }
+        }
+
+        /// <summary>
+        /// Removes the library's entry of the file with the given Uri, when it has one, and saves the library.
+        /// </summary>
+        internal static void RemoveFromLibrary(LibraryAdapter library, Uri fileUri)
+        {
+            library.Invoke(mediaLibrary =>
+                {
+                    foreach (Nero.Framework.MediaLibrary.File file in mediaLibrary.Entities.File)
+                    {
+                        if (file.Uri == fileUri)
+                        {
+                            mediaLibrary.Entities.DeleteObject(file);
+                            break;
+                        }
+                    }
+
+                    mediaLibrary.Save();
+                }, DispatcherPriority.Normal);
         }
     }
 }

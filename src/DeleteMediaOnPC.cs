@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Windows.Threading;
 using Nero.MediaLibrary;
 using Olymp.DeviceOperations;
 using SyncLibrary.Framework;
@@ -47,20 +46,7 @@ namespace DeviceSync
                 return;
             }
 
-            Uri targetUri = new Uri(targetPath);
-            MediaLibraries.LocalLibrary.Invoke(mediaLibrary =>
-                {
-                    foreach (Nero.Framework.MediaLibrary.File file in mediaLibrary.Entities.File)
-                    {
-                        if (file.Uri == targetUri)
-                        {
-                            mediaLibrary.Entities.DeleteObject(file);
-                            break;
-                        }
-                    }
-
-                    mediaLibrary.Save();
-                }, DispatcherPriority.Normal);
+            DeleteMediaOnDevice.RemoveFromLibrary(MediaLibraries.LocalLibrary, new Uri(targetPath));
             try
             {
                 System.IO.File.Delete(targetPath);
