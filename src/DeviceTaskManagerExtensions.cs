@@ -197,14 +197,23 @@ namespace DeviceSync
                 return;
             }
 
-            //create SyncImageToDeviceTask to WMP Sync for Image kind and Document kind items
-            var pictures = from item in items where item.MediaKind == MediaKind.Picture || item.MediaKind == MediaKind.Document select item;
+            //create SyncImageToDeviceTask to WMP Sync for Image kind items
+            var pictures = from item in items where item.MediaKind == MediaKind.Picture select item;
             // The query is lazy, so each Count re-enumerates the items; empty groups get no task.
             if (pictures.Count() > 0)
             {
                 DeviceTask imagesTask = new SyncImageToDeviceTask(pictures, targetDevice);
                 ((SyncImageToDeviceTask)imagesTask).IsFileUpdated = isUpdated;
                 deviceManager.AddSyncTask(imagesTask, pictures.Count());
+            }
+
+            //create SyncSimpleFileToDeviceTask for Document kind items
+            var documents = from item in items where item.MediaKind == MediaKind.Document select item;
+            if (documents.Count() > 0)
+            {
+                DeviceTask documentsTask = new SyncSimpleFileToDeviceTask(documents, targetDevice);
+                ((SyncSimpleFileToDeviceTask)documentsTask).IsFileUpdated = isUpdated;
+                deviceManager.AddSyncTask(documentsTask, documents.Count());
             }
 
             //create SyncMediaToDeviceTask to WMP Sync for audio and video items

@@ -1643,8 +1643,9 @@ namespace DeviceSync
                 SyncMediaLibraryAdapter.Instance.Invoke(syncMediaLibrary =>
                 {
                     KeyValuePair<string, long> sourcePlaylistKeyValue = playlistDictionaryOnSource.Where(item => item.Key == playlistName).FirstOrDefault();
-                    Playlist.CreateNewPlaylist(syncMediaLibrary.SyncEntities, 0, deviceKey,
+                    Playlist newPlaylist = Playlist.CreateNewPlaylist(syncMediaLibrary.SyncEntities, 0, deviceKey,
                         sourcePlaylistKeyValue.Value, playlistName);
+                    newPlaylist.TargetPlaylist = GetPlaylistIdFromDeviceByName(deviceItem, playlistName);
 
                     syncMediaLibrary.Save();
                 });

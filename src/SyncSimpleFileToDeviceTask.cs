@@ -15,7 +15,6 @@ using SyncLibrary.Framework;
 
 namespace DeviceSync
 {
-    [SuppressMessage("Microsoft.Performance", "CA1812:AvoidUninstantiatedInternalClasses")]
     class SyncSimpleFileToDeviceTask : SyncImageToDeviceTask
     {
         /// <summary>

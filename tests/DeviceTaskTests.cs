@@ -49,19 +49,24 @@ namespace DeviceSync.Tests
             string first = TestEnvironment.AddMediaFile(id + "/a.jpg", "picture one");
             string second = TestEnvironment.AddMediaFile(id + "/b.png", "picture two");
             string song = TestEnvironment.AddMediaFile(id + "/s" + id + ".mp3", "a song");
+            string pdf = TestEnvironment.AddMediaFile(id + "/r" + id + ".pdf", "a report");
+            string docx = TestEnvironment.AddMediaFile(id + "/l" + id + ".docx", "a letter");
             TestEnvironment.AddMediaFile(id + "/Trip" + id + ".m3u", "a.jpg\nb.png\n");
             DeviceItem device = JoinSync(id);
             long list = Library(lib => lib.Entities.Playlist.Single(item => item.Name == "Trip" + id).PKPlaylist);
-            var items = new[] { PcItem(first, device, list), PcItem(second, device, list), PcItem(song, device, -1), PcItem(gone, device, -1) };
+            var items = new[] { PcItem(first, device, list), PcItem(second, device, list), PcItem(song, device, -1), PcItem(pdf, device, -1), PcItem(docx, device, -1), PcItem(gone, device, -1) };
             File.Delete(gone);
 
             Run(() => DeviceTaskManager.Instance.StartSyncToDevice(items, device, false));
 
-            // Pictures go to <Pictures>/<year>/<sync list>/, audio to <Music>/<artist>/<album>/ (no tags here).
+            // Pictures go to <Pictures>/<year>/<sync list>/, audio to <Music>/<artist>/<album>/ (no tags here),
+            // PDFs and Office files to SyncUP/Documents/PDF and SyncUP/Documents/Office.
             string pictures = Path.Combine("Pictures", File.GetCreationTimeUtc(first).ToString("yyyy"), "Trip" + id);
             string music = Path.Combine("Music", "Unknown Artist", "Unknown Album");
-            string[] expected = { Path.Combine(pictures, "a.jpg"), Path.Combine(pictures, "b.png"), Path.Combine(music, "s" + id + ".mp3") };
-            Assert.Equal(ItemResult.FileNotExist, items[3].Result);
+            string documents = Path.Combine("SyncUP", "Documents");
+            string[] expected = { Path.Combine(pictures, "a.jpg"), Path.Combine(pictures, "b.png"), Path.Combine(music, "s" + id + ".mp3"),
+                Path.Combine(documents, "PDF", "r" + id + ".pdf"), Path.Combine(documents, "Office", "l" + id + ".docx") };
+            Assert.Equal(ItemResult.FileNotExist, items[5].Result);
             for (int index = 0; index < expected.Length; index++)
             {
                 Assert.Equal(ItemResult.Success, items[index].Result);

@@ -166,11 +166,12 @@ namespace DeviceSync.Tests
             SyncFacade.UpdatePlaylistOnDevice(device, new List<long> { listKey });
             Assert.Equal(onPhone, PhonePlaylistTracks(device, "List" + tag).Single());
 
-            SyncFacade.UpdatePlaylistItemsOnDevice(device, listKey, "List" + tag, null);
+            // The playlist put back keeps its phone id: the track comes out of it and the refresh fills the same one.
             SyncFacade.RemoveItemFromDevicePlaylist(device, onPhone, new[] { listKey });
             Assert.Empty(PhonePlaylistTracks(device, "List" + tag));
             SyncFacade.UpdatePlaylistItemsOnDevice(device, listKey, "List" + tag, null);
             Assert.Equal(onPhone, PhonePlaylistTracks(device, "List" + tag).Single());
+            Assert.Single(MediaService.getPlaylists(new ServiceClient(device.DeviceUrl)).item, item => item.name == "List" + tag);
 
             var transferred = (OperatingMediaItem)DeviceOperationHelper.CreateOperatingItem(new Uri(song), device);
             transferred.ResultFile = new Uri(device.CurrentVolumeInfo.Uri, "Music/Unknown%20Artist/Unknown%20Album/Song" + tag + ".mp3");
