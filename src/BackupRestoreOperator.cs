@@ -717,11 +717,15 @@ namespace DeviceSync
                                     
                                     Trace.TraceInformation("Start to copy file to PC...");
                                     // The copy callback removes the temp device file when done and
-                                    // sets the finished flag and 100 percent.
+                                    // sets the result, the finished flag and 100 percent; a failed
+                                    // copy replaces that result.
                                     CopyResult copyResult = DeviceOperationHelper.Copy(this.DeviceItem, copyToUri, new Uri(filePath),
                                                                           null, 4, new CopyProgress(client, createFileName, true, this));
 
-                                    this.OperatorResult = BackupRestoreHelper.GetBackupRestoreResult(copyResult.Result);
+                                    if (copyResult.Result != ItemResult.Succeeded)
+                                    {
+                                        this.OperatorResult = BackupRestoreHelper.GetBackupRestoreResult(copyResult.Result);
+                                    }
                                 }
                                 else
                                 {

@@ -597,7 +597,7 @@ namespace DeviceSync{
             var syncFile = qrySyncFile.Where(item => item.FKSourceDrive == source && item.FKTargetDrive == target && item.FKList == list).FirstOrDefault();
             if(syncFile == null)
             {
-                syncFile = CreateLeft(0, source, target, 0, 0, 0, folderPath, fileName, string.Empty, 0, DateTime.MinValue, string.Empty, 0);
+                syncFile = CreateLeft(0, source, target, 0, 0, list, folderPath, fileName, string.Empty, 0, DateTime.MinValue, string.Empty, 0);
                 syncEntities.AddToLeft(syncFile);
             }
             return syncFile;

@@ -52,7 +52,8 @@ namespace DeviceSync
 
         /// <summary>
         /// Has to be called when a thread is done with its library, otherwise a later
-        /// SyncMediaLibrary constructed on the same thread throws.
+        /// SyncMediaLibrary constructed on the same thread throws (a failed construction calls it
+        /// itself).
         /// </summary>
         internal static void RemoveCurrentThreadFromActiveContext()
         {
@@ -114,8 +115,8 @@ namespace DeviceSync
                 dataStoreFilePath = Path.Combine(MediaLibrary.LibraryFolder, fileNamePrefix + "." + version + ".db");
                 SyncEntities = CreateObjectContext();
 
-                // Registered before the upgrade; if the upgrade throws, this thread keeps its
-                // entry in the dictionary.
+                // Registered before the upgrade; if the upgrade throws, the entry is removed
+                // again below.
                 ActiveContext = SyncEntities;
 
                 UpgradeDatabase();
@@ -123,6 +124,14 @@ namespace DeviceSync
             catch (SQLiteException ex)
             {
                 Trace.TraceError("Fatal sync database error, will attempt to reset the database: " + ex.ToString());
+
+                // The context and its connection are closed and this thread's entry dropped, so
+                // that the file can be moved aside and a new library can be built on this thread.
+                if (SyncEntities != null)
+                {
+                    RemoveCurrentThreadFromActiveContext();
+                    Dispose();
+                }
 
                 // The broken file is moved aside so that the next construction creates a new
                 // database, and the exception is still rethrown to the caller.

@@ -17,8 +17,8 @@ namespace DeviceSync
         #region Private field
 
         /// <summary>
-        /// Static, so once a corruption reset has happened, later first loads also take the reset
-        /// path.
+        /// Set when a load fails with a database error, so that the library is built once more
+        /// after the reset; cleared when that second build starts.
         /// </summary>
         private static volatile bool isLibraryReset;
 
@@ -92,6 +92,14 @@ namespace DeviceSync
                 ForegroundThreadWithDispatcher dispatcherThread = thread;
                 if (null == syncMediaLibrary && dispatcherThread != null)
                 {
+                    // A caller on another thread loads through the dispatcher thread: holding the
+                    // lock while waiting for that thread would deadlock with an action there that
+                    // reads this property.
+                    if (!dispatcherThread.Dispatcher.CheckAccess())
+                    {
+                        return (SyncMediaLibrary)dispatcherThread.Dispatcher.Invoke(new Func<SyncMediaLibrary>(() => this.SyncMediaLibrary));
+                    }
+
                     lock (lockObj)
                     {
                         if (null == syncMediaLibrary)
@@ -124,6 +132,7 @@ namespace DeviceSync
                             // this getter.
                             if (isLibraryReset)
                             {
+                                isLibraryReset = false;
                                 Trace.TraceInformation("trying to recover from sync database corruption");
                                 DatabaseErrorEvents.ReportDatabaseResetOnError(this);
                                 //Remove relation of SyncMediaLibrary and current thread before the instance is re-created
@@ -254,9 +263,13 @@ namespace DeviceSync
             {
                 if (disposing)
                 {
-                    // Throws NullReferenceException if the thread was already cleared by
-                    // termination or a failed load.
-                    thread.Close();
+                    // The thread may already be cleared by termination or a failed load.
+                    ForegroundThreadWithDispatcher dispatcherThread = thread;
+                    if (dispatcherThread != null)
+                    {
+                        dispatcherThread.Close();
+                    }
+
                     thread = null;
                 }
 

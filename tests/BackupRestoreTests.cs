@@ -58,11 +58,22 @@ namespace DeviceSync.Tests
         }
 
         [Fact]
-        public void OnlyThisPhonesBackupsAreGoodAndAFailedRestoreFromTheComputerIsReported()
+        public void OnlyThisPhonesBackupsAreGoodAndFailuresAroundTheCopiesToAndFromTheComputerAreReported()
         {
             BackupRestoreOperator op = Connect();
             string file = Path.Combine(TestEnvironment.Root, "backups", Guid.NewGuid().ToString("N") + ".bin");
+            // The phone's temp file is gone when the copy to the computer is done, so its removal fails.
+            PropertyChangedEventHandler tempGone = (sender, e) =>
+                {
+                    if (e.PropertyName == "CurrentTotalProgress" && op.CurrentTotalProgress == 85)
+                    {
+                        op.RemoveDeviceTempFile();
+                    }
+                };
+            op.PropertyChanged += tempGone;
             Run(op, () => op.ExecuteBackup(true, "Rules", file));
+            op.PropertyChanged -= tempGone;
+            Assert.Equal(BackupRestoreResult.Failed, op.OperatorResult);
             string notBackup = Path.Combine(TestEnvironment.Root, "backups", Guid.NewGuid().ToString("N") + ".bin");
             File.WriteAllText(notBackup, "no backup");
 

@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Nero.DeviceManagerLibrary;
+using Nero.Framework.MediaLibrary;
 using Xunit;
+using File = System.IO.File;
 
 namespace DeviceSync.Tests
 {
@@ -36,12 +40,14 @@ namespace DeviceSync.Tests
                 right.FKFile = 12;
                 right.FKList = 1;
                 Playlist.CreateNewPlaylist(sync.SyncEntities, 0, drive, 77, "Mix" + id);
+                Left listed = Left.GetItemByValue(sync.SyncEntities, folder + "list/", "song", 0, drive, 3);
                 sync.Save();
-                return new[] { first.PKSyncFile, second.PKSyncFile, right.PKSyncFile };
+                return new[] { first.PKSyncFile, second.PKSyncFile, right.PKSyncFile, listed.PKSyncFile };
             });
 
             Assert.True(keys.All(key => key > 0) && keys[0] != keys[1]);
             Assert.Equal(keys[0], SyncMediaLibraryAdapter.Instance.Invoke(sync => Left.GetItemByValue(sync.SyncEntities, folder, "song", 0, drive, 1).PKSyncFile));
+            Assert.Equal(keys[3], SyncMediaLibraryAdapter.Instance.Invoke(sync => Left.GetItemByValue(sync.SyncEntities, folder + "list/", "song", 0, drive, 3).PKSyncFile));
             string[] found = null;
             Exception error = null;
             var reader = new Thread(() =>
@@ -62,6 +68,69 @@ namespace DeviceSync.Tests
             Assert.Equal(
                 new[] { keys[0] + " 11 .mp3 Audio", keys[2] + " 12 1", "True", "2", "0 " + drive + " 77" },
                 found);
+        }
+
+        [Fact]
+        public void ABrokenDatabaseIsMovedAsideAndANewOneOpensOnTheSameThread()
+        {
+            _ = TestEnvironment.Root;
+            string prefix = "Broken" + Guid.NewGuid().ToString("N");
+            string path = Path.Combine(MediaLibrary.LibraryFolder, prefix + ".1.db");
+            File.WriteAllText(path, "no database");
+            string found = null;
+            var worker = new Thread(() =>
+            {
+                try
+                {
+                    new SyncMediaLibrary(prefix);
+                }
+                catch (SQLiteException)
+                {
+                    found = File.Exists(Path.ChangeExtension(path, ".bk")) + " " + File.Exists(path);
+                }
+
+                try
+                {
+                    // A new database in its place, where the program would create it from its script.
+                    File.Copy(Path.Combine(MediaLibrary.LibraryFolder, SyncMediaLibraryAdapter.FileNamePrefix + ".1.db"), path);
+                    new SyncMediaLibrary(prefix).Dispose();
+                    found += " opened";
+                }
+                catch (Exception ex)
+                {
+                    found += " " + ex.Message;
+                }
+            });
+            worker.Start();
+            Assert.True(worker.Join(30000));
+            Assert.Equal("True False opened", found);
+        }
+
+        [Fact]
+        public void AFirstLoadFromAnotherThreadWaitsWithoutBlockingTheDatabaseThread()
+        {
+            _ = TestEnvironment.Root;
+            // An adapter of its own: the process-wide one has been loaded by the tests before.
+            var adapter = (SyncMediaLibraryAdapter)Activator.CreateInstance(typeof(SyncMediaLibraryAdapter), true);
+            var started = new ManualResetEventSlim();
+            var go = new ManualResetEventSlim();
+            bool inAction = false, fromCaller = false;
+            var action = new Thread(() => adapter.Invoke(() =>
+            {
+                started.Set();
+                go.Wait();
+                inAction = adapter.IsSyncLibraryAvailable;
+            })) { IsBackground = true };
+            var caller = new Thread(() => fromCaller = adapter.IsSyncLibraryAvailable) { IsBackground = true };
+            action.Start();
+            started.Wait();
+            caller.Start();
+            Thread.Sleep(300);
+            go.Set();
+
+            Assert.True(action.Join(20000) && caller.Join(20000));
+            Assert.True(inAction && fromCaller);
+            adapter.Dispose();
         }
 
         [Fact]

@@ -125,7 +125,7 @@ namespace DeviceSync.Helper
                         // Files are matched by name without extension, and the first match wins
                         // when several share a name.
                         remoteFile = mediaLibrary.Entities.File.Where(file => file.PKFile != 0).ToList().FirstOrDefault(f => f.FileName == fileName);
-                        remoteFolder = mediaLibrary.Entities.Folder.FirstOrDefault(folder => folder.PKFolder == remoteFile.FKFolder);
+                        remoteFolder = remoteFile == null ? null : mediaLibrary.Entities.Folder.FirstOrDefault(folder => folder.PKFolder == remoteFile.FKFolder);
                     }
                     else
                     {
@@ -133,13 +133,26 @@ namespace DeviceSync.Helper
                         remoteFile = mediaLibrary.Entities.File.Where(file => file.PKFile != 0).ToList().FirstOrDefault(f => f.FileName == fileName);
                     }
                 });
+
+                // An entry whose drive, or for a device-style path whose file or folder, is not in
+                // the device library has nothing to map to and is skipped.
+                if (remoteDrive == null)
+                {
+                    continue;
+                }
+
                 if (localPath.StartsWith("nc:", StringComparison.OrdinalIgnoreCase) || localPath.StartsWith("usb:", StringComparison.OrdinalIgnoreCase))
                 {
+                    if (remoteFolder == null)
+                    {
+                        continue;
+                    }
+
                     Uri realLocalPathUri = new Uri(localPath);
                     // For device-style paths the local path becomes the user profile folder plus
-                    // the URI's absolute path, and the remote path is rebuilt from drive, folder
-                    // and file name.
-                    localPath = Environment.GetEnvironmentVariable("USERPROFILE") + realLocalPathUri.AbsolutePath;
+                    // the URI's unescaped absolute path, and the remote path is rebuilt from drive,
+                    // folder and file name.
+                    localPath = Environment.GetEnvironmentVariable("USERPROFILE") + Uri.UnescapeDataString(realLocalPathUri.AbsolutePath);
                     remotePath = remoteDrive.DriveName + remoteFolder.FolderName + remoteFileName;
                 }
                 Uri fileUri = new Uri(localPath);
@@ -154,15 +167,15 @@ namespace DeviceSync.Helper
                 left.FKSourceDrive = 0;
                 left.FKTargetDrive = remoteDrive.PKDrive;
                 left.FKFile = fileAdd == null ? 0 : fileAdd.PKFile;
-                // Removing the file name from the remote path leaves its folder part, e.g.
-                // "X/dir/a.mp3" becomes "X/dir/"; every occurrence of the name is removed.
-                left.TargetFileLocation = remotePath.Replace(remoteFileName, "");
+                // Cutting the file name from the end of the remote path leaves its folder part,
+                // e.g. "X/dir/a.mp3" becomes "X/dir/".
+                left.TargetFileLocation = remotePath.Substring(0, remotePath.Length - remoteFileName.Length);
                 left.FileSize = log.fileSize;
                 left.LastModify = log.ver;
                 left.MediaKindString = log.mediaKind;
                 left.Extension = extension;
 
-                Right right = Right.GetItemByValue(syncMediaLibrary.SyncEntities, remotePath.Replace(remoteFileName, ""), fileName, extension, remoteDrive.PKDrive, 0);
+                Right right = Right.GetItemByValue(syncMediaLibrary.SyncEntities, remotePath.Substring(0, remotePath.Length - remoteFileName.Length), fileName, extension, remoteDrive.PKDrive, 0);
                 right.FKSourceDrive = remoteDrive.PKDrive;
                 right.FKTargetDrive = 0;
                 right.FKFile = 0;

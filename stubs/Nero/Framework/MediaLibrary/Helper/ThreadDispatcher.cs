@@ -40,7 +40,7 @@ namespace Nero.Framework.MediaLibrary.Helper
         /// <summary>
         /// Gets a value indicating whether the calling thread is the dispatcher's thread.
         /// </summary>
-        internal bool CheckAccess()
+        public bool CheckAccess()
         {
             return dispatcher.CheckAccess();
         }
