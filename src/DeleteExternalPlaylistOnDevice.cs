@@ -66,6 +66,11 @@ namespace DeviceSync
             // The target path is rebuilt the same way it was built for export, so it must match
             // the Uri stored in the library.
             Uri targetUri = this.GetTargetFile(operatingItem);
+            if (null == targetUri)
+            {
+                operatingItem.Result = ItemResult.ErrorOfGetFolder;
+                return;
+            }
 
             // The library entry is removed and saved before the device file is deleted; if the
             // device delete then fails, the entry stays gone.
@@ -152,7 +157,7 @@ namespace DeviceSync
             {
                 try
                 {
-                    targetUri = DeviceDBHelper.QueryStoragePath(TargetDevice, TargetVolume, operatingItem.MediaKind);
+                    targetUri = new Uri(DeviceDBHelper.QueryStoragePath(TargetDevice, TargetVolume, operatingItem.MediaKind).OriginalString.AddTrailingAltDirectorySeparator());
                 }
                 catch (ArgumentOutOfRangeException)
                 {

@@ -360,9 +360,8 @@ namespace DeviceSync
             file.Guid = MediaLibrary.GenerateGuid();
             if (file.ErrorState != (int)DatabaseFileErrorState.None)
             {
-                // IsHidden is read through .Value. A null IsHidden combined with an error state
-                // would throw here.
-                if (file.IsHidden.Value)
+                // A null IsHidden counts as not hidden.
+                if (file.IsHidden == true)
                 {
                     // Unhide these files as they might be hidden by background error detection.
                     file.IsHidden = false;
@@ -484,7 +483,7 @@ namespace DeviceSync
                         // I don't know why, but if catch that exception only use the basePath.
                         try
                         {
-                            folderUri = DeviceDBHelper.QueryStoragePath(targetDeviceItem, targetVolume, operatingItem.MediaKind);
+                            folderUri = new Uri(DeviceDBHelper.QueryStoragePath(targetDeviceItem, targetVolume, operatingItem.MediaKind).OriginalString.AddTrailingAltDirectorySeparator());
                         }
                         catch (ArgumentOutOfRangeException)
                         {
@@ -578,13 +577,12 @@ namespace DeviceSync
             }
 
             artist = Uri.EscapeDataString(artist);
-            // sourceFile is dereferenced here without a null check, unlike the album and artist
-            // lines above.
-            var createDate = sourceFile.ItemCreationTime ?? sourceFile.FileCreationTime;
+            // A missing source file gives "Unknown Year", as for pictures.
+            var createDate = sourceFile == null ? DateTime.MinValue : (sourceFile.ItemCreationTime ?? sourceFile.FileCreationTime);
             // Video goes to "<root>/MM.yyyy/<album>/" and audio goes to
             // "<root>/<artist>/<album>/". For example, a video from March 2020 in list "Trip" goes
             // to "03.2020/Trip/".
-            string monthAndYearString = createDate.ToString("MM.yyyy", CultureInfo.CurrentCulture);
+            string monthAndYearString = createDate.Equals(DateTime.MinValue) ? "Unknown Year" : createDate.ToString("MM.yyyy", CultureInfo.CurrentCulture);
             Uri artistUri = null;
             Uri artistUriWithTailingSlash = null;
             Uri albumUri = null;
@@ -614,7 +612,7 @@ namespace DeviceSync
                         // I don't know why, but if catch that exception only use the basePath.
                         try
                         {
-                            folderUri = DeviceDBHelper.QueryStoragePath(targetDeviceItem, targetVolume, operatingItem.MediaKind);
+                            folderUri = new Uri(DeviceDBHelper.QueryStoragePath(targetDeviceItem, targetVolume, operatingItem.MediaKind).OriginalString.AddTrailingAltDirectorySeparator());
                         }
                         catch (ArgumentOutOfRangeException)
                         {

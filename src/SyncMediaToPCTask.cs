@@ -127,16 +127,17 @@ namespace DeviceSync
             {
                 var result = operatingItem.Device.CopyFile(operatingItem.Uri, targetUri, operatingItem.MediaItem, copyFileOption, Progress);
 
-                // The source is deleted only after CopyFile returns without an exception.
-                if (ShouldEraseSource)
-                {
-                    operatingItem.Device.DeleteFile(operatingItem.Uri);
-                }
                 var newMediaItem = new Olymp.Sdk.ViewModels.GenericMediaItem(targetUri);
                 // The item is registered using targetUri, but ResultFile takes the path returned
                 // by CopyFile.
                 AddOneFile(operatingItem.FileId, newMediaItem);
                 operatingItem.ResultFile = new Uri(result);
+                // The source is deleted only after the copy is made and registered, so a failed
+                // delete leaves the item an error but keeps the copy in the library.
+                if (ShouldEraseSource)
+                {
+                    operatingItem.Device.DeleteFile(operatingItem.Uri);
+                }
                 operatingItem.Result = ItemResult.Success;
             }
             catch (Exception e)

@@ -103,6 +103,39 @@ namespace DeviceSync.Tests
         }
 
         [Fact]
+        public void PushOfAVideoOutsideTheLibraryUsesUnknownFolders()
+        {
+            string id = NewId();
+            DeviceItem device = JoinSync(id);
+            // A video from outside the library: no library row gives its date, album or artist.
+            string path = Path.Combine(TestEnvironment.Root, "Outside" + id, "v" + id + ".mp4");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, "a video");
+            var item = new SyncOperatingMediaItem(new Olymp.Sdk.ViewModels.GenericMediaItem(new Uri(path))) { FKTarget = device.CurrentVolumeInfo.PKDrive, FKFile = -1, FKList = -1 };
+
+            Run(() => DeviceTaskManager.Instance.StartSyncToDevice(new[] { item }, device, false));
+
+            Assert.Equal(ItemResult.Success, item.Result);
+            Assert.Equal("a video", File.ReadAllText(Phone("Movies", "Unknown Year", "Unknown Album", "v" + id + ".mp4")));
+        }
+
+        [Fact]
+        public void ExternalPlaylistDeleteWithoutATargetFailsTheItem()
+        {
+            string id = NewId();
+            DeviceItem device = JoinSync(id);
+            // A file where the playlist's folder goes keeps it from being made, and a lyrics file has no storage folder.
+            Directory.CreateDirectory(Phone("iTunes"));
+            File.WriteAllText(Phone("iTunes", "List" + id), "in the way");
+            IOperatingMediaItem item = DeviceOperationHelper.CreateOperatingItem(new Uri(TestEnvironment.AddMediaFile(id + "/lyrics.lrc", "words")), device);
+            Type task = typeof(SyncFacade).Assembly.GetType("DeviceSync.DeleteExternalPlaylistOnDevice");
+
+            Run(() => DeviceTaskManager.Instance.CheckAndAddTask((DeviceTask)Activator.CreateInstance(task, new[] { item }, device, "List" + id, ExternalPlaylistTypeForTransfer.ITunes), 1));
+
+            Assert.Equal(ItemResult.ErrorOfGetFolder, item.Result);
+        }
+
+        [Fact]
         public void PullCopiesAPhoneFileIntoThePcFolderAndLibraryAndReportsAMissingOneAsFailed()
         {
             string id = NewId();
@@ -150,11 +183,16 @@ namespace DeviceSync.Tests
             // Another index folder already has the machine's "media" folder, so the media folder gets "media1".
             remote.UpdateLocal2RemoteDictionary("file:///elsewhere/media/", machine + "media/");
             SyncOperatingMediaItem item = PcItem(TestEnvironment.AddMediaFile("Remote" + id + "/r.jpg", "to the other PC"), remote, -1);
+            // 40 characters: short as a path, but each one is nine characters when escaped.
+            string title = string.Concat(Enumerable.Repeat("旅行", 20));
+            SyncOperatingMediaItem named = PcItem(TestEnvironment.AddMediaFile("Remote" + id + "/" + title + ".jpg", "a long title"), remote, -1);
 
-            Run(() => DeviceTaskManager.Instance.StartSyncToDevice(new[] { item }, remote, false));
+            Run(() => DeviceTaskManager.Instance.StartSyncToDevice(new[] { item, named }, remote, false));
 
             Assert.Equal(ItemResult.Success, item.Result);
             Assert.Equal("to the other PC", File.ReadAllText(Phone(Environment.MachineName, "media1", "Remote" + id, "r.jpg")));
+            Assert.Equal(ItemResult.Success, named.Result);
+            Assert.Equal("a long title", File.ReadAllText(Phone(Environment.MachineName, "media1", "Remote" + id, title + ".jpg")));
             XElement mapping = XElement.Load(IndexFolderRemotePCFolderConverter.RemotePCFolderXmlFilePath)
                 .Elements("RemotePCFolder").Single(node => (string)node.Element("PCId") == id).Element("RemoteFolder");
             Assert.Equal(new Uri(TestEnvironment.MediaFolder + Path.DirectorySeparatorChar).OriginalString, (string)mapping.Attribute("Path"));

@@ -115,14 +115,13 @@ namespace DeviceSync.SyncImpl
                     }
 
                     // The name is percent-escaped before the extension is appended, so a name like
-                    // "a b" becomes "a%20b" and the path length checked below is the escaped
-                    // length.
+                    // "a b" becomes "a%20b"; the length checked below is that of the unescaped path.
                     destinationItem = Path.Combine(targetPath, Uri.EscapeDataString(fileName) + operatingItem.Extension);
                 }
 
                 // A missing target folder and an over-long path are both reported as MemoryFull
                 // rather than as a separate error.
-                if (string.IsNullOrEmpty(destinationItem) || destinationItem.Length > maxLength)
+                if (string.IsNullOrEmpty(destinationItem) || Uri.UnescapeDataString(destinationItem).Length > maxLength)
                 {
                     operatingItem.Result = ItemResult.MemoryFull;
                     return;
