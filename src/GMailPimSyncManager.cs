@@ -179,6 +179,7 @@ namespace DeviceSync
             if (Login() == GmailPimSyncResult.LoginFailed)
             {
                 IsSyncing = false;
+                IsLogOnOrLoading = false;
                 return GmailPimSyncResult.LoginFailed;
             }
 
@@ -231,9 +232,7 @@ namespace DeviceSync
                     if (!IsSyncing)
                     {
                         stopWatch.Stop();
-                        // Elapsed.Seconds is only the seconds part of the time, so 75 s is logged
-                        // as 15.
-                        Trace.TraceInformation("Sync Outlook2GMail canceled, spends:{0} s", stopWatch.Elapsed.Seconds);
+                        Trace.TraceInformation("Sync Outlook2GMail canceled, spends:{0} s", stopWatch.Elapsed.TotalSeconds);
 
                         return GmailPimSyncResult.SyncCanceled;
                     }
@@ -271,7 +270,7 @@ namespace DeviceSync
             }
 
             stopWatch.Stop();
-            Trace.TraceInformation("Sync Outlook2GMail completed, spends:{0} s", stopWatch.Elapsed.Seconds);
+            Trace.TraceInformation("Sync Outlook2GMail completed, spends:{0} s", stopWatch.Elapsed.TotalSeconds);
 
             // Also reached when the address book is empty, in which case SyncCounter stays null
             // and Completed is returned without any contact being sent.

@@ -8,16 +8,15 @@ namespace DeviceSync
         #region IEqualityComparer<PimSyncData> Members
 
         /// <summary>
-        /// Every pair counts as equal, so no difference between two items is ever detected.
+        /// Two items are equal when PimSyncData.Equals says so; two nulls are equal.
         /// </summary>
         public bool Equals(PimSyncData x, PimSyncData y)
         {
-            return true;
+            return EqualityComparer<PimSyncData>.Default.Equals(x, y);
         }
 
         /// <summary>
-        /// Unlike Equals, this gives each object its own hash, so hashed lookups may still tell
-        /// items apart.
+        /// The hash that PimSyncData itself gives.
         /// </summary>
         public int GetHashCode(PimSyncData obj)
         {

@@ -54,48 +54,54 @@ namespace DeviceSync
             }
 
             // Prepare must run before the handle is created and the compare is done. ClearPimSync
-            // at the end undoes it only when the method gets that far.
+            // undoes it however the method leaves.
             PimSyncHelper.PreparePimSync();
 
-            // The handle is stored on EngineData so that PimDeviceTransferProvider can read the
-            // same handler later in the transfer phase.
-            EngineData.PimHandler = PimSyncHelper.CreatePimSyncHandle(connector, pimServiceClient, contactInformation);
-
-            //"TwoWay Fast sync Pim policys"
-            UInt64 policies = (UInt64)SyncPolicies.R2LSync | (UInt64)SyncPolicies.L2RSync | (UInt64)SyncPolicies.AggressivelySync;
-
-            switch (EngineData.SyncReminder)
+            try
             {
-                case SyncReminder.Always:
-                    policies |= (UInt64)SyncPolicies.LastModifiedPrecedence;
-                    break;
-                case SyncReminder.Outlook:
-                    policies |= (UInt64)SyncPolicies.LeftPrecedence;
-                    break;
-                // With device precedence, R2LSyncFirst is also set, so with Device the value is
-                // 0x13 | 0x400 | 0x4 = 0x417.
-                case SyncReminder.Device:
-                    policies |= (UInt64)SyncPolicies.RightPrecedence;
-                    policies |= (UInt64)SyncPolicies.R2LSyncFirst;
-                    break;
-                default:
-                    // Any reminder value outside the three handled ones stops the compare with an
-                    // exception instead of syncing with no precedence.
-                    throw new NotSupportedException("sync setting");
-            }
+                // The handle is stored on EngineData so that PimDeviceTransferProvider can read the
+                // same handler later in the transfer phase.
+                EngineData.PimHandler = PimSyncHelper.CreatePimSyncHandle(connector, pimServiceClient, contactInformation);
 
-            if (SyncEngineHelper.Instance.IsCanceled)
+                //"TwoWay Fast sync Pim policys"
+                UInt64 policies = (UInt64)SyncPolicies.R2LSync | (UInt64)SyncPolicies.L2RSync | (UInt64)SyncPolicies.AggressivelySync;
+
+                switch (EngineData.SyncReminder)
+                {
+                    case SyncReminder.Always:
+                        policies |= (UInt64)SyncPolicies.LastModifiedPrecedence;
+                        break;
+                    case SyncReminder.Outlook:
+                        policies |= (UInt64)SyncPolicies.LeftPrecedence;
+                        break;
+                    // With device precedence, R2LSyncFirst is also set, so with Device the value is
+                    // 0x13 | 0x400 | 0x4 = 0x417.
+                    case SyncReminder.Device:
+                        policies |= (UInt64)SyncPolicies.RightPrecedence;
+                        policies |= (UInt64)SyncPolicies.R2LSyncFirst;
+                        break;
+                    default:
+                        // Any reminder value outside the three handled ones stops the compare with an
+                        // exception instead of syncing with no precedence.
+                        throw new NotSupportedException("sync setting");
+                }
+
+                if (SyncEngineHelper.Instance.IsCanceled)
+                {
+                    return syncCompareResultData;
+                }
+
+                // The result is null when T is not PimSyncData, and that null is passed to
+                // EvaluateContactInformation and returned.
+                syncCompareResultData = PimSyncHelper.ComparePimSyncData(policies) as IEnumerable<SyncCompareResultData<T>>;
+
+                contactInformation.EvaluateContactInformation(syncCompareResultData as IEnumerable<SyncCompareResultData<PimSyncData>>, 
+                    this.EngineData.PimHandler as ContactsSyncHandler);
+            }
+            finally
             {
-                return syncCompareResultData;
+                PimSyncHelper.ClearPimSync();
             }
-
-            // The result is null when T is not PimSyncData, and that null is passed to
-            // EvaluateContactInformation and returned.
-            syncCompareResultData = PimSyncHelper.ComparePimSyncData(policies) as IEnumerable<SyncCompareResultData<T>>;
-
-            contactInformation.EvaluateContactInformation(syncCompareResultData as IEnumerable<SyncCompareResultData<PimSyncData>>, 
-                this.EngineData.PimHandler as ContactsSyncHandler);
-            PimSyncHelper.ClearPimSync();
 
             return syncCompareResultData;
         }

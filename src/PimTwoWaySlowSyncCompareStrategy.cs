@@ -50,48 +50,54 @@ namespace DeviceSync
             }
 
             // Prepare must run before the handle is created and the compare is done. ClearPimSync
-            // at the end undoes it only when the method gets that far.
+            // undoes it however the method leaves.
             PimSyncHelper.PreparePimSync();
 
-            EngineData.PimHandler = PimSyncHelper.CreatePimSyncHandle(connector, pimServiceClient, contactInformation);
-
-            //"TwoWay Slow sync Pim policys"
-            UInt64 policies = (UInt64)SyncPolicies.L2RSync | (UInt64)SyncPolicies.R2LSync | (UInt64)SyncPolicies.AggressivelySync | (UInt64)SyncPolicies.Refresh;
-
-            switch (EngineData.SyncReminder)
+            try
             {
-                case SyncReminder.Always:
-                    policies |= (UInt64)SyncPolicies.LastModifiedPrecedence;
-                    break;
-                case SyncReminder.Outlook:
-                    policies |= (UInt64)SyncPolicies.LeftPrecedence;
-                    break;
-                case SyncReminder.Device:
-                    policies |= (UInt64)SyncPolicies.RightPrecedence;
-                    policies |= (UInt64)SyncPolicies.R2LSyncFirst;
-                    break;
-                default:
-                    // Any reminder value outside the three handled ones stops the compare with an
-                    // exception instead of syncing with no precedence.
-                    throw new NotSupportedException("sync setting");
-            }
+                EngineData.PimHandler = PimSyncHelper.CreatePimSyncHandle(connector, pimServiceClient, contactInformation);
 
-            if (SyncEngineHelper.Instance.IsCanceled)
+                //"TwoWay Slow sync Pim policys"
+                UInt64 policies = (UInt64)SyncPolicies.L2RSync | (UInt64)SyncPolicies.R2LSync | (UInt64)SyncPolicies.AggressivelySync | (UInt64)SyncPolicies.Refresh;
+
+                switch (EngineData.SyncReminder)
+                {
+                    case SyncReminder.Always:
+                        policies |= (UInt64)SyncPolicies.LastModifiedPrecedence;
+                        break;
+                    case SyncReminder.Outlook:
+                        policies |= (UInt64)SyncPolicies.LeftPrecedence;
+                        break;
+                    case SyncReminder.Device:
+                        policies |= (UInt64)SyncPolicies.RightPrecedence;
+                        policies |= (UInt64)SyncPolicies.R2LSyncFirst;
+                        break;
+                    default:
+                        // Any reminder value outside the three handled ones stops the compare with an
+                        // exception instead of syncing with no precedence.
+                        throw new NotSupportedException("sync setting");
+                }
+
+                if (SyncEngineHelper.Instance.IsCanceled)
+                {
+                    return syncCompareResultData;
+                }
+
+                // Refresh
+                // Reset the refresh reminder.
+                EngineData.SyncReminder = SyncReminder.Outlook;
+                // The reminder was already changed to Outlook before this line, after the policies
+                // were built. This run keeps its chosen precedence, while later transfer checks and
+                // later runs see Outlook.
+                syncCompareResultData = PimSyncHelper.ComparePimSyncData(policies) as IEnumerable<SyncCompareResultData<T>>;
+
+                contactInformation.EvaluateContactInformation(syncCompareResultData as IEnumerable<SyncCompareResultData<PimSyncData>>, 
+                    this.EngineData.PimHandler as ContactsSyncHandler);
+            }
+            finally
             {
-                return syncCompareResultData;
+                PimSyncHelper.ClearPimSync();
             }
-
-            // Refresh
-            // Reset the refresh reminder.
-            EngineData.SyncReminder = SyncReminder.Outlook;
-            // The reminder was already changed to Outlook before this line, after the policies
-            // were built. This run keeps its chosen precedence, while later transfer checks and
-            // later runs see Outlook.
-            syncCompareResultData = PimSyncHelper.ComparePimSyncData(policies) as IEnumerable<SyncCompareResultData<T>>;
-
-            contactInformation.EvaluateContactInformation(syncCompareResultData as IEnumerable<SyncCompareResultData<PimSyncData>>, 
-                this.EngineData.PimHandler as ContactsSyncHandler);
-            PimSyncHelper.ClearPimSync();
 
             return syncCompareResultData;
         }

@@ -20,5 +20,15 @@ namespace DeviceSync.Tests
             Assert.False(full.Equals(new PimSyncData { RightId = "R1" }));
             Assert.Equal(full.GetHashCode(), new PimSyncData { LeftId = "L1", RightId = "R1" }.GetHashCode());
         }
+
+        [Fact]
+        public void ExecutorComparerFollowsTheMatchingRule()
+        {
+            var comparer = new PimSyncExecutor().Comparer;
+            var full = new PimSyncData { LeftId = "L1", RightId = "R1" };
+
+            Assert.True(comparer.Equals(full, new PimSyncData { LeftId = "L1", RightId = "R1" }));
+            Assert.False(comparer.Equals(full, new PimSyncData { LeftId = "L2", RightId = "R2" }));
+        }
     }
 }

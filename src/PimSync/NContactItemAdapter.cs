@@ -470,7 +470,11 @@ namespace DeviceSync.PimSync
                         long lStartDate = Convert.ToInt64(evt.sStartDate, CultureInfo.CurrentCulture);
                         tagEvent.dtStartDate = MillisToDateTime(lStartDate);
                     }
-                    catch (System.FormatException) { }
+                    catch (System.FormatException)
+                    {
+                        // An event without a readable start date is not written.
+                        continue;
+                    }
 
                     tagEventList.Add(tagEvent);
                 }
@@ -962,7 +966,7 @@ namespace DeviceSync.PimSync
 
                         if (!string.IsNullOrEmpty(structuredPostal.sFormattedAddress))
                         {
-                            gmailStructuredPostal.Housename = structuredPostal.sFormattedAddress;
+                            gmailStructuredPostal.FormattedAddress = structuredPostal.sFormattedAddress;
                         }
 
                         if (!string.IsNullOrEmpty(structuredPostal.sNeighborhood))
@@ -1364,9 +1368,9 @@ namespace DeviceSync.PimSync
                         psPostal.sCountry = gmailContact.PostalAddresses[i].Country;
                     }
 
-                    if (!string.IsNullOrEmpty(gmailContact.PostalAddresses[i].Housename))
+                    if (!string.IsNullOrEmpty(gmailContact.PostalAddresses[i].FormattedAddress))
                     {
-                        psPostal.sFormattedAddress = gmailContact.PostalAddresses[i].Housename;
+                        psPostal.sFormattedAddress = gmailContact.PostalAddresses[i].FormattedAddress;
                     }
 
                     if (!string.IsNullOrEmpty(gmailContact.PostalAddresses[i].Neighborhood))

@@ -639,16 +639,25 @@ namespace DeviceSync.PimSync
                 {
                     string picturePath = null;
                     IEnumerator enumerator = foundContact.Attachments.GetEnumerator();
-                    enumerator.MoveNext();
-                    Attachment picture = (Attachment) enumerator.Current;
-                    if (picture.Type == OlAttachmentType.olByReference)
+                    // Outlook keeps the contact's picture in the attachment named ContactPicture.jpg;
+                    // other attachments are documents.
+                    Attachment picture = null;
+                    while (null == picture && enumerator.MoveNext())
+                    {
+                        Attachment attachment = (Attachment) enumerator.Current;
+                        if (string.Equals(attachment.FileName, "ContactPicture.jpg", StringComparison.OrdinalIgnoreCase))
+                        {
+                            picture = attachment;
+                        }
+                    }
+                    if (null != picture && picture.Type == OlAttachmentType.olByReference)
                     {
                         picturePath = picture.PathName;
                     }
-                    else if (picture.Type == OlAttachmentType.olByValue)
+                    else if (null != picture && picture.Type == OlAttachmentType.olByValue)
                     {
                         // GetTempFileName creates the file. SaveAsFile then writes the picture
-                        // into it before it is read back.
+                        // into it before it is read back, and the file is deleted after that.
                         picturePath = Path.GetTempFileName();
                         picture.SaveAsFile(picturePath);
                     }
@@ -660,6 +669,10 @@ namespace DeviceSync.PimSync
                             Byte[] pictureBytes = new Byte[pictureFileStream.Length];
                             pictureFileStream.Read(pictureBytes, 0, pictureBytes.Length);
                             pictureFileStream.Close();
+                            if (picture.Type == OlAttachmentType.olByValue)
+                            {
+                                File.Delete(picturePath);
+                            }
                             if (null != pictureBytes)
                             {
                                 sourceContact.photo = new PSPhoto();
@@ -1167,7 +1180,7 @@ namespace DeviceSync.PimSync
                 }
                 else
                 {
-                    emailsMap.Add(destContact.Email2Address, 1);
+                    emailsMap[destContact.Email2Address] = 1;
                 }
 
                 if (null == destContact.Email3Address)
@@ -1176,7 +1189,7 @@ namespace DeviceSync.PimSync
                 }
                 else
                 {
-                    emailsMap.Add(destContact.Email3Address, 2);
+                    emailsMap[destContact.Email3Address] = 2;
                 }
                 foreach (PSEmail email in sourceContact.emails)
                 {
@@ -1254,8 +1267,11 @@ namespace DeviceSync.PimSync
             // E-Mail
             ProcessEmails(sourceContact, destContact, bFully);
 
-            // Picture
-            destContact.RemovePicture ();
+            // Picture: a partial update keeps the picture when the record carries none.
+            if (bFully || null != sourceContact.photo)
+            {
+                destContact.RemovePicture ();
+            }
             
             if (null != sourceContact.photo)
             {

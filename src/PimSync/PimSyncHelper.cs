@@ -119,8 +119,8 @@ namespace DeviceSync.PimSync
 
         /// <summary>
         /// Takes the first client named exactly "Microsoft Outlook" or "Outlook Express", whichever
-        /// the manager lists first; a null address book ends the search and keeps the previous
-        /// outlookClient.
+        /// the manager lists first; a null address book ends the search and leaves outlookClient
+        /// as it was, which InitConnector has cleared.
         /// </summary>
         private MailClient GetOutlookClient()
         {
@@ -154,7 +154,7 @@ namespace DeviceSync.PimSync
                 // There is a memory access conflict when destructing mailclient, it is a known COM issue, we should ignore it
             }
 
-            // Can return a client from an earlier call when no match is found this time.
+            // Null when no match is found, since InitConnector clears the client first.
             return this.outlookClient;
         }
 
@@ -165,6 +165,8 @@ namespace DeviceSync.PimSync
         {
             try
             {
+                //// release the connector and client that an earlier call built
+                this.Dispose();
                 this.GetOutlookClient();
                 if (this.outlookClient != null)
                 {
@@ -175,6 +177,7 @@ namespace DeviceSync.PimSync
                         {
                             //// if failed to connect,clean the resources
                             this.Clean();
+                            this.connector.Dispose();
                             this.connector = null;
                         }
                     }
@@ -182,8 +185,7 @@ namespace DeviceSync.PimSync
             }
             catch (Exception ex)
             {
-                // A FileNotFoundException is swallowed and leaves the connector as it was; any
-                // other exception is rethrown.
+                // A FileNotFoundException is swallowed; any other exception is rethrown.
                 if (ex is System.IO.FileNotFoundException)
                 {
                     //// no Outlook installed. ignore it
@@ -238,6 +240,8 @@ namespace DeviceSync.PimSync
         {
             try
             {
+                //// release the connector and client that an earlier call built
+                this.Dispose();
                 this.GetOutlookClient(pimAccountName);
                 if (this.outlookClient != null)
                 {
@@ -248,6 +252,7 @@ namespace DeviceSync.PimSync
                         {
                             //// if failed to connect,clean the resources
                             this.Clean();
+                            this.connector.Dispose();
                             this.connector = null;
                         }
                     }

@@ -31,7 +31,8 @@ namespace DeviceSync.PimSync
                 {
                     sqliteConnection = new SQLiteConnection();
                     // Example: a temporary file named tmpAB12.tmp becomes tmpAB12.db; the empty
-                    // .tmp file created by GetTempFileName remains on disk.
+                    // .tmp file created by GetTempFileName keeps the name taken until both are
+                    // deleted.
                     dbFilePath = Path.GetTempFileName().Replace(".tmp", ".db");
                     sqliteConnection.ConnectionString = "Data Source=\"" + dbFilePath + "\"";
                     sqliteConnection.Open();
@@ -48,6 +49,7 @@ namespace DeviceSync.PimSync
                 try
                 {
                     File.Delete(dbFilePath);
+                    File.Delete(Path.ChangeExtension(dbFilePath, ".tmp"));
                 }
                 catch (IOException)
                 {

@@ -137,8 +137,8 @@ namespace Google.GData.Extensions
         /// <summary>Gets or sets the country.</summary>
         public string Country { get; set; }
 
-        /// <summary>Gets or sets the house name.</summary>
-        public string Housename { get; set; }
+        /// <summary>Gets or sets the whole address as one text.</summary>
+        public string FormattedAddress { get; set; }
 
         /// <summary>Gets or sets the neighborhood.</summary>
         public string Neighborhood { get; set; }
