@@ -80,8 +80,8 @@ namespace DeviceSync
         {
             get
             {
-                // The request stays null until both user and password are non-empty, so Login
-                // would fail with a null reference if IniSync was never called with credentials.
+                // The request stays null until both user and password are non-empty; Login then
+                // reports LoginFailed.
                 if (gmailContactRequest == null && !string.IsNullOrEmpty(User) && !string.IsNullOrEmpty(Password))
                 {
                     // Auto paging with page size and maximum both at GroupMaxContacts means one
@@ -141,7 +141,7 @@ namespace DeviceSync
             stopWatch.Start();
             try
             {
-                string token = GMailContactRequest.Service.QueryClientLoginToken();
+                string token = GMailContactRequest == null ? null : GMailContactRequest.Service.QueryClientLoginToken();
                 if (string.IsNullOrEmpty(token))
                 {
                     stopWatch.Stop();

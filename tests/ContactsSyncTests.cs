@@ -148,6 +148,25 @@ namespace DeviceSync.Tests
         }
 
         [Fact]
+        public void ContactOfAnUpdateIsCachedWhereItsHandlerAndMessageLookItUp()
+        {
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            DeviceItem device = NewDevice(tag, OutlookAccountName);
+            string pcEntryId = AddPcContact("PC " + tag, "555", OutlookClient);
+            long phoneId = AddPhoneContact(device, "Phone " + tag, "666");
+            IConnector connector = PimSyncHelper.ContactConnector(OutlookAccountName);
+            var information = new ContactInformation { IsEnable = true };
+            var handler = new ContactsSyncHandler(Phone(device), connector, information, null, null, new HashSet<string>(), null, 0, 0, null);
+
+            // Updated on either side and going from the phone to the PC: the phone's copy is the one to write and name.
+            var data = new PimSyncData { LeftId = phoneId.ToString(), RightId = pcEntryId, IsLeftToRight = true };
+            information.EvaluateContactInformation(new[] { new SyncCompareResultData<PimSyncData> { Data = data, ItemStatus = SyncItemStatus.UpdatedOnEither } }, handler);
+
+            Assert.Equal("Phone " + tag, information.GetContactInformation(data)?.structuredName.sDisplayName);
+            connector.Dispose();
+        }
+
+        [Fact]
         public void ContactConvertsToTheAddressBookAndBack()
         {
             _ = TestEnvironment.Root;

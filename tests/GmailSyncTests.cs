@@ -51,7 +51,7 @@ namespace DeviceSync.Tests
         }
 
         [Fact]
-        public void WrongPasswordGivesLoginFailedAndNewCredentialsSignInAgain()
+        public void WrongOrNoPasswordGivesLoginFailedAndNewCredentialsSignInAgain()
         {
             Prepare(string.Empty, ("Ann Lee", "a"));
             var manager = GMailPimSyncManager.Instance;
@@ -61,6 +61,12 @@ namespace DeviceSync.Tests
             Assert.Equal(GmailPimSyncResult.LoginFailed, manager.StartSync(GmailSyncModes.OutlookToGmailOnly));
             Assert.False(manager.IsSyncing);
             Assert.Equal(before, File.ReadAllText(AccountFile));
+
+            // With no password there is no request to sign in with.
+            manager.IniSync(User, string.Empty, null);
+            Assert.Equal(GmailPimSyncResult.LoginFailed, manager.StartSync(GmailSyncModes.OutlookToGmailOnly));
+            Assert.False(manager.IsSyncing);
+            Assert.False(manager.IsLogOnOrLoading);
 
             manager.IniSync(User, Password, null);
             Assert.Equal(GmailPimSyncResult.SyncCompleted, manager.StartSync(GmailSyncModes.OutlookToGmailOnly));

@@ -4,19 +4,19 @@ using Xunit;
 namespace DeviceSync.Tests
 {
     /// <summary>
-    /// The matching rule of the PIM work rows: an id that is set must agree, an empty one matches any.
+    /// The matching rule of the PIM work rows: both ids must agree, and a hash follows it.
     /// </summary>
     public class PimSyncDataTests
     {
         [Fact]
-        public void EqualsMatchesSetIdsAndTreatsEmptyIdsAsWildcards()
+        public void EqualsMatchesBothIds()
         {
             var full = new PimSyncData { LeftId = "L1", RightId = "R1" };
 
             Assert.True(full.Equals(new PimSyncData { LeftId = "L1", RightId = "R1" }));
             Assert.False(full.Equals(new PimSyncData { LeftId = "L1", RightId = "R2" }));
             Assert.False(full.Equals(null));
-            Assert.True(new PimSyncData { RightId = "R1" }.Equals(full));
+            Assert.False(new PimSyncData { RightId = "R1" }.Equals(full));
             Assert.False(full.Equals(new PimSyncData { RightId = "R1" }));
             Assert.Equal(full.GetHashCode(), new PimSyncData { LeftId = "L1", RightId = "R1" }.GetHashCode());
         }
@@ -29,6 +29,10 @@ namespace DeviceSync.Tests
 
             Assert.True(comparer.Equals(full, new PimSyncData { LeftId = "L1", RightId = "R1" }));
             Assert.False(comparer.Equals(full, new PimSyncData { LeftId = "L2", RightId = "R2" }));
+
+            // Items that count as equal share a hash, so hashed collections find them.
+            var rightOnly = new PimSyncData { RightId = "R1" };
+            Assert.Equal(comparer.GetHashCode(rightOnly) == comparer.GetHashCode(full), comparer.Equals(rightOnly, full));
         }
     }
 }

@@ -82,9 +82,11 @@ namespace DeviceSync.PimSync
             //Get operation type to get the correct entity id in symbian
             KeyValuePair<String, bool> entryFlag = new KeyValuePair<string, bool>();
             SyncItemOperationType operationType = SyncItemOperationType.Export;
-            // These statuses read the contact from the opposite side to Export/Create, so the
-            // cache holds the copy on the side selected by GetContactFromCache.
-            if (status == SyncItemStatus.NewOnEitherOrBoth || status == SyncItemStatus.UpdatedOnEither || status == SyncItemStatus.DeletedOnEither)
+            // When the source side is deleted, these statuses read the contact from the opposite
+            // side to Export/Create, so the cache holds the copy on the side selected by
+            // GetContactFromCache.
+            if ((status == SyncItemStatus.NewOnEitherOrBoth || status == SyncItemStatus.UpdatedOnEither || status == SyncItemStatus.DeletedOnEither)
+                && (pimSyncData.IsLeftToRight ? pimSyncData.IsLeftDeleted : pimSyncData.IsRightDeleted))
             {
                 operationType = SyncItemOperationType.Merge;
             }

@@ -602,22 +602,24 @@ namespace DeviceSync.PimSync
                         iTransTime = Environment.TickCount;
 						PSRawContact rawContact = ContactsService.addRawContact(serviceClient, c, stateListener);
 					    totalTimeOfAddingToPhone += Environment.TickCount - iTransTime;
-					    // Here addRawContact's result is used without a null check, unlike in
-					    // UpdateLeft.
-					    var item = new KeyValuePair<string, string>(rawContact.metadata.lID.ToString(), entryId);
-					    var syncNode = new SyncControlItem();
-					    syncNode.localEntryID = rawContact.metadata.lID.ToString();
-					    syncNode.localVersionR = rawContact.metadata.iVersion.Value;
-                        syncNode.localVersionRSpecified = true;
-                        syncNode.localVersionW = rawContact.metadata.iVersion.Value;
-                        syncNode.localVersionWSpecified = true;
-					    syncNode.remoteEntryID = entryId;
-					    syncNode.remoteVersionR = long.Parse(c.metadata.sSync2);
-					    syncNode.remoteVersionRSpecified = true;
-					    syncNode.remoteVersionW = syncNode.remoteVersionR;
-					    syncNode.remoteVersionWSpecified = true;
-					    syncVersionIndexer.Add(item, syncNode);
-					    addedSyncVersion.Add(item);
+					    // As in UpdateLeft, a contact the phone did not add gets no version record.
+					    if (rawContact != null)
+					    {
+					        var item = new KeyValuePair<string, string>(rawContact.metadata.lID.ToString(), entryId);
+					        var syncNode = new SyncControlItem();
+					        syncNode.localEntryID = rawContact.metadata.lID.ToString();
+					        syncNode.localVersionR = rawContact.metadata.iVersion.Value;
+                            syncNode.localVersionRSpecified = true;
+                            syncNode.localVersionW = rawContact.metadata.iVersion.Value;
+                            syncNode.localVersionWSpecified = true;
+					        syncNode.remoteEntryID = entryId;
+					        syncNode.remoteVersionR = long.Parse(c.metadata.sSync2);
+					        syncNode.remoteVersionRSpecified = true;
+					        syncNode.remoteVersionW = syncNode.remoteVersionR;
+					        syncNode.remoteVersionWSpecified = true;
+					        syncVersionIndexer.Add(item, syncNode);
+					        addedSyncVersion.Add(item);
+					    }
                     }
 					catch (ServiceClientException e)
 					{

@@ -861,10 +861,12 @@ namespace DeviceSync.PimSync
             if ( bFully )
             {
                 destContact.BusinessTelephoneNumber = null;
+                destContact.Business2TelephoneNumber = null;
                 destContact.AssistantTelephoneNumber = null;
                 destContact.BusinessFaxNumber = null;
                 destContact.MobileTelephoneNumber = null;
                 destContact.CallbackTelephoneNumber = null;
+                destContact.CarTelephoneNumber = null;
                 destContact.CompanyMainTelephoneNumber = null;
                 destContact.Home2TelephoneNumber = null;
                 destContact.HomeTelephoneNumber = null;

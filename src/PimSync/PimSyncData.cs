@@ -87,10 +87,9 @@ namespace DeviceSync.PimSync
                 return true;
             }
 
-            // An empty id on this side matches any id on the other, so the relation is not
-            // symmetric; the hash ignores empty ids to stay consistent with that.
-            return (String.IsNullOrEmpty(LeftId) || LeftId == other.LeftId)
-                && (String.IsNullOrEmpty(RightId) || RightId == other.RightId);
+            // Both ids must agree; a null id counts as empty, as in the hash.
+            return (LeftId ?? String.Empty) == (other.LeftId ?? String.Empty)
+                && (RightId ?? String.Empty) == (other.RightId ?? String.Empty);
         }
 
         public override int GetHashCode()

@@ -647,7 +647,7 @@ namespace DeviceSync.PimSync
                 {
                     // Except removes items also returned as added, so one item never gets both
                     // Create and OverwriteTarget; it relies on PimSyncData equality.
-                    var secondCompare = deletedItems.Except(addedItems);
+                    var secondCompare = deletedItems.Except(addedItems ?? Enumerable.Empty<PimSyncData>());
                     var lst = secondCompare.Select(item => new SyncCompareResultData<PimSyncData>
                     {
                         Data = item,

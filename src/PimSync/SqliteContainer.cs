@@ -13,7 +13,7 @@ namespace DeviceSync.PimSync
     class SqliteContainer:IDisposable
     {
         #region fields
-        private SQLiteConnection sqliteConnection = null;
+        private volatile SQLiteConnection sqliteConnection = null;
         private String dbFilePath = null;
         #endregion fields
 
@@ -29,13 +29,16 @@ namespace DeviceSync.PimSync
             {
                 if (sqliteConnection == null)
                 {
-                    sqliteConnection = new SQLiteConnection();
+                    // The field is set only once the connection is open, so a thread that skips
+                    // the lock never gets an unopened one.
+                    SQLiteConnection connection = new SQLiteConnection();
                     // Example: a temporary file named tmpAB12.tmp becomes tmpAB12.db; the empty
                     // .tmp file created by GetTempFileName keeps the name taken until both are
                     // deleted.
                     dbFilePath = Path.GetTempFileName().Replace(".tmp", ".db");
-                    sqliteConnection.ConnectionString = "Data Source=\"" + dbFilePath + "\"";
-                    sqliteConnection.Open();
+                    connection.ConnectionString = "Data Source=\"" + dbFilePath + "\"";
+                    connection.Open();
+                    sqliteConnection = connection;
                 }
             }
 
