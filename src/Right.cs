@@ -486,12 +486,12 @@ namespace DeviceSync
 
             if (item == null)
             {
-                // When no record matches, this creates a placeholder with PKSyncFile 0, all other
-                // foreign keys except the drives set to 0, empty Extension and MediaKindString,
+                // When no record matches, this creates a placeholder with PKSyncFile 0, the given
+                // drives and list, the other foreign keys set to 0, empty Extension and MediaKindString,
                 // and DateTime.MinValue for LastModify. It is attached as Added, so it is stored
                 // on the next SaveChanges unless the caller fills it in or detaches it. Callers
                 // always get a non-null Right back when syncEntities is not null.
-                item = CreateRight(0, source, target, 0, 0, 0, folderPath, fileName, string.Empty, 0, new DateTime(),
+                item = CreateRight(0, source, target, 0, 0, list, folderPath, fileName, string.Empty, 0, new DateTime(),
                                    string.Empty, 0);
                 syncEntities.AddToRight(item);
             }

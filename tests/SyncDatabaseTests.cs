@@ -41,13 +41,15 @@ namespace DeviceSync.Tests
                 right.FKList = 1;
                 Playlist.CreateNewPlaylist(sync.SyncEntities, 0, drive, 77, "Mix" + id);
                 Left listed = Left.GetItemByValue(sync.SyncEntities, folder + "list/", "song", 0, drive, 3);
+                Right listedRight = Right.GetItemByValue(sync.SyncEntities, "nc://phone/" + id + "/list/", "song", drive, 0, 3);
                 sync.Save();
-                return new[] { first.PKSyncFile, second.PKSyncFile, right.PKSyncFile, listed.PKSyncFile };
+                return new[] { first.PKSyncFile, second.PKSyncFile, right.PKSyncFile, listed.PKSyncFile, listedRight.PKSyncFile };
             });
 
             Assert.True(keys.All(key => key > 0) && keys[0] != keys[1]);
             Assert.Equal(keys[0], SyncMediaLibraryAdapter.Instance.Invoke(sync => Left.GetItemByValue(sync.SyncEntities, folder, "song", 0, drive, 1).PKSyncFile));
             Assert.Equal(keys[3], SyncMediaLibraryAdapter.Instance.Invoke(sync => Left.GetItemByValue(sync.SyncEntities, folder + "list/", "song", 0, drive, 3).PKSyncFile));
+            Assert.Equal(keys[4], SyncMediaLibraryAdapter.Instance.Invoke(sync => Right.GetItemByValue(sync.SyncEntities, "nc://phone/" + id + "/list/", "song", drive, 0, 3).PKSyncFile));
             string[] found = null;
             Exception error = null;
             var reader = new Thread(() =>
