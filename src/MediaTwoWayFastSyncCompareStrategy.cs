@@ -88,7 +88,10 @@ namespace DeviceSync
             //get the files that changed on target for sync
             var changedOnTargetAfterCompare = GetDifferentFilesOnRight(targetProvider.GetData<SyncOperatingMediaItem>(), EngineData.TargetDrive, EngineData.SourceDrive);
             IList<SyncCompareResultData<SyncOperatingMediaItem>> addedOnSource = new List<SyncCompareResultData<SyncOperatingMediaItem>>();
-            GetExternalNewOnSourceItems(sourceProvider.GetData<SyncOperatingMediaItem>(), changedOnSourceAfterCompare, ref addedOnSource, EngineData.DeviceItem as Nero.DeviceManagerLibrary.DeviceItem);
+            if (changedOnSourceAfterCompare != null)
+            {
+                GetExternalNewOnSourceItems(sourceProvider.GetData<SyncOperatingMediaItem>(), changedOnSourceAfterCompare, ref addedOnSource, EngineData.DeviceItem as Nero.DeviceManagerLibrary.DeviceItem);
+            }
             // When only one side produced a list, it is returned as is, which leaves out
             // addedOnSource and skips the priority rule.
             if (changedOnSourceAfterCompare != null && changedOnTargetAfterCompare == null)
@@ -198,18 +201,21 @@ namespace DeviceSync
 
         private static IEnumerable<SyncCompareResultData<SyncOperatingMediaItem>> GetNewerItems(IEnumerable<SyncCompareResultData<SyncOperatingMediaItem>> sourceItems, IEnumerable<SyncCompareResultData<SyncOperatingMediaItem>> targetItems)
         {
-            // Every source item is paired with every target item, so a source item is returned
-            // when it is at least as new as any one target item, not only the one with the same
-            // name. Ties go to the source (>=), while the target side below needs strictly newer
-            // (>), so an equal-time pair yields only the source item.
+            // Each source item is paired with the target items of the same file, as
+            // SyncResultDataCompare matches them. Ties go to the source (>=), while the target
+            // side below needs strictly newer (>), so an equal-time pair yields only the source
+            // item.
+            var sameFile = new SyncResultDataCompare();
             var newerOnSource = (from sourceItem in sourceItems
                                  from targetItem in targetItems
+                                 where sameFile.Equals(sourceItem, targetItem)
                                  select new { sourceItem = sourceItem, targetItem = targetItem })
                                 .Where(d => d.sourceItem.Data.FileModificationTime.CompareTo(d.targetItem.Data.FileModificationTime) >= 0)
                                 .Select(d => d.sourceItem);
 
             var newerOnTarget = (from sourceItem in targetItems
                                  from targetItem in sourceItems
+                                 where sameFile.Equals(sourceItem, targetItem)
                                  select new { targetItem = sourceItem, sourceItem = targetItem })
                                 .Where(d => d.targetItem.Data.FileModificationTime.CompareTo(d.sourceItem.Data.FileModificationTime) > 0)
                                 .Select(d => d.targetItem);
@@ -346,9 +352,9 @@ namespace DeviceSync
             // An item counts as changed on the target if its size differs or its modification time
             // differs by more than one second; ticks divided by 10,000,000 give whole seconds, so
             // a 1.5 s gap truncates to 1 and is ignored, while a 2.3 s gap gives 2 and is
-            // reported. The stored record (item1), not the current file, is returned as
-            // ModifiedFile.
-            IList<SyncCompareResultData<SyncOperatingMediaItem>> changeData = (from item1 in tempSyncedItems from item2 in items where (item1.FKFile == item2.FKFile && item1.FKSource == item2.FKSource && item1.FKTarget == item2.FKTarget && (item1.FileSize != item2.FileSize || Math.Abs((item1.FileModificationTime - item2.FileModificationTime).Ticks / 10000000) > 1)) select new { item1 = item1, item2 = item2 }).Select(d => new SyncCompareResultData<SyncOperatingMediaItem>() { Data = d.item1, ItemStatus = SyncItemStatus.ModifiedFile }).ToList();
+            // reported. The current file (item2) is returned as ModifiedFile, with the stored
+            // record's result file, the PC folder it is copied back to.
+            IList<SyncCompareResultData<SyncOperatingMediaItem>> changeData = (from item1 in tempSyncedItems from item2 in items where (item1.FKFile == item2.FKFile && item1.FKSource == item2.FKSource && item1.FKTarget == item2.FKTarget && (item1.FileSize != item2.FileSize || Math.Abs((item1.FileModificationTime - item2.FileModificationTime).Ticks / 10000000) > 1)) select new { item1 = item1, item2 = item2 }).Select(d => { d.item2.ResultFile = d.item1.ResultFile; return new SyncCompareResultData<SyncOperatingMediaItem>() { Data = d.item2, ItemStatus = SyncItemStatus.ModifiedFile }; }).ToList();
 
             IEnumerable<SyncCompareResultData<SyncOperatingMediaItem>> result = changeData;
 

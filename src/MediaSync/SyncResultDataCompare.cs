@@ -58,11 +58,10 @@ namespace DeviceSync.MediaSync
             int fileNameHash = obj.Data.FileName.GetHashCode();
             int mediaKindHash = obj.Data.MediaKind.GetHashCode();
             int extensionTypeHash = obj.Data.Extension.GetHashCode();
-            // The status goes into the hash, while Equals needs the statuses to differ, so
-            // hash-based lookups will rarely pair up equal items.
-            int statusHash = obj.ItemStatus.GetHashCode();
 
-            return fileNameHash ^ mediaKindHash ^ extensionTypeHash ^ statusHash;
+            // The status stays out of the hash: Equals pairs items whose statuses differ, so
+            // equal items must hash alike.
+            return fileNameHash ^ mediaKindHash ^ extensionTypeHash;
         }
 
         #endregion
