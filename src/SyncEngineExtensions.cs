@@ -40,10 +40,15 @@ namespace DeviceSync
                 throw new ArgumentNullException("executor");
             }
 
-            // The service is disposed only after a transfer that does not throw.
-            executor.Transfer();
-
-            executor.DisposeService();
+            // The service is disposed even when the transfer throws.
+            try
+            {
+                executor.Transfer();
+            }
+            finally
+            {
+                executor.DisposeService();
+            }
         }
 
         public static void ExecutorWithGetItemsFirst(this SyncLibrary.SyncEngine syncEngine)
@@ -111,20 +116,21 @@ namespace DeviceSync
                         SyncLibrary.Framework.SyncEngineHelper.Instance.IsContactSyncing = true;
                     }
 
-                    // If this throws, the contact-syncing flag stays true because the reset below
-                    // is skipped.
                     executor.TransferData();
-
-                    if (executor.EngineData.SyncDataType == SyncLibrary.Framework.SyncDataType.Contact)
-                    {
-                        SyncLibrary.Framework.SyncEngineHelper.Instance.IsContactSyncing = false;
-                    }
                 }
                 catch (Exception ex)
                 {
                     System.Diagnostics.Trace.TraceError(ex.Message);
 
                     throw;
+                }
+                finally
+                {
+                    // The contact-syncing flag is cleared even when the transfer throws.
+                    if (executor.EngineData.SyncDataType == SyncLibrary.Framework.SyncDataType.Contact)
+                    {
+                        SyncLibrary.Framework.SyncEngineHelper.Instance.IsContactSyncing = false;
+                    }
                 }
             }
         }

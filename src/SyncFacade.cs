@@ -443,8 +443,8 @@ namespace DeviceSync
 
                     // Raising TransactionFinished replays the file changes buffered while
                     // successedCount was 0. With no successes, nothing will ever reach the target
-                    // count. So the flags are cleared here instead: HasMediaTask lets Cleanup pass
-                    // when items were expected, and IsBusy is cleared when there were none.
+                    // count. So the flags are reset here instead: the file handlers are detached
+                    // and a Cleanup that waits for the database is released.
                     if (successedCount > 0 && TransactionFinished != null)
                     {
                         TransactionFinished(this, null);
@@ -452,14 +452,7 @@ namespace DeviceSync
 
                     if (successedCount == 0)
                     {
-                        if (TotalSyncItemCount != 0)
-                        {
-                            HasMediaTask = false;
-                        }
-                        else
-                        {
-                            IsBusy = false;
-                        }
+                        ResetSyncFlags();
                     }
 
                     TransactionFinished -= SyncFacade_TransactionFinished;
@@ -548,14 +541,14 @@ namespace DeviceSync
                 {
                     // The lists are copied with ToList before the work is queued. ResetSyncFlags
                     // may clear the shared collection before the queued work runs.
-                    CustomThreadPool.QueueUserWorkItem(() =>
-                        FileChangedUpdate(deviceMediaFileCollection.AddedFiles.ToList(), false));
+                    List<SourceFileInfo> addedFiles = deviceMediaFileCollection.AddedFiles.ToList();
+                    CustomThreadPool.QueueUserWorkItem(() => FileChangedUpdate(addedFiles, false));
                 }
 
                 if (deviceMediaFileCollection.ModifiedFiles.Any())
                 {
-                    CustomThreadPool.QueueUserWorkItem(() =>
-                        FileModified(deviceMediaFileCollection.ModifiedFiles.ToList(), false));
+                    List<SourceFileInfo> modifiedFiles = deviceMediaFileCollection.ModifiedFiles.ToList();
+                    CustomThreadPool.QueueUserWorkItem(() => FileModified(modifiedFiles, false));
                 }
 
                 if (deviceMediaFileCollection.DeletedFiles.Any())
@@ -592,14 +585,14 @@ namespace DeviceSync
                 }
                 if (localMediaFileCollection.AddedFiles.Any())
                 {
-                    CustomThreadPool.QueueUserWorkItem(() =>
-                        FileChangedUpdate(localMediaFileCollection.AddedFiles.ToList(), true));
+                    List<SourceFileInfo> addedFiles = localMediaFileCollection.AddedFiles.ToList();
+                    CustomThreadPool.QueueUserWorkItem(() => FileChangedUpdate(addedFiles, true));
                 }
 
                 if (localMediaFileCollection.ModifiedFiles.Any())
                 {
-                    CustomThreadPool.QueueUserWorkItem(() =>
-                        FileModified(localMediaFileCollection.ModifiedFiles.ToList(), true));
+                    List<SourceFileInfo> modifiedFiles = localMediaFileCollection.ModifiedFiles.ToList();
+                    CustomThreadPool.QueueUserWorkItem(() => FileModified(modifiedFiles, true));
                 }
 
                 if (localMediaFileCollection.DeletedFiles.Any())
@@ -1286,7 +1279,7 @@ namespace DeviceSync
                         && playlist.FKTargetDrive == deviceKey
                         && playlistIds.Contains(playlist.FKPlaylist)
                         && playlist.TargetPlaylist != null)
-                    .Select(playlist => playlist.TargetPlaylist.Value);
+                    .Select(playlist => playlist.TargetPlaylist.Value).ToList();
             });
 
             foreach (var item in devicePlaylistIds)
@@ -2460,10 +2453,10 @@ namespace DeviceSync
         private void OnSyncCategoryCountChanged(object sender, SyncItemsTotalCountChangedEventArgs e)
         {
             totalCountChangeTime++;
-            // Each category adds its own item count plus the external playlist tasks.
-            // StartSyncExternalPlaylists therefore has to set totalTaskCount before the engine
-            // starts reporting.
-            totalSyncItemCount += e.TotalCount + totalTaskCount;
+            // Each category adds its own item count, and the first to report adds the external
+            // playlist tasks once. StartSyncExternalPlaylists therefore has to set totalTaskCount
+            // before the engine starts reporting.
+            totalSyncItemCount += e.TotalCount + Interlocked.Exchange(ref totalTaskCount, 0);
 
             // A category with no items raises no OnItemRunCompleted, so the PC playlists are
             // pushed to the device here instead.

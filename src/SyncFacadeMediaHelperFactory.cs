@@ -119,7 +119,7 @@ namespace DeviceSync
             }
 
             List<SyncFileItem> items = new List<SyncFileItem>();
-            if (syncSettingData == null || syncSettingData.PCSyncTypeList.Count <= 0)
+            if (syncSettingData == null || syncSettingData.PCSyncTypeList.Count <= 0 || deviceItem.CurrentVolumeInfo == null)
             {
                 return items;
             }

@@ -61,6 +61,12 @@ namespace DeviceSync.Tests
             Assert.Equal(new[] { song, text }, Mine(factory.GetMediaItems(device, settings), id));
             Assert.Empty(factory.GetMediaItems(device, Settings(null, null, null, new List<string>())));
 
+            // A phone whose storage is not there has no current volume.
+            TestEnvironment.NewPhone();
+            Directory.Delete(TestEnvironment.PhoneStorage);
+            Assert.Empty(factory.GetMediaItems(device, settings));
+            TestEnvironment.NewPhone();
+
             var added = new List<string>();
             EventHandler<MediaLibraryFilesChangedEventArgs> handler = (sender, e) => added.AddRange(e.Added.Select(file => file.Uri.LocalPath));
             MediaLibraries.LocalLibrary.FilesChanged += handler;

@@ -121,6 +121,57 @@ namespace DeviceSync.Tests
         }
 
         [Fact]
+        public void ARunWithAContactsAccountAndAnExternalPlaylistFinishes()
+        {
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            string song = TestEnvironment.AddMediaFile("facade-" + tag + "/Song" + tag + ".mp3", "song");
+            DeviceItem device = NewPhone(tag, new long[0], new long[0], @"Outlook account - DOMAIN\user" + tag);
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\OUTLOOK.EXE"))
+            {
+                key.SetValue(string.Empty, @"C:\Program Files\Microsoft Office\OUTLOOK.EXE");
+            }
+
+            var road = new PlaylistViewModel
+            {
+                PlaylistName = "Road" + tag,
+                PlaylistKind = PlaylistKind.ITunes,
+                Items = new[] { new PlaylistItem { Uri = new Uri(song) } }
+            };
+
+            // The media and the contacts category both report their counts; the playlist copy counts once.
+            int[] counts = RunSync(device, new[] { road }, new PlaylistViewModel[0]);
+
+            Assert.Equal(counts[1], counts[0]);
+            Assert.True(File.Exists(Path.Combine(TestEnvironment.PhoneStorage, "iTunes", "Road" + tag, "Song" + tag + ".mp3")));
+        }
+
+        [Fact]
+        public void AMediaHubRunKeepsTheNewerSideOfEachFileChangedOnBoth()
+        {
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            string older = TestEnvironment.AddMediaFile("facade-" + tag + "/A" + tag + ".pdf", "a");
+            string newer = TestEnvironment.AddMediaFile("facade-" + tag + "/B" + tag + ".pdf", "b");
+            var device = new DeviceItem("facade-" + tag, DeviceType.MediaHubDevice) { SyncMode = 4 };
+            new SyncSettingDataService(device.DeviceId)
+            {
+                SyncSettingData = new SyncSettingData("KeepTheNewerOne", string.Empty, TestEnvironment.MediaFolder, new List<string>(), new List<long>(),
+                    new List<long>(), new List<long>(), new List<string>(), new List<string>(), new List<string> { "document" })
+            }.SaveDataToXml();
+            RunSync(device, new PlaylistViewModel[0], new PlaylistViewModel[0]);
+            string olderOnPhone = Directory.GetFiles(TestEnvironment.PhoneStorage, "A" + tag + ".pdf", SearchOption.AllDirectories).Single();
+            string newerOnPhone = Directory.GetFiles(TestEnvironment.PhoneStorage, "B" + tag + ".pdf", SearchOption.AllDirectories).Single();
+
+            // A is edited last on the PC, B last on the phone: the phone keeps the newer edit of each.
+            Edit(olderOnPhone, "a, phone", 1);
+            Edit(older, "a, pc", 2);
+            Edit(newer, "b, pc", 3);
+            Edit(newerOnPhone, "b, phone", 4);
+            RunSync(device, new PlaylistViewModel[0], new PlaylistViewModel[0]);
+
+            Assert.Equal(new[] { "a, pc", "a, pc", "b, phone" }, new[] { older, olderOnPhone, newerOnPhone }.Select(File.ReadAllText));
+        }
+
+        [Fact]
         public void AFileThatDoesNotFitInterruptsTheRunAndCancelStopsOne()
         {
             string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -181,15 +232,15 @@ namespace DeviceSync.Tests
         }
 
         /// <summary>
-        /// Makes a phone whose stored settings select the given PC playlists and albums.
+        /// Makes a phone whose stored settings select the given PC playlists, albums and contacts accounts.
         /// </summary>
-        private static DeviceItem NewPhone(string tag, IList<long> playlists, IList<long> albums)
+        private static DeviceItem NewPhone(string tag, IList<long> playlists, IList<long> albums, params string[] accounts)
         {
             var device = new DeviceItem("facade-" + tag, DeviceType.Phone) { SyncMode = 4 };
             new SyncSettingDataService(device.DeviceId)
             {
                 SyncSettingData = new SyncSettingData("OverwriteTarget", string.Empty, TestEnvironment.MediaFolder, new List<string>(),
-                    playlists, albums, new List<long>(), new List<string>(), new List<string>(), new List<string>())
+                    playlists, albums, new List<long>(), new List<string>(), accounts.ToList(), new List<string>())
             }.SaveDataToXml();
             return device;
         }
@@ -247,6 +298,15 @@ namespace DeviceSync.Tests
             var client = new ServiceClient(device.DeviceUrl);
             MSPlaylist playlist = (MediaService.getPlaylists(client).item ?? new MSPlaylist[0]).FirstOrDefault(item => item.name == name);
             return playlist == null ? null : (MediaService.getAudios(client, playlist.id.Value).item ?? new MSAudio[0]).Select(audio => audio.data).Distinct().ToArray();
+        }
+
+        /// <summary>
+        /// Writes a file as its user would, the given number of minutes from now.
+        /// </summary>
+        private static void Edit(string path, string text, int minutes)
+        {
+            File.WriteAllText(path, text);
+            File.SetLastWriteTime(path, DateTime.Now.AddMinutes(minutes));
         }
 
         /// <summary>
