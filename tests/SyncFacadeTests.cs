@@ -239,7 +239,7 @@ namespace DeviceSync.Tests
             var device = new DeviceItem("facade-" + tag, DeviceType.Phone) { SyncMode = 4 };
             new SyncSettingDataService(device.DeviceId)
             {
-                SyncSettingData = new SyncSettingData("OverwriteTarget", string.Empty, TestEnvironment.MediaFolder, new List<string>(),
+                SyncSettingData = new SyncSettingData("OverwriteTarget", "KeepTheNewerOne", TestEnvironment.MediaFolder, new List<string>(),
                     playlists, albums, new List<long>(), new List<string>(), accounts.ToList(), new List<string>())
             }.SaveDataToXml();
             return device;
