@@ -704,11 +704,11 @@ namespace DeviceSync
 
                                     this.CurrentTotalProgress = StartPointTime + totalTime;
 
-                                    Uri copyToUri = new Uri(copyFileFrom);
+                                    Uri copyFromUri = new Uri(copyFileFrom);
 
                                     // The computer disk is checked before copying; any result
                                     // other than Succeeded ends the backup with that result.
-                                    BackupRestoreResult checkResult = BackupRestoreHelper.CheckPCDiskSpace(filePath, copyToUri);
+                                    BackupRestoreResult checkResult = BackupRestoreHelper.CheckPCDiskSpace(filePath, copyFromUri);
                                     if (checkResult != BackupRestoreResult.Succeeded)
                                     {
                                         this.OperatorResult = checkResult;
@@ -719,7 +719,7 @@ namespace DeviceSync
                                     // The copy callback removes the temp device file when done and
                                     // sets the result, the finished flag and 100 percent; a failed
                                     // copy replaces that result.
-                                    CopyResult copyResult = DeviceOperationHelper.Copy(this.DeviceItem, copyToUri, new Uri(filePath),
+                                    CopyResult copyResult = DeviceOperationHelper.Copy(this.DeviceItem, copyFromUri, new Uri(filePath),
                                                                           null, 4, new CopyProgress(client, createFileName, true, this));
 
                                     if (copyResult.Result != ItemResult.Succeeded)
