@@ -948,18 +948,18 @@ namespace DeviceSync
         /// </summary>
         private class CopyProgress : INMDSProgressCallback
         {
-            private readonly BackupRestoreOperator curBackupRestoreFacade;
+            private readonly BackupRestoreOperator backupRestoreOperator;
             private readonly string handlers;
             private readonly bool isBackup;
             private readonly ServiceClient client;
             private readonly string fileName;
 
-            public CopyProgress(ServiceClient client, string fileName, bool isBackup, BackupRestoreOperator backupRestoreFacade)
-                : this(client, fileName, isBackup, backupRestoreFacade, null)
+            public CopyProgress(ServiceClient client, string fileName, bool isBackup, BackupRestoreOperator backupRestoreOperator)
+                : this(client, fileName, isBackup, backupRestoreOperator, null)
             {
             }
 
-            public CopyProgress(ServiceClient client, string fileName, bool isBackup, BackupRestoreOperator backupRestoreFacade, string handlers)
+            public CopyProgress(ServiceClient client, string fileName, bool isBackup, BackupRestoreOperator backupRestoreOperator, string handlers)
             {
                 if (client == null)
                 {
@@ -975,7 +975,7 @@ namespace DeviceSync
                 this.fileName = fileName;
                 this.isBackup = isBackup;
                 this.handlers = handlers;
-                this.curBackupRestoreFacade = backupRestoreFacade;
+                this.backupRestoreOperator = backupRestoreOperator;
             }
 
             public void Progress(int lDone, int lTotal, string bstrCurrentUri, int hrCallbackReason)
@@ -985,10 +985,10 @@ namespace DeviceSync
                     Trace.TraceInformation("Copy file successfully");
                     // Completion is signalled by lDone equal to lTotal; adding 40 moves a backup
                     // from 45 to 85 and a restore from 5 to 45.
-                    this.curBackupRestoreFacade.CurrentTotalProgress += BackupRestoreTime;
+                    this.backupRestoreOperator.CurrentTotalProgress += BackupRestoreTime;
 
                     // if the backup or restore is finish(at the user's cancel), do not go on!
-                    if (this.curBackupRestoreFacade.IsBackupRestoreFinished)
+                    if (this.backupRestoreOperator.IsBackupRestoreFinished)
                     {
                         return;
                     }
@@ -1017,25 +1017,25 @@ namespace DeviceSync
                         // Progress reaches 100 when the device answers "true", and a backup is
                         // Succeeded (a restore keeps its own result); the finished flag is set
                         // whatever the outcome.
-                        this.curBackupRestoreFacade.CurrentTotalProgress = TotalTime;
+                        this.backupRestoreOperator.CurrentTotalProgress = TotalTime;
                         if (this.isBackup)
                         {
-                            this.curBackupRestoreFacade.OperatorResult = BackupRestoreResult.Succeeded;
+                            this.backupRestoreOperator.OperatorResult = BackupRestoreResult.Succeeded;
                         }
                     }
                     else
                     {
-                        this.curBackupRestoreFacade.OperatorResult = BackupRestoreResult.Failed;
+                        this.backupRestoreOperator.OperatorResult = BackupRestoreResult.Failed;
                     }
                 }
                 catch (ServiceClientException ex)
                 {
                     Trace.TraceInformation("remove failed: " + ex.Message);
-                    this.curBackupRestoreFacade.OperatorResult = BackupRestoreResult.Failed;
+                    this.backupRestoreOperator.OperatorResult = BackupRestoreResult.Failed;
                 }
                 finally
                 {
-                    this.curBackupRestoreFacade.IsBackupRestoreFinished = true;
+                    this.backupRestoreOperator.IsBackupRestoreFinished = true;
                 }
             }
 
@@ -1046,10 +1046,10 @@ namespace DeviceSync
             {
                 try
                 {
-                    if (!this.curBackupRestoreFacade.IsBackupFileExist(this.fileName))
+                    if (!this.backupRestoreOperator.IsBackupFileExist(this.fileName))
                     {
                         Trace.TraceInformation("restore failed: File is not exist!");
-                        this.curBackupRestoreFacade.OperatorResult = BackupRestoreResult.FileInvalid;
+                        this.backupRestoreOperator.OperatorResult = BackupRestoreResult.FileInvalid;
                         return;
                     }
 
@@ -1070,10 +1070,10 @@ namespace DeviceSync
                                 // The device restore here spans 45 to 85 on the progress scale,
                                 // after the copy phase; for example current 1 of max 4 gives 45 +
                                 // 10 = 55.
-                                this.curBackupRestoreFacade.CurrentTotalProgress = 45 + (int)(40.0 * current / max);
+                                this.backupRestoreOperator.CurrentTotalProgress = 45 + (int)(40.0 * current / max);
                             }
 
-                            if (this.curBackupRestoreFacade.IsCanceled)
+                            if (this.backupRestoreOperator.IsCanceled)
                             {
                                 BackupRestoreService.cancel(this.client, null);
                             }
@@ -1082,28 +1082,28 @@ namespace DeviceSync
                         if (statusInfo.status.activityStatus == 4)
                         {
                             Trace.TraceInformation("restore successfully");
-                            this.curBackupRestoreFacade.OperatorResult = BackupRestoreResult.Succeeded;
+                            this.backupRestoreOperator.OperatorResult = BackupRestoreResult.Succeeded;
                         }
                         else
                         {
                             Trace.TraceInformation("restore failed in getStatus()");
-                            this.curBackupRestoreFacade.OperatorResult = BackupRestoreResult.Failed;
+                            this.backupRestoreOperator.OperatorResult = BackupRestoreResult.Failed;
                         }
                     }
                     else
                     {
                         Trace.TraceInformation("restore failed in restore()");
-                        this.curBackupRestoreFacade.OperatorResult = BackupRestoreResult.Failed;
+                        this.backupRestoreOperator.OperatorResult = BackupRestoreResult.Failed;
                     }
                 }
                 catch (ServiceClientException ex)
                 {
                     Trace.TraceInformation("restore failed: " + ex.Message);
-                    this.curBackupRestoreFacade.OperatorResult = BackupRestoreResult.Failed;
+                    this.backupRestoreOperator.OperatorResult = BackupRestoreResult.Failed;
                 }
                 finally
                 {
-                    this.curBackupRestoreFacade.IsBackupRestoreFinished = true;
+                    this.backupRestoreOperator.IsBackupRestoreFinished = true;
                 }
             }
         }
