@@ -643,7 +643,7 @@ namespace DeviceSync
                         {
                             // When backing up to the computer, the device phase only gets 40
                             // points (5 to 45), leaving room for the copy and removal steps.
-                            totalTime = 40;
+                            totalTime = BackupRestoreTime;
                             try
                             {
                                 // A false result from CreateDirectory is reported as AccessDenied;
@@ -985,7 +985,7 @@ namespace DeviceSync
                     Trace.TraceInformation("Copy file successfully");
                     // Completion is signalled by lDone equal to lTotal; adding 40 moves a backup
                     // from 45 to 85 and a restore from 5 to 45.
-                    this.backupRestoreOperator.CurrentTotalProgress += BackupRestoreTime;
+                    this.backupRestoreOperator.CurrentTotalProgress += CopyFileTime;
 
                     // if the backup or restore is finish(at the user's cancel), do not go on!
                     if (this.backupRestoreOperator.IsBackupRestoreFinished)
