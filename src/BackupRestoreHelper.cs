@@ -160,8 +160,7 @@ namespace DeviceSync
                 {
                     var fileSize = item.GetFileSize();
                     // The high and low 32-bit parts are combined into one 64-bit size.
-                    long size = ((long)fileSize.lHigh << 32) | (uint)fileSize.lLow;
-                    return size;
+                    return ((long)fileSize.lHigh << 32) | (uint)fileSize.lLow;
                 }
             }
             finally

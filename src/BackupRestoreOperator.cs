@@ -492,8 +492,7 @@ namespace DeviceSync
         {
             // The random name is kept in deviceTempFileName so RemoveDeviceTempFile can delete the
             // copy after a cancel or failure.
-            Guid guid = Guid.NewGuid();
-            string tempFileName = guid.ToString();
+            string tempFileName = Guid.NewGuid().ToString();
             this.deviceTempFileName = tempFileName;
 
             string copyFileTo = this.DeviceItem.DeviceUri + BackupRestoreService.getDirectoryName(client, null) + "/" + tempFileName;
