@@ -23,9 +23,9 @@ namespace DeviceSync
         /// </summary>
         private static QueryAdapter2<SyncEntities, long, long, IEnumerable<Right>> SyncFileBy2KeysQuery =
             new QueryAdapter2<SyncEntities, long, long, IEnumerable<Right>>(
-                (entities, key1, key2) =>
+                (entities, sourceDrive, targetDrive) =>
                     from item in entities.Right
-                    where item.FKSourceDrive == key1 && item.FKTargetDrive == key2
+                    where item.FKSourceDrive == sourceDrive && item.FKTargetDrive == targetDrive
                     select item);
 
         /// <summary>

@@ -566,7 +566,7 @@ namespace DeviceSync{
 
         private readonly static QueryAdapter2<SyncEntities, long, long, IEnumerable<Left>> SyncFileBy2KeysQuery = 
                         new QueryAdapter2<SyncEntities, long, long, IEnumerable<Left>>(
-                            (SyncEntities entities, long key1, long key2) => entities.Left.Where(item => item.FKSourceDrive == key1 && item.FKTargetDrive == key2)
+                            (SyncEntities entities, long sourceDrive, long targetDrive) => entities.Left.Where(item => item.FKSourceDrive == sourceDrive && item.FKTargetDrive == targetDrive)
                             );
 
         private readonly static QueryAdapter2<SyncEntities, string, string, IEnumerable<Left>> LeftByPathQuery =
