@@ -465,9 +465,7 @@ namespace DeviceSync
             // The path query matches on folder and file name only. The drive pair is filtered
             // afterwards, and if several records match, the first one the query returns is used.
             // The result is null when nothing matches.
-            var item = extResult.Where(entry => (entry.FKSourceDrive == source && entry.FKTargetDrive == target)).FirstOrDefault();
-
-            return item;
+            return extResult.Where(entry => (entry.FKSourceDrive == source && entry.FKTargetDrive == target)).FirstOrDefault();
         }
 
         public static Right GetItemByValue(SyncEntities syncEntities, string folderPath, string fileName, long source, long target, long list)
@@ -502,9 +500,7 @@ namespace DeviceSync
         public static IEnumerable<Right> GetItemByDriveKey(SyncEntities syncEntities, long sourceDriveId, long targetDriveId)
         {
             // No null check is done here, unlike the lookups by path.
-            var extResult = SyncFileBy2KeysQuery.Invoke(syncEntities, sourceDriveId, targetDriveId);
-
-            return extResult;
+            return SyncFileBy2KeysQuery.Invoke(syncEntities, sourceDriveId, targetDriveId);
         }
 
         public static IEnumerable<Right> GetDeletedFiles(SyncEntities syncEntities, long sourceDriveId, long targetDriveId)

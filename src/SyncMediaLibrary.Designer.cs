@@ -134,7 +134,7 @@ namespace DeviceSync{
         {
             get
             {
-                return this.EntityKey != null && (this.EntityState & (EntityState.Deleted | EntityState.Detached)) == (EntityState)0;
+                return this.EntityKey != null && (this.EntityState & (EntityState.Deleted | EntityState.Detached)) == 0;
             }
         }
 
@@ -499,7 +499,7 @@ namespace DeviceSync{
                 this.ReportPropertyChanged("IsDeleted");
             }
         }
-        private Nullable<global::System.Boolean> _IsDeleted = ((bool?)false);
+        private Nullable<global::System.Boolean> _IsDeleted = false;
 
         [EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=false)]
         [DataMemberAttribute()]
@@ -583,8 +583,7 @@ namespace DeviceSync{
             }
 
             var qrySyncFile = LeftByPathQuery.Invoke(syncEntities, folderPath, fileName);
-            var syncFile = qrySyncFile.Where(item => item.FKSourceDrive == source && item.FKTargetDrive == target).FirstOrDefault();
-            return syncFile;
+            return qrySyncFile.Where(item => item.FKSourceDrive == source && item.FKTargetDrive == target).FirstOrDefault();
         }
         public static Left GetItemByValue(SyncEntities syncEntities, string folderPath, string fileName, long source, long target, long list)
         {
