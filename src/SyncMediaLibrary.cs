@@ -342,7 +342,7 @@ namespace DeviceSync
         /// Builds the connection string.
         /// </summary>
         /// <param name="filePath">The file path.</param>
-        /// <returns>The newly built id.</returns>
+        /// <returns>The connection string.</returns>
         private static string BuildConnectionString(string filePath)
         {
             // Creates the library folder on first run so that SQLite can create the file.
@@ -368,8 +368,7 @@ namespace DeviceSync
                 string connectionString = BuildConnectionString(dataStoreFilePath);
 
                 // Gives the context a link back to this library.
-                SyncEntities context = new SyncEntities(connectionString) { SyncMediaLibrary = this };
-                return context;
+                return new SyncEntities(connectionString) { SyncMediaLibrary = this };
             }
             catch (Exception e)
             {
