@@ -54,34 +54,34 @@ namespace DeviceSync.Helper
                         }
                         List<CollectionCache> collectionCacheList = currentDevice.CollectionCacheList;
                         if (collectionCacheList == null) return;
-                        foreach (var cc in collectionCacheList)
+                        foreach (var collectionCache in collectionCacheList)
                         {
-                            if (cc.MappingCacheList == null)
+                            if (collectionCache.MappingCacheList == null)
                             {
                                 // A null mapping list is replaced with an empty one so the lookups
                                 // below simply find nothing.
-                                cc.MappingCacheList = new List<MappingCache>();
+                                collectionCache.MappingCacheList = new List<MappingCache>();
                             }
                             // This collection key uses a mapping name without the collection name;
                             // all others insert it, e.g. "A_B_Music_sync.xml" versus
                             // "A_B_sync.xml".
-                            if (cc.CollectionKey == "588D40BB-D11E-4353-AE82-6E0D9D59224D")
+                            if (collectionCache.CollectionKey == "588D40BB-D11E-4353-AE82-6E0D9D59224D")
                             {
                                 string mappingPath = firstDeviceId + "_" + secondDeviceId + "_sync.xml";
-                                MappingCache mc = cc.MappingCacheList.FirstOrDefault(m => m.MappingKey == mappingPath);
-                                if (mc != null)
+                                MappingCache mappingCache = collectionCache.MappingCacheList.FirstOrDefault(m => m.MappingKey == mappingPath);
+                                if (mappingCache != null)
                                 {
-                                    ChangeMappingToDB(mc, syncMediaLibrary, secondDeviceId);
+                                    ChangeMappingToDB(mappingCache, syncMediaLibrary, secondDeviceId);
                                 }
                             }
                             else
                             {
 
-                                string mappingPath = firstDeviceId + "_" + secondDeviceId + "_" + cc.Collection.Name + "_sync.xml";
-                                MappingCache mc = cc.MappingCacheList.FirstOrDefault(m => m.MappingKey == mappingPath);
-                                if (mc != null)
+                                string mappingPath = firstDeviceId + "_" + secondDeviceId + "_" + collectionCache.Collection.Name + "_sync.xml";
+                                MappingCache mappingCache = collectionCache.MappingCacheList.FirstOrDefault(m => m.MappingKey == mappingPath);
+                                if (mappingCache != null)
                                 {
-                                    ChangeMappingToDB(mc, syncMediaLibrary, secondDeviceId);
+                                    ChangeMappingToDB(mappingCache, syncMediaLibrary, secondDeviceId);
                                 }
                             }
                         }
@@ -109,7 +109,7 @@ namespace DeviceSync.Helper
                 string extension = Path.GetExtension(remotePath);
                 string fileName = Path.GetFileNameWithoutExtension(remotePath);
                 IList<Ellemex.MediaLibrary.File> filesInDB = null;
-                Ellemex.MediaLibrary.File fileAdd = null;
+                Ellemex.MediaLibrary.File localFile = null;
 
                 Drive remoteDrive = null;
                 Ellemex.MediaLibrary.File remoteFile = null;
@@ -160,13 +160,13 @@ namespace DeviceSync.Helper
                 {
                     filesInDB = mediaLibrary.Entities.File.Where(file => file.PKFile != 0).ToList();
                     // A local file with no matching URI gives FKFile and FKSyncFrom a value of 0.
-                    fileAdd = filesInDB.FirstOrDefault(f => f.Uri == fileUri);
+                    localFile = filesInDB.FirstOrDefault(f => f.Uri == fileUri);
                 });
 
                 Left left = Left.GetItemByValue(syncMediaLibrary.SyncEntities, Path.GetDirectoryName(localPath), fileName, extension, 0, remoteDrive.PKDrive);
                 left.FKSourceDrive = 0;
                 left.FKTargetDrive = remoteDrive.PKDrive;
-                left.FKFile = fileAdd == null ? 0 : fileAdd.PKFile;
+                left.FKFile = localFile == null ? 0 : localFile.PKFile;
                 // Cutting the file name from the end of the remote path leaves its folder part,
                 // e.g. "X/dir/a.mp3" becomes "X/dir/".
                 left.TargetFileLocation = remotePath.Substring(0, remotePath.Length - remoteFileName.Length);
@@ -184,7 +184,7 @@ namespace DeviceSync.Helper
                 right.LastModify = log.ver;
                 right.MediaKindString = log.mediaKind;
                 right.Extension = extension;
-                right.FKSyncFrom = fileAdd == null ? 0 : fileAdd.PKFile;
+                right.FKSyncFrom = localFile == null ? 0 : localFile.PKFile;
             }
         }
     }
