@@ -39,7 +39,7 @@ namespace DeviceSync.PimSync
             // Depends on the Windows identity running the process, so the same contacts read under
             // another user get another account name. That name is also written into every record's
             // metadata.
-            get { return "Outlook Contacts (" + WindowsIdentity.GetCurrent().Name.ToString() + ")"; }
+            get { return "Outlook Contacts (" + WindowsIdentity.GetCurrent().Name + ")"; }
         }
 
         public static string AccountType
@@ -55,8 +55,7 @@ namespace DeviceSync.PimSync
         /// </summary>
         public static long ToTimeInMillis(DateTime dateTime)
         {
-            DateTime realDateTime = dateTime;
-            TimeSpan timeSpan = realDateTime - utc1970;
+            TimeSpan timeSpan = dateTime - utc1970;
 
             return (long)timeSpan.TotalMilliseconds;
         }
@@ -320,15 +319,15 @@ namespace DeviceSync.PimSync
 
                 foreach (_tagIM tagIm in tagIms)
                 {
-                    PSIm Im = new PSIm();
-                    Im.iType = tagIm.lType;
-                    Im.sData = tagIm.sData;
-                    Im._IDSpecified = false;
-                    Im.iTypeSpecified = true;
-                    Im.sCustomProtocol = tagIm.sCustomProtocol;
-                    Im.sLabel = tagIm.sLabel;
+                    PSIm im = new PSIm();
+                    im.iType = tagIm.lType;
+                    im.sData = tagIm.sData;
+                    im._IDSpecified = false;
+                    im.iTypeSpecified = true;
+                    im.sCustomProtocol = tagIm.sCustomProtocol;
+                    im.sLabel = tagIm.sLabel;
 
-                    imList.Add(Im);
+                    imList.Add(im);
                 }
 
                 raw.ims = imList.ToArray();
@@ -711,7 +710,7 @@ namespace DeviceSync.PimSync
 
             if (!IsNullOrEmpty(rawContact.organizations))
             {
-                bool first = false;
+                bool hasPrimary = false;
 
                 foreach (var org in rawContact.organizations)
                 {
@@ -746,7 +745,7 @@ namespace DeviceSync.PimSync
                         // Only the first entry whose iIsPrimarySpecified flag is set can become
                         // primary. The flag is read, not a primary value, and once one entry is
                         // primary every later entry gets false.
-                        gmailOrg.Primary = !first && org.iIsPrimarySpecified;
+                        gmailOrg.Primary = !hasPrimary && org.iIsPrimarySpecified;
 
                         if (!string.IsNullOrEmpty(org.sSymbol))
                         {
@@ -767,7 +766,7 @@ namespace DeviceSync.PimSync
                         }
 
                         gmailContact.Organizations.Add(gmailOrg);
-                        first = first || gmailOrg.Primary;
+                        hasPrimary = hasPrimary || gmailOrg.Primary;
                     }
                     catch (ArgumentException aex)
                     {
@@ -778,7 +777,7 @@ namespace DeviceSync.PimSync
                 // If no entry claimed primary, the first organization that was added is marked
                 // primary instead. After this block, a non-empty list always has exactly one
                 // primary.
-                if (!first && gmailContact.Organizations.Count > 0)
+                if (!hasPrimary && gmailContact.Organizations.Count > 0)
                 {
                     gmailContact.Organizations[0].Primary = true;
                 }
@@ -788,7 +787,7 @@ namespace DeviceSync.PimSync
 
             if (!IsNullOrEmpty(rawContact.emails))
             {
-                bool first = false;
+                bool hasPrimary = false;
 
                 foreach (var email in rawContact.emails)
                 {
@@ -805,20 +804,20 @@ namespace DeviceSync.PimSync
                             gmailEmail.Label = email.sLabel;
                         }
 
-                        gmailEmail.Primary = !first && email.iIsPrimarySpecified;
+                        gmailEmail.Primary = !hasPrimary && email.iIsPrimarySpecified;
 
                         if (gmailEmail.Label == null)
                         {
                             gmailEmail.Rel = GetRel(GContactField.EMail, email.iEmailType, HomeRel);
                         }
 
-                        // Entries without an address are dropped. Because "first" only changes for
-                        // added entries, a primary flag on a dropped entry never blocks the
+                        // Entries without an address are dropped. Because "hasPrimary" only changes
+                        // for added entries, a primary flag on a dropped entry never blocks the
                         // fallback at the end.
                         if (!string.IsNullOrEmpty(gmailEmail.Address))
                         {
                             gmailContact.Emails.Add(gmailEmail);
-                            first = first || gmailEmail.Primary;
+                            hasPrimary = hasPrimary || gmailEmail.Primary;
                         }
                     }
                     catch (ArgumentException aex)
@@ -829,7 +828,7 @@ namespace DeviceSync.PimSync
 
                 // Same fallback as for organizations. The first kept e-mail becomes primary when
                 // none claimed it.
-                if (!first && gmailContact.Emails.Count > 0)
+                if (!hasPrimary && gmailContact.Emails.Count > 0)
                 {
                     gmailContact.Emails[0].Primary = true;
                 }
@@ -839,7 +838,7 @@ namespace DeviceSync.PimSync
 
             if (!IsNullOrEmpty(rawContact.ims))
             {
-                bool first = false;
+                bool hasPrimary = false;
 
                 foreach (var im in rawContact.ims)
                 {
@@ -856,7 +855,7 @@ namespace DeviceSync.PimSync
                             gmailIM.Label = im.sLabel;
                         }
 
-                        gmailIM.Primary = !first && im.iIsPrimarySpecified;
+                        gmailIM.Primary = !hasPrimary && im.iIsPrimarySpecified;
 
                         if (gmailIM.Label == null)
                         {
@@ -867,7 +866,7 @@ namespace DeviceSync.PimSync
                         gmailIM.ProtocolMajor = im.iProtocol.HasValue ? im.iProtocol.Value : 0;
 
                         gmailContact.IMs.Add(gmailIM);
-                        first = first || gmailIM.Primary;
+                        hasPrimary = hasPrimary || gmailIM.Primary;
                     }
                     catch (ArgumentException aex)
                     {
@@ -875,7 +874,7 @@ namespace DeviceSync.PimSync
                     }
                 }
 
-                if (!first && gmailContact.IMs.Count > 0)
+                if (!hasPrimary && gmailContact.IMs.Count > 0)
                 {
                     gmailContact.IMs[0].Primary = true;
                 }
@@ -885,7 +884,7 @@ namespace DeviceSync.PimSync
 
             if (!IsNullOrEmpty(rawContact.phones))
             {
-                bool first = false;
+                bool hasPrimary = false;
 
                 foreach (var phone in rawContact.phones)
                 {
@@ -898,7 +897,7 @@ namespace DeviceSync.PimSync
                             gmailPhone.Label = phone.sLabel;
                         }
 
-                        gmailPhone.Primary = !first && phone.iIsPrimarySpecified;
+                        gmailPhone.Primary = !hasPrimary && phone.iIsPrimarySpecified;
 
                         if (gmailPhone.Label == null)
                         {
@@ -915,7 +914,7 @@ namespace DeviceSync.PimSync
                         if (!string.IsNullOrEmpty(gmailPhone.Value))
                         {
                             gmailContact.Phonenumbers.Add(gmailPhone);
-                            first = first || gmailPhone.Primary;
+                            hasPrimary = hasPrimary || gmailPhone.Primary;
                         }
                     }
                     catch (ArgumentException aex)
@@ -924,7 +923,7 @@ namespace DeviceSync.PimSync
                     }
                 }
 
-                if (!first && gmailContact.Phonenumbers.Count > 0)
+                if (!hasPrimary && gmailContact.Phonenumbers.Count > 0)
                 {
                     gmailContact.Phonenumbers[0].Primary = true;
                 }
@@ -934,7 +933,7 @@ namespace DeviceSync.PimSync
 
             if (!IsNullOrEmpty(rawContact.structuredPostals))
             {
-                bool first = false;
+                bool hasPrimary = false;
 
                 foreach (var structuredPostal in rawContact.structuredPostals)
                 {
@@ -947,7 +946,7 @@ namespace DeviceSync.PimSync
                             gmailStructuredPostal.Label = structuredPostal.sLabel;
                         }
 
-                        gmailStructuredPostal.Primary = !first && structuredPostal.iIsPrimarySpecified;
+                        gmailStructuredPostal.Primary = !hasPrimary && structuredPostal.iIsPrimarySpecified;
 
                         if (gmailStructuredPostal.Label == null)
                         {
@@ -997,7 +996,7 @@ namespace DeviceSync.PimSync
                         // Postal addresses are added even when every part is empty, unlike
                         // e-mails, phones and websites.
                         gmailContact.PostalAddresses.Add(gmailStructuredPostal);
-                        first = first || gmailStructuredPostal.Primary;
+                        hasPrimary = hasPrimary || gmailStructuredPostal.Primary;
                     }
                     catch (ArgumentException aex)
                     {
@@ -1005,7 +1004,7 @@ namespace DeviceSync.PimSync
                     }
                 }
 
-                if (!first && gmailContact.PostalAddresses.Count > 0)
+                if (!hasPrimary && gmailContact.PostalAddresses.Count > 0)
                 {
                     gmailContact.PostalAddresses[0].Primary = true;
                 }
@@ -1015,7 +1014,7 @@ namespace DeviceSync.PimSync
 
             if (!IsNullOrEmpty(rawContact.websites))
             {
-                bool first = false;
+                bool hasPrimary = false;
 
                 foreach (var website in rawContact.websites)
                 {
@@ -1032,7 +1031,7 @@ namespace DeviceSync.PimSync
                             gmailWebsite.Label = website.sLabel;
                         }
 
-                        gmailWebsite.Primary = !first && website.iIsPrimarySpecified;
+                        gmailWebsite.Primary = !hasPrimary && website.iIsPrimarySpecified;
 
                         if (gmailWebsite.Label == null)
                         {
@@ -1045,7 +1044,7 @@ namespace DeviceSync.PimSync
                         if (!string.IsNullOrEmpty(gmailWebsite.Href))
                         {
                             gmailContact.ContactEntry.Websites.Add(gmailWebsite);
-                            first = first || gmailWebsite.Primary;
+                            hasPrimary = hasPrimary || gmailWebsite.Primary;
                         }
                     }
                     catch (ArgumentException aex)
@@ -1054,7 +1053,7 @@ namespace DeviceSync.PimSync
                     }
                 }
 
-                if (!first && gmailContact.ContactEntry.Websites.Count > 0)
+                if (!hasPrimary && gmailContact.ContactEntry.Websites.Count > 0)
                 {
                     gmailContact.ContactEntry.Websites[0].Primary = true;
                 }
@@ -1470,7 +1469,7 @@ namespace DeviceSync.PimSync
         /// unchanged. A non-null value always returns a rel, falling back per field when the number
         /// is unknown.
         /// </summary>
-        private static string GetRel(GContactField fileld, int? iType, string defaultValue)
+        private static string GetRel(GContactField field, int? iType, string defaultValue)
         {
             if (!iType.HasValue)
             {
@@ -1480,7 +1479,7 @@ namespace DeviceSync.PimSync
             // Every field except postal addresses and websites shares one type table. For example,
             // iType 2 gives MobileRel for both a phone and an e-mail. Values outside 1 to 5 fall
             // back to HomeRel.
-            if (GContactField.PostalAddress != fileld && GContactField.Website != fileld)
+            if (GContactField.PostalAddress != field && GContactField.Website != field)
             {
                 switch (iType.Value)
                 {
@@ -1501,7 +1500,7 @@ namespace DeviceSync.PimSync
 
             // The website table differs from the shared one only at 5: there 5 and any unknown
             // value give WorkRel, not WorkPagerRel or HomeRel.
-            if (GContactField.Website == fileld)
+            if (GContactField.Website == field)
             {
                 switch (iType.Value)
                 {
@@ -1523,7 +1522,7 @@ namespace DeviceSync.PimSync
             // Postal addresses use their own numbering: 1 home, 2 work, 3 other, anything else
             // home. The same number therefore means a different rel here than for phones; 2 is
             // WorkRel here but MobileRel for a phone.
-            if (GContactField.PostalAddress == fileld)
+            if (GContactField.PostalAddress == field)
             {
                 switch (iType.Value)
                 {
@@ -1547,14 +1546,14 @@ namespace DeviceSync.PimSync
         /// WorkPagerRel and any other rel also give null, so GetRel(Phone, 5) followed by GetiType
         /// does not come back as 5.
         /// </summary>
-        private static int? GetiType(GContactField fileld, string rel, int? defaultValue)
+        private static int? GetiType(GContactField field, string rel, int? defaultValue)
         {
             if (string.IsNullOrEmpty(rel))
             {
                 return defaultValue;
             }
 
-            if (GContactField.PostalAddress != fileld && GContactField.Website != fileld)
+            if (GContactField.PostalAddress != field && GContactField.Website != field)
             {
                 // The comparison ignores case under the current culture, so a rel that differs
                 // only in letter case still maps.
@@ -1580,7 +1579,7 @@ namespace DeviceSync.PimSync
                 }
             }
 
-            if (GContactField.Website == fileld)
+            if (GContactField.Website == field)
             {
                 if (HomeRel.Equals(rel, StringComparison.CurrentCultureIgnoreCase))
                 {
@@ -1604,7 +1603,7 @@ namespace DeviceSync.PimSync
                 }
             }
 
-            if (GContactField.PostalAddress == fileld)
+            if (GContactField.PostalAddress == field)
             {
                 if (HomeRel.Equals(rel, StringComparison.CurrentCultureIgnoreCase))
                 {
