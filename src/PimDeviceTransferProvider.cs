@@ -38,7 +38,7 @@ namespace DeviceSync
             {
                 // PerformInit must have run first. Anything that is not OlympSyncEngineData makes
                 // this cast throw.
-                ContactsSyncHandler handle = (ContactsSyncHandler)((OlympSyncEngineData)(object)syncEngineData).PimHandler;
+                ContactsSyncHandler handle = (ContactsSyncHandler)((OlympSyncEngineData)syncEngineData).PimHandler;
                 if(handle != null)
                 {
                     bool ret = false;
@@ -61,7 +61,7 @@ namespace DeviceSync
             PimSyncData pimSyncData = data as PimSyncData;
             if(pimSyncData != null)
             {
-                ContactsSyncHandler handle = (ContactsSyncHandler)((OlympSyncEngineData)(object)syncEngineData).PimHandler;
+                ContactsSyncHandler handle = (ContactsSyncHandler)((OlympSyncEngineData)syncEngineData).PimHandler;
                 if(handle != null)
                 {
                     bool ret = false;
@@ -148,7 +148,7 @@ namespace DeviceSync
         /// </summary>
         private void ReportSyncItemResult(bool isSyncSucceeded, PimSyncData pimSyncData, SyncItemOperationType type)
         {
-            ContactsSyncHandler handle = (ContactsSyncHandler)((OlympSyncEngineData)(object)syncEngineData).PimHandler;
+            ContactsSyncHandler handle = (ContactsSyncHandler)((OlympSyncEngineData)syncEngineData).PimHandler;
             string prefix = string.Empty;
             // Uses handle before the null check further down, so a null handler throws here.
             if (IsOutlookAccount(handle.Connector.AccountName))
@@ -171,24 +171,24 @@ namespace DeviceSync
                 }
             }
 
-            PSRawContact musicData = null;
+            PSRawContact rawContact = null;
             if (handle != null && handle.ContactInformation != null)
             {
-                musicData = handle.ContactInformation.GetContactInformation(pimSyncData);
+                rawContact = handle.ContactInformation.GetContactInformation(pimSyncData);
             }
 
             // A failure that has contact details reports the display name with an account prefix,
             // for example "Outlook: Jane". All other cases report only the operation type.
-            if (!isSyncSucceeded && musicData != null)
+            if (!isSyncSucceeded && rawContact != null)
             {
-                string songMediaInfo = string.Format(CultureInfo.InvariantCulture, 
-                    "{0}{1}", prefix, musicData.structuredName.sDisplayName);
+                string contactName = string.Format(CultureInfo.InvariantCulture, 
+                    "{0}{1}", prefix, rawContact.structuredName.sDisplayName);
 
                 if (outlookResult != SyncOutlookResult.Unknown)
                 {
                     syncEngineData.ReportSyncItemRunCompleted(
                         new SyncItemRunCompletedEventArgs(SyncItemOperationResult.SyncItemOperationFailed, 
-                            songMediaInfo, 
+                            contactName, 
                            outlookResult));
                     outlookResult = SyncOutlookResult.Unknown;
                 }
@@ -196,7 +196,7 @@ namespace DeviceSync
                 {
                     syncEngineData.ReportSyncItemRunCompleted(
                         new SyncItemRunCompletedEventArgs(SyncItemOperationResult.SyncItemOperationFailed, 
-                            songMediaInfo)); 
+                            contactName)); 
                 }
             }                
             else
@@ -225,7 +225,7 @@ namespace DeviceSync
             PimSyncData pimSyncData = data as PimSyncData;
             if (pimSyncData != null)
             {
-                ContactsSyncHandler handle = (ContactsSyncHandler)((OlympSyncEngineData)(object)syncEngineData).PimHandler;
+                ContactsSyncHandler handle = (ContactsSyncHandler)((OlympSyncEngineData)syncEngineData).PimHandler;
                 if(handle != null)
                 {
                     bool ret = false;
@@ -252,7 +252,7 @@ namespace DeviceSync
 
         public void PerformCleanup()
         {
-            ContactsSyncHandler handle = (ContactsSyncHandler)((OlympSyncEngineData)(object)syncEngineData).PimHandler;
+            ContactsSyncHandler handle = (ContactsSyncHandler)((OlympSyncEngineData)syncEngineData).PimHandler;
             if(handle != null)
             {
                 handle.SyncEnded(true);
