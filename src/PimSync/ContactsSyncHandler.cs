@@ -184,11 +184,11 @@ namespace DeviceSync.PimSync
 			var updatedSyncs = new List<SyncControlItem>();
 			foreach (KeyValuePair<string, string> item in changedSyncVersion)
 			{
-				SyncControlItem contact;
+				SyncControlItem controlItem;
 				// Keys dropped from the indexer after being marked changed are skipped here.
-				if (syncVersionIndexer.TryGetValue(item, out contact))
+				if (syncVersionIndexer.TryGetValue(item, out controlItem))
 				{
-					updatedSyncs.Add(contact);
+					updatedSyncs.Add(controlItem);
 				}
 			}
 			if (updatedSyncs.Count > 0)
@@ -211,10 +211,10 @@ namespace DeviceSync.PimSync
 			var addedSyncs = new List<SyncControlItem>();
 			foreach (KeyValuePair<string, string> item in addedSyncVersion)
 			{
-				SyncControlItem contact;
-				if (syncVersionIndexer.TryGetValue(item, out contact))
+				SyncControlItem controlItem;
+				if (syncVersionIndexer.TryGetValue(item, out controlItem))
 				{
-					addedSyncs.Add(contact);
+					addedSyncs.Add(controlItem);
 				}
 			}
 			if (addedSyncs.Count > 0)
@@ -348,12 +348,12 @@ namespace DeviceSync.PimSync
 			        totalCountOfUpdatedContactsToApp++;
                     iTime = Environment.TickCount;
 
-                    long newremoteVersion = 0;
+                    long newRemoteVersion = 0;
                     // Last argument is true when the notes bit is clear.
-                    newremoteVersion = connector.UpdateContact(contact, rightEntryId,
+                    newRemoteVersion = connector.UpdateContact(contact, rightEntryId,
                                                                (PimSyncWidget.SyncOptions & SyncOptionSyncNotes) == 0);
 
-                    if (newremoteVersion > 0)
+                    if (newRemoteVersion > 0)
                     {
                         totalTimeOfUpdatingToApp += Environment.TickCount - iTime;
                         SyncControlItem syncNode = null;
@@ -361,7 +361,7 @@ namespace DeviceSync.PimSync
                         if (syncVersionIndexer.TryGetValue(syncAddress, out syncNode))
                         {
                             syncNode.localVersionR = contact.metadata.iVersion.Value;
-                            syncNode.remoteVersionW = newremoteVersion;
+                            syncNode.remoteVersionW = newRemoteVersion;
                             // After a write the read and write versions match on both sides, so
                             // the pair counts as in step until one side changes.
                             syncNode.localVersionW = syncNode.localVersionR;
@@ -429,26 +429,26 @@ namespace DeviceSync.PimSync
                 int iTransTime = Environment.TickCount;
 
                 totalCountOfGettingFromApp++;
-				PSRawContact c = ContactInformation.IsEnable ? ContactInformation.ContactTable[new KeyValuePair<string, bool>(rightEntryId, false)] as PSRawContact 
+				PSRawContact rightContact = ContactInformation.IsEnable ? ContactInformation.ContactTable[new KeyValuePair<string, bool>(rightEntryId, false)] as PSRawContact 
 					: connector.GetContact(rightEntryId);
 
 			    totalTimeOfGettingFromApp += Environment.TickCount - iTransTime;
 				// A null contact is skipped, though the progress and count below still advance.
-				if (c != null)
+				if (rightContact != null)
 				{
                     // Added or updated contacts are bound to this connector's account on the
                     // phone.
-                    c.metadata.sAccountName = connector.AccountName;
-                    c.metadata.sAccountType = accountType.Value;
+                    rightContact.metadata.sAccountName = connector.AccountName;
+                    rightContact.metadata.sAccountType = accountType.Value;
 				    if (leftEntryId == null || leftEntryId.Count() == 0)
 				    {
                         // add
 						try
 						{
                             iTransTime = Environment.TickCount;
-						    PSRawContact NewPSRawContact = ContactsService.addRawContact(serviceClient, c, stateListener);
+						    PSRawContact newRawContact = ContactsService.addRawContact(serviceClient, rightContact, stateListener);
                             // once added, the remoteid (of phone) is assigned by the db of phone
-							if (NewPSRawContact != null)
+							if (newRawContact != null)
 							{
                                 totalTimeOfAddingToPhone += Environment.TickCount - iTransTime;
                                 totalCountOfAddedContactsToPhone++;
@@ -457,10 +457,10 @@ namespace DeviceSync.PimSync
 								var item = new KeyValuePair<string, string>(versionLeftId, rightEntryId);
 								deletedSyncVersion.Add(item);
 								syncVersionIndexer.Remove(item);
-							    var key2 = new KeyValuePair<string, string>(NewPSRawContact.metadata.lID.ToString(), rightEntryId);
+							    var key2 = new KeyValuePair<string, string>(newRawContact.metadata.lID.ToString(), rightEntryId);
 						        var syncNode = new SyncControlItem();
 						        syncNode.localEntryID = key2.Key;
-							    syncNode.localVersionR = NewPSRawContact.metadata.iVersion.Value;
+							    syncNode.localVersionR = newRawContact.metadata.iVersion.Value;
                                 syncNode.localVersionRSpecified = true;
                                 syncNode.localVersionW = syncNode.localVersionR;
                                 syncNode.localVersionWSpecified = true;
@@ -468,7 +468,7 @@ namespace DeviceSync.PimSync
 							    // sSync2 must hold a number; otherwise long.Parse throws
 							    // FormatException, which the ServiceClientException catch does not
 							    // handle.
-							    syncNode.remoteVersionR = long.Parse(c.metadata.sSync2);
+							    syncNode.remoteVersionR = long.Parse(rightContact.metadata.sSync2);
 							    syncNode.remoteVersionRSpecified = true;
 							    syncNode.remoteVersionW = syncNode.remoteVersionR;
 							    syncNode.remoteVersionWSpecified = true;
@@ -488,13 +488,13 @@ namespace DeviceSync.PimSync
 						{
                             // The phone updates by lID, so the right contact is given the left id
                             // before it is sent.
-                            c.metadata.lID = long.Parse(leftEntryId);
-                            c.metadata.lIDSpecified = true;
+                            rightContact.metadata.lID = long.Parse(leftEntryId);
+                            rightContact.metadata.lIDSpecified = true;
                             totalCountOfUpdatedContactsToPhone++;
                             iTransTime = Environment.TickCount;
 						    string newVersion = ContactsService.updateRawContact(serviceClient,
                                                                                  (PimSyncWidget.SyncOptions &
-                                                                                  SyncOptionSyncNotes) == 0, c, stateListener).Value;
+                                                                                  SyncOptionSyncNotes) == 0, rightContact, stateListener).Value;
                             totalTimeOfUpdatingToPhone += Environment.TickCount - iTransTime;
                             if (newVersion != null)
                             {
@@ -502,7 +502,7 @@ namespace DeviceSync.PimSync
 							    if (syncVersionIndexer.TryGetValue(syncAddress, out syncNode))
 							    {
 								    syncNode.localVersionW = long.Parse(newVersion);
-								    syncNode.remoteVersionR = long.Parse(c.metadata.sSync2);
+								    syncNode.remoteVersionR = long.Parse(rightContact.metadata.sSync2);
 								    syncNode.localVersionR = syncNode.localVersionW;
 								    syncNode.remoteVersionW = syncNode.remoteVersionR;
 
@@ -551,27 +551,27 @@ namespace DeviceSync.PimSync
                     var rawContact = ContactInformation.IsEnable ? ContactInformation.ContactTable[new KeyValuePair<string, bool>(entryId, true)] as PSRawContact : 
 						ContactsService.getRawContact(serviceClient, id, true, stateListener);
                     totalTimeOfGettingFromPhone += Environment.TickCount - iTransTime;
-					String newVersion_id = null;
+					String newVersionId = null;
 				    totalCountOfAddedContactsToApp++;
 				    iTransTime = Environment.TickCount;
 
-                    long newRemoteVerion = 0;
-                    newRemoteVerion = connector.AddContact(rawContact, out newVersion_id);
+                    long newRemoteVersion = 0;
+                    newRemoteVersion = connector.AddContact(rawContact, out newVersionId);
 
-                    if (newRemoteVerion > 0)
+                    if (newRemoteVersion > 0)
                     {
                         totalTimeOfAddingToApp += Environment.TickCount - iTransTime;
-						var item = new KeyValuePair<string, string>(entryId, newVersion_id);
+						var item = new KeyValuePair<string, string>(entryId, newVersionId);
 						var syncNode = new SyncControlItem();
 						syncNode.localEntryID = entryId;
                         syncNode.localVersionR = rawContact.metadata.iVersion.Value;
                         syncNode.localVersionRSpecified = true;
                         syncNode.localVersionW = rawContact.metadata.iVersion.Value;
                         syncNode.localVersionWSpecified = true;
-                        syncNode.remoteEntryID = newVersion_id;
-                        syncNode.remoteVersionR = newRemoteVerion;
+                        syncNode.remoteEntryID = newVersionId;
+                        syncNode.remoteVersionR = newRemoteVersion;
 						syncNode.remoteVersionRSpecified = true;
-						syncNode.remoteVersionW = newRemoteVerion;
+						syncNode.remoteVersionW = newRemoteVersion;
 						syncNode.remoteVersionWSpecified = true;
                         // Add throws ArgumentException if the pair is already indexed.
                         syncVersionIndexer.Add(item, syncNode);
@@ -588,19 +588,19 @@ namespace DeviceSync.PimSync
                 totalCountOfGettingFromApp++;
 
 				int iTransTime = Environment.TickCount;
-                PSRawContact c = ContactInformation.IsEnable ? ContactInformation.ContactTable[new KeyValuePair<string, bool>(entryId, false)] as PSRawContact:
+                PSRawContact rightContact = ContactInformation.IsEnable ? ContactInformation.ContactTable[new KeyValuePair<string, bool>(entryId, false)] as PSRawContact:
 					connector.GetContact(entryId);
                 totalTimeOfGettingFromApp += Environment.TickCount - iTransTime;
 
-				if (c != null)
+				if (rightContact != null)
 				{
-				    c.metadata.sAccountName = connector.AccountName;
-				    c.metadata.sAccountType = accountType.Value;
+				    rightContact.metadata.sAccountName = connector.AccountName;
+				    rightContact.metadata.sAccountType = accountType.Value;
 					try
 					{
 					    totalCountOfAddedContactsToPhone++;
                         iTransTime = Environment.TickCount;
-						PSRawContact rawContact = ContactsService.addRawContact(serviceClient, c, stateListener);
+						PSRawContact rawContact = ContactsService.addRawContact(serviceClient, rightContact, stateListener);
 					    totalTimeOfAddingToPhone += Environment.TickCount - iTransTime;
 					    // As in UpdateLeft, a contact the phone did not add gets no version record.
 					    if (rawContact != null)
@@ -613,7 +613,7 @@ namespace DeviceSync.PimSync
                             syncNode.localVersionW = rawContact.metadata.iVersion.Value;
                             syncNode.localVersionWSpecified = true;
 					        syncNode.remoteEntryID = entryId;
-					        syncNode.remoteVersionR = long.Parse(c.metadata.sSync2);
+					        syncNode.remoteVersionR = long.Parse(rightContact.metadata.sSync2);
 					        syncNode.remoteVersionRSpecified = true;
 					        syncNode.remoteVersionW = syncNode.remoteVersionR;
 					        syncNode.remoteVersionWSpecified = true;
