@@ -404,7 +404,7 @@ namespace DeviceSync.PimSync
         /// <summary>
         /// serviceClientCache
         /// </summary>
-        private static Dictionary<Uri, DesktopClientLib.ServiceHttpClient.ServiceClient> serviceClient = new Dictionary<Uri, DesktopClientLib.ServiceHttpClient.ServiceClient>();
+        private static Dictionary<Uri, DesktopClientLib.ServiceHttpClient.ServiceClient> serviceClientCache = new Dictionary<Uri, DesktopClientLib.ServiceHttpClient.ServiceClient>();
 
         /// <summary>
         /// Build pim service client and persist to variable serviceClientCache
@@ -429,14 +429,14 @@ namespace DeviceSync.PimSync
             {
                 // A cached client is reused even if its device has gone, which is why alive() runs
                 // on every call.
-                if (serviceClient.ContainsKey(deviceUri))
+                if (serviceClientCache.ContainsKey(deviceUri))
                 {
-                    pimServiceClient = serviceClient[deviceUri];
+                    pimServiceClient = serviceClientCache[deviceUri];
                 }
                 else
                 {
                     pimServiceClient = new DesktopClientLib.ServiceHttpClient.ServiceClient(((Nero.DeviceManagerLibrary.DeviceItem)engineData.DeviceItem).DeviceUrl);
-                    serviceClient.Add(deviceUri, pimServiceClient);
+                    serviceClientCache.Add(deviceUri, pimServiceClient);
                 }
             }
             catch (ServiceClientException)
@@ -605,9 +605,9 @@ namespace DeviceSync.PimSync
                     {
                         if (item.IsRightDeleted)
                         {
-                            // When bit 64 is set in syncSetting, device-side deletions are skipped
-                            // instead of being overwritten on the source.
-                            if ((syncSetting & 64UL) != 0UL)
+                            // When the Refresh bit is set in syncSetting, device-side deletions are
+                            // skipped instead of being overwritten on the source.
+                            if ((syncSetting & (ulong)SyncPolicies.Refresh) != 0UL)
                             {
                                 continue;
                             }
