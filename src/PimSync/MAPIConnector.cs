@@ -56,9 +56,9 @@ namespace DeviceSync.PimSync
             }
 
             this.contactItems = new Hashtable();
-            foreach (INContactItem content in this.mailClient.ContactList)
+            foreach (INContactItem contactItem in this.mailClient.ContactList)
             {
-                this.contactItems.Add(content.EntryID, content);
+                this.contactItems.Add(contactItem.EntryID, contactItem);
             }
 
             return true;

@@ -72,11 +72,11 @@ namespace DeviceSync.PimSync
         {
             INContactItem result = null;
 
-            foreach ( INContactItem temp in this.contactLists )
+            foreach ( INContactItem contact in this.contactLists )
             {
-                if ( temp.EntryID == entry )
+                if ( contact.EntryID == entry )
                 {
-                    result = temp;
+                    result = contact;
                     break;
                 }
             }
@@ -100,9 +100,8 @@ namespace DeviceSync.PimSync
                 {
                     if ( group != null )
                     {
-                        ContactGroup tempGroup = null;
-                        tempGroup = new ContactGroup( group );
-                        this.GroupList.Add( tempGroup );
+                        ContactGroup contactGroup = new ContactGroup( group );
+                        this.GroupList.Add( contactGroup );
 
                         string[] list = group.GetContacts( );
                         if ( list != null )
@@ -114,7 +113,7 @@ namespace DeviceSync.PimSync
                                 INContactItem item = this.GetContactItem( entry );
                                 if ( item != null )
                                 {
-                                    tempGroup.ContactList.Add( item );
+                                    contactGroup.ContactList.Add( item );
                                 }
                             }
                         }
@@ -137,20 +136,20 @@ namespace DeviceSync.PimSync
             if ( !this.disposed )
             {
                 // Groups are disposed before the contacts they reference are released.
-                foreach ( ContactGroup temp in this.groupList )
+                foreach ( ContactGroup contactGroup in this.groupList )
                 {
-                    temp.Dispose( );
+                    contactGroup.Dispose( );
                 }
 
                 this.GroupList.Clear( );
 
-                foreach ( INContactItem temp in this.ContactList )
+                foreach ( INContactItem contact in this.ContactList )
                 {
                     // Releases every COM contact even if a group still references it; the contacts
                     // must not be used after this.
-                    if (Marshal.IsComObject(temp))
+                    if (Marshal.IsComObject(contact))
                     {
-                        Marshal.FinalReleaseComObject( temp );
+                        Marshal.FinalReleaseComObject( contact );
                     }
                 }
 
