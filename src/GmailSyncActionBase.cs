@@ -203,7 +203,7 @@ namespace DeviceSync
                 cq.Group = SyncUpGroup.Id;
 
                 // Update the fetch count
-                cq.NumberToRetrieve = 10000;
+                cq.NumberToRetrieve = GMailPimSyncManager.GroupMaxContacts;
 
                 // Fetch the contacts
                 Feed<Google.Contacts.Contact> feed = GMailContactRequest.Get<Google.Contacts.Contact>(cq);
