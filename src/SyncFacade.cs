@@ -188,9 +188,9 @@ namespace DeviceSync
         private object syncRoot = new object();
         private IList<SyncEngineData> syncEngineDataList = new List<SyncEngineData>();
         private IList<SyncItemRunCompletedEventArgs> messages = new List<SyncItemRunCompletedEventArgs>();
-        private IList<Uri> skippedFiled = new List<Uri>();
-        private ManualResetEvent mre = new ManualResetEvent(false);
-        private ManualResetEvent manualResetEvent = new ManualResetEvent(false);
+        private IList<Uri> skippedFiles = new List<Uri>();
+        private ManualResetEvent deleteConfirmEvent = new ManualResetEvent(false);
+        private ManualResetEvent syncRowsUpdatedEvent = new ManualResetEvent(false);
 
         #endregion Fields
 
@@ -391,7 +391,7 @@ namespace DeviceSync
         private void ResetSyncFlags()
         {
             // Detaches the file handlers first, so no late library event adds to the counters
-            // after they are zeroed. Setting manualResetEvent last releases a Cleanup waiting for
+            // after they are zeroed. Setting syncRowsUpdatedEvent last releases a Cleanup waiting for
             // the database.
             MediaLibraries.DeviceLibrary.FilesChanged -= DeviceFilesChanged;
             MediaLibraries.LocalLibrary.FilesChanged -= PCFilesChanged;
@@ -412,7 +412,7 @@ namespace DeviceSync
             successedCount = 0;
             IsBusy = false;
             HasMediaTask = false;
-            manualResetEvent.Set();
+            syncRowsUpdatedEvent.Set();
         }
 
         private void SyncFacade_TransactionChanged(object sender, TransactionEventArgs e)
@@ -1098,8 +1098,8 @@ namespace DeviceSync
         {
             // Only the two wait handles are owned here. Engine data handlers are removed by
             // CleanErrorHandlerDelegate.
-            mre.Close();
-            manualResetEvent.Close();
+            deleteConfirmEvent.Close();
+            syncRowsUpdatedEvent.Close();
         }
 
         #endregion
@@ -2124,7 +2124,7 @@ namespace DeviceSync
                 isSyncFinished = false;
                 IsBusy = true;
                 messages.Clear();
-                skippedFiled.Clear();
+                skippedFiles.Clear();
                 DeviceItem = deviceItem;
                 syncEngineDataList.Clear();
                 Interlocked.Exchange(ref totalSyncItemCount, 0);
@@ -2397,7 +2397,7 @@ namespace DeviceSync
             // are dropped.
             messages.Clear();
             messages.Add(new SyncItemRunCompletedEventArgs(SyncItemOperationResult.Interrupted));
-            skippedFiled.Clear();
+            skippedFiles.Clear();
             failItemsCount = 1;
             Cleanup();
         }
@@ -2417,11 +2417,11 @@ namespace DeviceSync
                 if (!hasConfirmed)
                 {
                     bool result = false;
-                    mre.Reset();
+                    deleteConfirmEvent.Reset();
                     // This blocks the sync engine's thread until the user answers on the UI
                     // dispatcher. It must never be raised on the UI thread, because WaitOne would
                     // then block the very dispatcher that has to run the prompt. DeleteConfirm
-                    // receives mre so the prompt can signal it too.
+                    // receives deleteConfirmEvent so the prompt can signal it too.
                     result = ConfirmDeleteOnDispatcher();
 
                     isIgnoreDeleteItem = !result;
@@ -2443,10 +2443,10 @@ namespace DeviceSync
             bool result = false;
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                result = DeleteConfirm(mre);
-                mre.Set();
+                result = DeleteConfirm(deleteConfirmEvent);
+                deleteConfirmEvent.Set();
             }));
-            mre.WaitOne();
+            deleteConfirmEvent.WaitOne();
             return result;
         }
 
@@ -2521,7 +2521,7 @@ namespace DeviceSync
                 // Skipped Uris are kept so their files stay in the device playlists.
                 if (e.SyncItemOperationResult == SyncItemOperationResult.Skipped)
                 {
-                    skippedFiled.Add(e.SkippedUri);
+                    skippedFiles.Add(e.SkippedUri);
                 }
                 messages.Add(e);
                 Interlocked.Add(ref failItemsCount, 1);
@@ -2548,7 +2548,7 @@ namespace DeviceSync
                                 }
                             }, DispatcherPriority.Normal);
 
-                        UpdatePlaylistItemsOnDevice(DeviceItem, playlistId, playlistName, skippedFiled);
+                        UpdatePlaylistItemsOnDevice(DeviceItem, playlistId, playlistName, skippedFiles);
                     }
                 }
 
@@ -2575,14 +2575,14 @@ namespace DeviceSync
         {
             if (!HasMediaTask)
             {
-                manualResetEvent.Set();
+                syncRowsUpdatedEvent.Set();
             }
 
             // If a media transaction is still running, this blocks until ResetSyncFlags sets the
             // event after the sync database has caught up. Without a media task, the Set above
             // lets it pass at once. The Reset re-arms the event for the next run.
-            manualResetEvent.WaitOne();
-            manualResetEvent.Reset();
+            syncRowsUpdatedEvent.WaitOne();
+            syncRowsUpdatedEvent.Reset();
 
             SyncSettingDataService dataService = new SyncSettingDataService(DeviceItem.DeviceId);
             dataService.SetLastSyncedByDeviceId(DateTime.Now);
