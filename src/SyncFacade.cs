@@ -625,14 +625,14 @@ namespace DeviceSync
                 {
                     if (successItem.ResultFile.IsFile)
                     {
-                        string ResultFile = successItem.ResultFile.LocalPath;
+                        string resultFile = successItem.ResultFile.LocalPath;
                         // The folder part keeps the trailing separator. For example,
                         // C:\Music\a.mp3 becomes C:\Music\. With no separator, LastIndexOf gives
                         // -1 and Remove(0) leaves an empty string.
-                        int lastIndex = ResultFile.LastIndexOf(Path.DirectorySeparatorChar);
-                        string FileLocation = ResultFile.Remove(lastIndex + 1);
+                        int lastIndex = resultFile.LastIndexOf(Path.DirectorySeparatorChar);
+                        string fileLocation = resultFile.Remove(lastIndex + 1);
 
-                        Left sourceLeft = Left.GetItemByValue(syncMediaLibrary.SyncEntities, FileLocation,
+                        Left sourceLeft = Left.GetItemByValue(syncMediaLibrary.SyncEntities, fileLocation,
                             successItem.FileName, successItem.FKTarget, successItem.FKSource, successItem.FKList);
 
                         sourceLeft.FKSourceDrive = successItem.FKTarget;
@@ -640,9 +640,9 @@ namespace DeviceSync
                         sourceLeft.FKSyncFrom = successItem.FKFile;
                         sourceLeft.FKList = successItem.FKList;
 
-                        int lastIndex1 = successItem.Uri.OriginalString.LastIndexOf(Path.AltDirectorySeparatorChar);
-                        string FileLocation1 = successItem.Uri.OriginalString.Remove(lastIndex1 + 1);
-                        sourceLeft.TargetFileLocation = FileLocation1;
+                        int targetLastIndex = successItem.Uri.OriginalString.LastIndexOf(Path.AltDirectorySeparatorChar);
+                        string targetFileLocation = successItem.Uri.OriginalString.Remove(targetLastIndex + 1);
+                        sourceLeft.TargetFileLocation = targetFileLocation;
 
                         // The key records the result kind: false for local-file results and true
                         // for device results. UpdateSyncFile uses the key to pick the library and
@@ -658,7 +658,7 @@ namespace DeviceSync
                             FKTarget = successItem.FKTarget,
                             FKFile = successItem.FKFile,
                             FKList = successItem.FKList,
-                            TargetFileLocation = FileLocation
+                            TargetFileLocation = fileLocation
                         };
                         fileKeyDictionary[false].Add(fileItem);
                     }
@@ -667,10 +667,10 @@ namespace DeviceSync
                         // Results that are not local files use the forward slash as their
                         // separator.
                         int lastIndex = successItem.ResultFile.OriginalString.LastIndexOf(Path.AltDirectorySeparatorChar);
-                        string FileLocation = successItem.ResultFile.OriginalString.Remove(lastIndex + 1);
+                        string fileLocation = successItem.ResultFile.OriginalString.Remove(lastIndex + 1);
 
                         Right sourceRight = Right.GetItemByValue(
-                            syncMediaLibrary.SyncEntities, FileLocation,
+                            syncMediaLibrary.SyncEntities, fileLocation,
                             successItem.FileName, successItem.FKTarget, successItem.FKSource, successItem.FKList);
 
                         sourceRight.FKSourceDrive = successItem.FKTarget;
@@ -680,9 +680,9 @@ namespace DeviceSync
                         sourceRight.Extension = Path.GetExtension(successItem.ResultFile.OriginalString);
 
                         string originalUri = successItem.Uri.OriginalString;
-                        int lastIndex1 = originalUri.LastIndexOf(Path.DirectorySeparatorChar);
-                        string FileLocation1 = originalUri.Remove(lastIndex1 + 1);
-                        sourceRight.TargetFileLocation = FileLocation1;
+                        int targetLastIndex = originalUri.LastIndexOf(Path.DirectorySeparatorChar);
+                        string targetFileLocation = originalUri.Remove(targetLastIndex + 1);
+                        sourceRight.TargetFileLocation = targetFileLocation;
 
                         if (!fileKeyDictionary.ContainsKey(true))
                         {
@@ -695,7 +695,7 @@ namespace DeviceSync
                             FKTarget = successItem.FKTarget,
                             FKFile = successItem.FKFile,
                             FKList = successItem.FKList,
-                            TargetFileLocation = FileLocation
+                            TargetFileLocation = fileLocation
                         };
                         fileKeyDictionary[true].Add(fileItem);
                     }
@@ -722,12 +722,12 @@ namespace DeviceSync
                 if (dictionary.ContainsKey(item) && dictionary[item].Count > 0)
                 {
                     libraryAdapter = sourceFileIsLocal ? MediaLibraries.LocalLibrary : MediaLibraries.DeviceLibrary;
-                    UpdateSyncFile2(dictionary[item], libraryAdapter, sourceFileIsLocal);
+                    UpdateSyncFilesFromLibrary(dictionary[item], libraryAdapter, sourceFileIsLocal);
                 }
             }
         }
 
-        private static void UpdateSyncFile2(
+        private static void UpdateSyncFilesFromLibrary(
             IList<SourceFileInfo> sourceFiles, LibraryAdapter libraryAdapter, bool isLeft)
         {
             libraryAdapter.Invoke(mediaLibrary =>
@@ -1317,10 +1317,10 @@ namespace DeviceSync
             // itemUri must start with the volume root. The rest is unescaped and put after the
             // external storage folder. For example, root X:/ with X:/Music/My%20Song.mp3 gives
             // Music/My Song.mp3 under external storage.
-            string filePath1 = Uri.UnescapeDataString(
+            string relativeFilePath = Uri.UnescapeDataString(
                 itemUri.OriginalString.Substring(deviceRootPath.Length));
             string sdCardFolder = FileService.getEnvironmentInfo(serviceClient).externalStorageDirectory + System.IO.Path.AltDirectorySeparatorChar;
-            filePath = sdCardFolder + filePath1;
+            filePath = sdCardFolder + relativeFilePath;
 
             CollectionOfFilenameInfo filter = new CollectionOfFilenameInfo();
             filter.mediafilename = new FilenameInfo[1];
@@ -1361,11 +1361,11 @@ namespace DeviceSync
                         item => item.FKFile == playlistFile && item.FKSourceDrive == deviceKey);
                     if (right != null)
                     {
-                        string filePath1 = Uri.UnescapeDataString(
+                        string folderPath = Uri.UnescapeDataString(
                             right.FileLocation.Substring(deviceRootPath.Length));
                         string sdCardFolder = FileService.getEnvironmentInfo(serviceClient).externalStorageDirectory + System.IO.Path.AltDirectorySeparatorChar;
-                        filePath1 = sdCardFolder + filePath1;
-                        filePath = filePath1 + right.FileName;
+                        folderPath = sdCardFolder + folderPath;
+                        filePath = folderPath + right.FileName;
                         filePath = filePath + right.Extension;
                     }
                 });
@@ -1502,25 +1502,25 @@ namespace DeviceSync
                 }
 
                 long deviceKey = deviceItem.CurrentVolumeInfo.PKDrive;
-                long pId = -1;
+                long localPlaylistKey = -1;
                 MediaLibraries.LocalLibrary.Invoke(medialibrary =>
                     {
-                        var localPlaylists = medialibrary.Entities.Playlist.FirstOrDefault(
-                      item1 => item1.Name == playlistName);
+                        var localPlaylist = medialibrary.Entities.Playlist.FirstOrDefault(
+                      playlist => playlist.Name == playlistName);
 
-                        if (localPlaylists != null)
+                        if (localPlaylist != null)
                         {
-                            pId = localPlaylists.PKPlaylist;
+                            localPlaylistKey = localPlaylist.PKPlaylist;
                         }
 
                     }, DispatcherPriority.Normal);
 
-                if (pId != -1)
+                if (localPlaylistKey != -1)
                 {
                     SyncMediaLibraryAdapter.Instance.Invoke(syncMediaLibrary =>
                     {
                         Playlist.CreateNewPlaylist(syncMediaLibrary.SyncEntities, 0,
-                            deviceKey, pId, playlistName);
+                            deviceKey, localPlaylistKey, playlistName);
 
                         syncMediaLibrary.Save();
                     });
@@ -1543,9 +1543,9 @@ namespace DeviceSync
                     return;
                 }
                 string sdCardFolder = FileService.getEnvironmentInfo(serviceClient).externalStorageDirectory + System.IO.Path.AltDirectorySeparatorChar;
-                // isAdd means the file is already in the device playlist. The comparison is exact,
-                // so the escaping and case of both paths must agree.
-                bool isAdd = false;
+                // isInPlaylist means the file is already in the device playlist. The comparison is
+                // exact, so the escaping and case of both paths must agree.
+                bool isInPlaylist = false;
 
                 foreach (var audio in audiosFromPlaylist.item)
                 {
@@ -1553,12 +1553,12 @@ namespace DeviceSync
                     string currentUri = compareUrl.Replace(sdCardFolder, deviceRootPath);
                     if (item.ResultFile.OriginalString.Equals(currentUri))
                     {
-                        isAdd = true;
+                        isInPlaylist = true;
                         break;
                     }
                 }
 
-                if (!isAdd)
+                if (!isInPlaylist)
                 {
                     AddItemsIntoDevicePlaylist(deviceItem, item.ResultFile, playlistId);
                     return;
@@ -1608,12 +1608,12 @@ namespace DeviceSync
             // delete {4}.
             var playlistsAdd = playlistIdList.Except(targetPlaylists);
             var deviceplaylists = GetPlaylistNamesOnDevice(deviceItem);
-            var playlistNamesOnOperator = new List<string>();
+            var playlistNamesToAdd = new List<string>();
             // GetPlaylistNamesOnPC clears and refills playlistDictionaryOnSource. The name-to-key
             // lookups in the loop below therefore rely on this call coming first. A missing name
             // yields the default pair, whose Value is 0.
-            GetPlaylistNamesOnPC(playlistNamesOnOperator, playlistsAdd);
-            foreach (var playlistName in playlistNamesOnOperator)
+            GetPlaylistNamesOnPC(playlistNamesToAdd, playlistsAdd);
+            foreach (var playlistName in playlistNamesToAdd)
             {
                 if (!deviceplaylists.Contains(playlistName))
                 {
@@ -1647,12 +1647,12 @@ namespace DeviceSync
             }
 
             var playlistsModify = playlistIdList.Intersect(targetPlaylists);
-            var playlistNamesOnOperator1 = new List<string>();
+            var playlistNamesToModify = new List<string>();
             deviceplaylists.Clear();
             // Re-read after the add loop, so playlists created there count as present.
             deviceplaylists = GetPlaylistNamesOnDevice(deviceItem);
-            GetPlaylistNamesOnPC(playlistNamesOnOperator1, playlistsModify);
-            foreach (var playlistName in playlistNamesOnOperator1)
+            GetPlaylistNamesOnPC(playlistNamesToModify, playlistsModify);
+            foreach (var playlistName in playlistNamesToModify)
             {
                 // A tracked playlist whose name is missing on the device is taken as renamed on
                 // the PC. The new name is created, the sync row gets the new name, and the device
@@ -2071,8 +2071,8 @@ namespace DeviceSync
                     {
                         string name = new Uri(item).ToString();
                         if (!audiosOnDevice.item.Any(
-                            (item1) => item1.data != null &&
-                                new Uri(item1.data.Replace(sdCardFolder,
+                            (audio) => audio.data != null &&
+                                new Uri(audio.data.Replace(sdCardFolder,
                                     deviceRootPath)).ToString().Equals(name)))
                         {
                             addAudioList.Add(name);
