@@ -69,21 +69,20 @@ namespace DeviceSync
         {
             base.ReportCompareResult();
 
-            // The names are swapped in use: New items add to deleteByteCount and Deleted items add
-            // to addByteCount.
-            Int64 addByteCount = 0;
-            Int64 deleteByteCount = 0;
+            // New items add to newByteCount and Deleted items add to deletedByteCount.
+            Int64 deletedByteCount = 0;
+            Int64 newByteCount = 0;
             {
                 // CompareResultData must already be set by PerformCompare; this method reads it.
                 foreach (SyncCompareResultData<SyncOperatingMediaItem> item in this.CompareResultData)
                 {
                     if (item.ItemStatus == SyncItemStatus.New)
                     {
-                        deleteByteCount += item.Data.FileSize;
+                        newByteCount += item.Data.FileSize;
                     }
                     if (item.ItemStatus == SyncItemStatus.Deleted)
                     {
-                        addByteCount += item.Data.FileSize;
+                        deletedByteCount += item.Data.FileSize;
                     }
                 }
             }
@@ -91,7 +90,7 @@ namespace DeviceSync
             OlympSyncEngineData data = this.EngineData as OlympSyncEngineData;
             // Keeps a 10485760-byte (10 MiB) reserve. For example, with 100 MiB free, up to 90 MiB
             // of new items is allowed.
-            if (((DeviceItem)data.DeviceItem).CurrentVolumeInfo.FreeSpace - 10485760 < deleteByteCount)
+            if (((DeviceItem)data.DeviceItem).CurrentVolumeInfo.FreeSpace - 10485760 < newByteCount)
             {
                 // Not enough space on device
                 // Cancel rest of process, report error
