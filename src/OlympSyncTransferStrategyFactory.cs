@@ -10,12 +10,12 @@ namespace DeviceSync
     {
         #region Methods
 
-        public override SyncTransferStrategy CreateInstance(SyncDataType dateType,
+        public override SyncTransferStrategy CreateInstance(SyncDataType dataType,
                                                             SyncMode syncMode,
                                                             ISyncTransferProvider sourceProvider,
                                                             ISyncTransferProvider targetProvider)
         {
-            if (dateType == SyncDataType.Media)
+            if (dataType == SyncDataType.Media)
             {
                 SyncTransferStrategy strategy = MediaSyncTransferStrategyFactory.CreateInstance(syncMode,
                                                                                                 sourceProvider,
@@ -28,12 +28,12 @@ namespace DeviceSync
                 }
             }
 
-            if (dateType == SyncDataType.Pim)
+            if (dataType == SyncDataType.Pim)
             {
                 return PimSyncTransferStrategyFactory.CreateInstance(syncMode, sourceProvider, targetProvider);
             }
 
-            return base.CreateInstance(dateType, syncMode, sourceProvider, targetProvider);
+            return base.CreateInstance(dataType, syncMode, sourceProvider, targetProvider);
         }
 
         #endregion Methods
