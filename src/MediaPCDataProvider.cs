@@ -36,9 +36,9 @@ namespace DeviceSync
             var operItems = new List<SyncOperatingMediaItem>();
 
             // OfType also drops null entries.
-            IEnumerable<SyncFileItem> operItemArr = items.OfType<SyncFileItem>();
+            IEnumerable<SyncFileItem> syncFileItems = items.OfType<SyncFileItem>();
 
-            foreach (SyncFileItem syncItem in operItemArr)
+            foreach (SyncFileItem syncItem in syncFileItems)
             {
                 SyncOperatingMediaItem operItem = new SyncOperatingMediaItem(syncItem)
                 {

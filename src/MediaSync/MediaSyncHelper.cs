@@ -10,7 +10,7 @@ namespace DeviceSync
         /// <summary>
         /// The cache is shared statically and unsynchronized, and entries are never removed.
         /// </summary>
-        private static Dictionary<Uri, ServiceClient> serviceClient = new Dictionary<Uri, ServiceClient>();
+        private static Dictionary<Uri, ServiceClient> serviceClients = new Dictionary<Uri, ServiceClient>();
         public static ServiceClient GetServiceClient(this Uri deviceUri)
         {
             if (deviceUri == null)
@@ -18,19 +18,19 @@ namespace DeviceSync
                 throw new ArgumentNullException("deviceUri");
             }
 
-            ServiceClient sc = null;
+            ServiceClient client = null;
             try
             {
                 // A client is cached before the liveness check, so an address that fails the check
                 // stays cached and later calls reuse that client and check it again.
-                if (serviceClient.ContainsKey(deviceUri))
+                if (serviceClients.ContainsKey(deviceUri))
                 {
-                    sc = serviceClient[deviceUri];
+                    client = serviceClients[deviceUri];
                 }
                 else
                 {
-                    sc = new ServiceClient(deviceUri);
-                    serviceClient.Add(deviceUri, sc);
+                    client = new ServiceClient(deviceUri);
+                    serviceClients.Add(deviceUri, client);
                 }
             }
             catch (ServiceClientException)
@@ -42,14 +42,14 @@ namespace DeviceSync
             {
                 // Any ServiceClientException from the liveness probe means the device is
                 // unreachable; the caller gets null, not the exception.
-                DiverseService.alive(sc, (OnReadyStateChangeListener)null);
+                DiverseService.alive(client, (OnReadyStateChangeListener)null);
             }
             catch (ServiceClientException)
             {
                 return null;
             }
 
-            return sc;
+            return client;
 
         }
     }
