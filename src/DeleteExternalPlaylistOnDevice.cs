@@ -24,7 +24,7 @@ namespace DeviceSync
 
         private string playlistName;
 
-        private string externalPlaylist;
+        private string externalPlaylistFolder;
 
         public DeleteExternalPlaylistOnDevice(IEnumerable<IOperatingMediaItem> items, DeviceItem targetDevice, string playlistName, ExternalPlaylistTypeForTransfer playlistType)
             : base(items)
@@ -35,7 +35,7 @@ namespace DeviceSync
             this.playlistName = playlistName;
             // Playlist type picks the device folder: ITunes maps to "iTunes", every other value
             // falls back to "WMP".
-            externalPlaylist = playlistType == ExternalPlaylistTypeForTransfer.ITunes ? iTunesFolder : WMPFolder;
+            externalPlaylistFolder = playlistType == ExternalPlaylistTypeForTransfer.ITunes ? iTunesFolder : WMPFolder;
             // The target volume is fixed at construction, so later volume changes on the device do
             // not affect this task.
             TargetVolume = TargetDevice.CurrentVolumeInfo.Uri;
@@ -143,13 +143,13 @@ namespace DeviceSync
             // Escaped so spaces and other reserved characters survive the string concatenation
             // below, e.g. "My List" becomes "My%20List".
             folderName = Uri.EscapeDataString(folderName);
-            Uri tempPubUri = new Uri(this.TargetVolume, new Uri(externalPlaylist, UriKind.Relative));
-            Uri downloadUri = new Uri((tempPubUri.ToString()).AddTrailingAltDirectorySeparator());
+            Uri playlistKindUri = new Uri(this.TargetVolume, new Uri(externalPlaylistFolder, UriKind.Relative));
+            Uri playlistKindFolderUri = new Uri((playlistKindUri.ToString()).AddTrailingAltDirectorySeparator());
             // OriginalString keeps the escaped name as written; a trailing separator on
-            // downloadUri is required or the name would be glued to the folder name.
-            Uri uploadUri = new Uri(downloadUri.OriginalString + folderName);
+            // playlistKindFolderUri is required or the name would be glued to the folder name.
+            Uri playlistFolderUri = new Uri(playlistKindFolderUri.OriginalString + folderName);
             //an external playlist target folder
-            targetUri = new Uri(uploadUri.ToString().AddTrailingAltDirectorySeparator());
+            targetUri = new Uri(playlistFolderUri.ToString().AddTrailingAltDirectorySeparator());
 
             // If the playlist folder neither exists nor can be created, the storage path for the
             // item's media kind is used instead.
@@ -171,8 +171,8 @@ namespace DeviceSync
             string fileName = StringHelper.SafeString(operatingItem.FileName);
             if (string.IsNullOrEmpty(fileName))
                 fileName = "Unknown File";
-            Uri localizedUri = new Uri(Uri.EscapeDataString(fileName + operatingItem.Extension), UriKind.Relative);
-            return new Uri(targetUri.OriginalString + localizedUri.OriginalString);
+            Uri fileNameUri = new Uri(Uri.EscapeDataString(fileName + operatingItem.Extension), UriKind.Relative);
+            return new Uri(targetUri.OriginalString + fileNameUri.OriginalString);
         }
     }
 }
