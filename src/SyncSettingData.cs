@@ -17,8 +17,8 @@ namespace DeviceSync
         /// <param name="syncPIMPriority">Corresonds to SyncReminder enumeration string key</param>
         /// <param name="documentRootPath">indicate the source document category path</param>
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Naming", "CA1709:IdentifiersShouldBeCasedCorrectly", MessageId = "PIM")]
-        public SyncSettingData(String syncMediaPriority, string syncPIMPriority, string documentRootPath, IList<string> externalPlaylistNameList, IList<long> playlistIdList, IList<long> albumIdList, IList<long> personGroupIdList, IList<string> documentIdList, IList<string> accountList, IList<string> syncTypeList)
-            :this(SyncSettingHelper.GetSyncReminderByKey(syncMediaPriority), SyncSettingHelper.GetSyncReminderByKey(syncPIMPriority), documentRootPath, externalPlaylistNameList, playlistIdList, albumIdList, personGroupIdList, documentIdList, accountList)
+        public SyncSettingData(String syncMediaPriority, string syncPIMPriority, string documentRootPath, IList<string> externalPlaylistNameList, IList<long> playlistIdList, IList<long> albumIdList, IList<long> personGroupIdList, IList<string> documentNameList, IList<string> accountList, IList<string> syncTypeList)
+            :this(SyncSettingHelper.GetSyncReminderByKey(syncMediaPriority), SyncSettingHelper.GetSyncReminderByKey(syncPIMPriority), documentRootPath, externalPlaylistNameList, playlistIdList, albumIdList, personGroupIdList, documentNameList, accountList)
         {
             // Only this constructor sets the sync type list; objects built through the other
             // constructor keep it null.
@@ -28,7 +28,7 @@ namespace DeviceSync
         /// Stores every list by reference without copying or null checks, so a caller that later
         /// changes a list also changes these settings, and null lists stay null.
         /// </summary>
-        public SyncSettingData(SyncReminder syncMediaPriority, SyncReminder syncPimPriority, string documentRootPath, IList<string> externalPlaylistNameList, IList<long> playlistIdList, IList<long> albumIdList, IList<long> personGroupIdList, IList<string> documentIdList, IList<string> accountList)
+        public SyncSettingData(SyncReminder syncMediaPriority, SyncReminder syncPimPriority, string documentRootPath, IList<string> externalPlaylistNameList, IList<long> playlistIdList, IList<long> albumIdList, IList<long> personGroupIdList, IList<string> documentNameList, IList<string> accountList)
         {
             // The string-key constructor turns both priority keys into reminders with the same
             // helper before they are stored here, so the media and PIM keys share one set of
@@ -40,9 +40,7 @@ namespace DeviceSync
             PlaylistIdList = playlistIdList;
             AlbumIdList = albumIdList;
             PersonGroupIdList = personGroupIdList;
-            // The parameter is named as a list of IDs, but it is stored as the document name list,
-            // so both names refer to the same values.
-            DocumentNameList = documentIdList;
+            DocumentNameList = documentNameList;
             AccountList = accountList;
         }
 
