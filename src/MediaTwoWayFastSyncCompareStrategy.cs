@@ -121,21 +121,21 @@ namespace DeviceSync
             SyncReminder reminder = SyncFacade.Instance.SyncSettingData.SyncMediaPriority;
             switch (reminder)
             {
-                case SyncReminder.ObjectOnAnyhandsAsk:
+                case SyncReminder.OverwriteSource:
                     {
                         // The target's changes are taken in full and the source adds only the
                         // changes that have no counterpart on the target.
                         IEnumerable<SyncCompareResultData<SyncOperatingMediaItem>> tempResult = changedOnTargetAfterCompare.Union(onlyChangedOnSource);
                         return tempResult.Union(addedOnSource) as IEnumerable<SyncCompareResultData<T>>;
                     }
-                case SyncReminder.TargetWins:
+                case SyncReminder.OverwriteTarget:
                     {
                         // The source's changes are taken in full and the target adds only the
                         // changes that have no counterpart on the source.
                         IEnumerable<SyncCompareResultData<SyncOperatingMediaItem>> tempResult = changedOnSourceAfterCompare.Union(onlyChangedOnTarget);
                         return tempResult.Union(addedOnSource) as IEnumerable<SyncCompareResultData<T>>;
                     }
-                case SyncReminder.SourceWins:
+                case SyncReminder.KeepTheNewerOne:
                     {
                         /////only local
                         var sourceOnlyChangedData = changedOnSourceAfterCompare.Except(onlyChangedOnSource, new SyncResultDataCompare()).ToList();
@@ -181,11 +181,11 @@ namespace DeviceSync
                         if (SyncEngineHelper.Instance.IsCanceled) { return result; }
 
                         var allChangedOnSource = tempChangedOnSource.ToList();
-                        var alllChangedOnTarget = tempChangedOnTarget.ToList();
+                        var allChangedOnTarget = tempChangedOnTarget.ToList();
                         var deletedOnSource = allChangedOnSource.Where(item => item.ItemStatus == SyncItemStatus.Deleted).ToList();
-                        var deletedOnTarget = alllChangedOnTarget.Where(item => item.ItemStatus == SyncItemStatus.DeletedOnTarget).ToList();
+                        var deletedOnTarget = allChangedOnTarget.Where(item => item.ItemStatus == SyncItemStatus.DeletedOnTarget).ToList();
                         var otherChangedOnSource = allChangedOnSource.Except(deletedOnSource, new SyncResultDataCompare()).ToList();
-                        var otherChangedOnTarget = alllChangedOnTarget.Except(deletedOnTarget, new SyncResultDataCompare()).ToList();
+                        var otherChangedOnTarget = allChangedOnTarget.Except(deletedOnTarget, new SyncResultDataCompare()).ToList();
                         // Among conflicting non-delete changes, the side with the newer
                         // modification time is kept.
                         var newerItems = GetNewerItems(otherChangedOnSource, otherChangedOnTarget).ToList();
@@ -213,10 +213,10 @@ namespace DeviceSync
                                 .Where(d => d.sourceItem.Data.FileModificationTime.CompareTo(d.targetItem.Data.FileModificationTime) >= 0)
                                 .Select(d => d.sourceItem);
 
-            var newerOnTarget = (from sourceItem in targetItems
-                                 from targetItem in sourceItems
-                                 where sameFile.Equals(sourceItem, targetItem)
-                                 select new { targetItem = sourceItem, sourceItem = targetItem })
+            var newerOnTarget = (from targetItem in targetItems
+                                 from sourceItem in sourceItems
+                                 where sameFile.Equals(targetItem, sourceItem)
+                                 select new { targetItem = targetItem, sourceItem = sourceItem })
                                 .Where(d => d.targetItem.Data.FileModificationTime.CompareTo(d.sourceItem.Data.FileModificationTime) > 0)
                                 .Select(d => d.targetItem);
             // Union drops duplicates with the default equality of the result objects, so a single
@@ -266,13 +266,13 @@ namespace DeviceSync
                 tempSyncedItems.Add(temp);
             }
 
-            IList<SyncCompareResultData<SyncOperatingMediaItem>> sourceMediaLabellData = items.Except(tempSyncedItems, new SyncFileCompare())
+            IList<SyncCompareResultData<SyncOperatingMediaItem>> newOnSourceData = items.Except(tempSyncedItems, new SyncFileCompare())
                 .Select(item => new SyncCompareResultData<SyncOperatingMediaItem> { Data = item, ItemStatus = SyncItemStatus.New })
                 .ToList();
 
             // A stored record and a current item that share FKFile, FKSource and FKTarget but have
             // different FileId values are reported as NewFKFile, using the current item's data.
-            IList<SyncCompareResultData<SyncOperatingMediaItem>> changeData = (from item1 in tempSyncedItems from item2 in items where (item1.FKFile == item2.FKFile && item1.FKSource == item2.FKSource && item1.FKTarget == item2.FKTarget && item1.FileId != item2.FileId) select new { item1 = item1, item2 = item2 }).Select(d => new SyncCompareResultData<SyncOperatingMediaItem>() { Data = d.item2, ItemStatus = SyncItemStatus.NewFKFile }).ToList();
+            IList<SyncCompareResultData<SyncOperatingMediaItem>> changeData = (from storedItem in tempSyncedItems from currentItem in items where (storedItem.FKFile == currentItem.FKFile && storedItem.FKSource == currentItem.FKSource && storedItem.FKTarget == currentItem.FKTarget && storedItem.FileId != currentItem.FileId) select new { storedItem = storedItem, currentItem = currentItem }).Select(d => new SyncCompareResultData<SyncOperatingMediaItem>() { Data = d.currentItem, ItemStatus = SyncItemStatus.NewFKFile }).ToList();
             IList<SyncOperatingMediaItem> realDeletedItems = new List<SyncOperatingMediaItem>();
 
             // A record whose file is no longer present among the current items is a candidate
@@ -281,11 +281,11 @@ namespace DeviceSync
 
             foreach (var item in deletedItem)
             {
-                SyncMediaLibraryAdapter.Instance.Invoke(delegate(SyncMediaLibrary synMediaLibrary)
+                SyncMediaLibraryAdapter.Instance.Invoke(delegate(SyncMediaLibrary syncMediaLibrary)
                 {
                     // The database entry supplies the FKFile, file name and extension needed to
                     // build the path on the target that should be deleted.
-                    var dbItem = Right.GetItemByValue(synMediaLibrary.SyncEntities, item.ResultFile.OriginalString, item.FileName, item.FKTarget, item.FKSource, item.FKList);
+                    var dbItem = Right.GetItemByValue(syncMediaLibrary.SyncEntities, item.ResultFile.OriginalString, item.FileName, item.FKTarget, item.FKSource, item.FKList);
                     item.FKFile = dbItem.FKFile;
 
                     string filePath = Path.Combine(item.ResultFile.OriginalString, dbItem.FileName + dbItem.Extension);
@@ -303,13 +303,12 @@ namespace DeviceSync
                     realDeletedItems.Add(item);
                 });
             }
-            IList<SyncCompareResultData<SyncOperatingMediaItem>> deletedMediaLabellData =
+            IList<SyncCompareResultData<SyncOperatingMediaItem>> deletedOnSourceData =
                 realDeletedItems.Select(item => new SyncCompareResultData<SyncOperatingMediaItem> { Data = item, ItemStatus = SyncItemStatus.Deleted })
                 .ToList();
             // Union with default equality merges the New, Deleted and NewFKFile lists, and the
             // result stays a lazy sequence.
-            IEnumerable<SyncCompareResultData<SyncOperatingMediaItem>> res = sourceMediaLabellData.Union(deletedMediaLabellData).Union(changeData);
-            return res;
+            return newOnSourceData.Union(deletedOnSourceData).Union(changeData);
         }
 
         /// <summary>
@@ -352,13 +351,11 @@ namespace DeviceSync
             // An item counts as changed on the target if its size differs or its modification time
             // differs by more than one second; ticks divided by 10,000,000 give whole seconds, so
             // a 1.5 s gap truncates to 1 and is ignored, while a 2.3 s gap gives 2 and is
-            // reported. The current file (item2) is returned as ModifiedFile, with the stored
+            // reported. The current file (currentItem) is returned as ModifiedFile, with the stored
             // record's result file, the PC folder it is copied back to.
-            IList<SyncCompareResultData<SyncOperatingMediaItem>> changeData = (from item1 in tempSyncedItems from item2 in items where (item1.FKFile == item2.FKFile && item1.FKSource == item2.FKSource && item1.FKTarget == item2.FKTarget && (item1.FileSize != item2.FileSize || Math.Abs((item1.FileModificationTime - item2.FileModificationTime).Ticks / 10000000) > 1)) select new { item1 = item1, item2 = item2 }).Select(d => { d.item2.ResultFile = d.item1.ResultFile; return new SyncCompareResultData<SyncOperatingMediaItem>() { Data = d.item2, ItemStatus = SyncItemStatus.ModifiedFile }; }).ToList();
+            IList<SyncCompareResultData<SyncOperatingMediaItem>> changeData = (from storedItem in tempSyncedItems from currentItem in items where (storedItem.FKFile == currentItem.FKFile && storedItem.FKSource == currentItem.FKSource && storedItem.FKTarget == currentItem.FKTarget && (storedItem.FileSize != currentItem.FileSize || Math.Abs((storedItem.FileModificationTime - currentItem.FileModificationTime).Ticks / TimeSpan.TicksPerSecond) > 1)) select new { storedItem = storedItem, currentItem = currentItem }).Select(d => { d.currentItem.ResultFile = d.storedItem.ResultFile; return new SyncCompareResultData<SyncOperatingMediaItem>() { Data = d.currentItem, ItemStatus = SyncItemStatus.ModifiedFile }; }).ToList();
 
-            IEnumerable<SyncCompareResultData<SyncOperatingMediaItem>> result = changeData;
-
-            return result;
+            return changeData;
         }
         #endregion Helper Methods
     }

@@ -1,5 +1,5 @@
 // Stand-in for the sync engine of the desktop program's sync library (not in this repo): which side wins a conflict.
-// The settings, the media compare and the PIM compare name them three ways; each is one value.
+// The settings and the PIM compare name them two ways; each is one value.
 namespace SyncLibrary.Framework
 {
     /// <summary>
@@ -26,24 +26,6 @@ namespace SyncLibrary.Framework
         /// The newer change wins.
         /// </summary>
         KeepTheNewerOne,
-
-        /// <summary>
-        /// OverwriteSource, under the name that the two-way media compare uses (it keeps every
-        /// change of the target).
-        /// </summary>
-        ObjectOnAnyhandsAsk = OverwriteSource,
-
-        /// <summary>
-        /// OverwriteTarget, under the name that the two-way media compare uses (it keeps every
-        /// change of the source).
-        /// </summary>
-        TargetWins = OverwriteTarget,
-
-        /// <summary>
-        /// KeepTheNewerOne, under the name that the two-way media compare uses (it keeps the newer
-        /// of two changes).
-        /// </summary>
-        SourceWins = KeepTheNewerOne,
 
         /// <summary>
         /// KeepTheNewerOne, under the name that the PIM code uses (last modified wins).
