@@ -14,14 +14,12 @@ namespace DeviceSync
 
         public override ISyncDataProvider CreateSourceProvider()
         {
-            ISyncDataProvider result = new CloudFilePCDataProvider();
-            return result;
+            return new CloudFilePCDataProvider();
         }
 
         public override ISyncDataProvider CreateTargetProvider()
         {
-            ISyncDataProvider result = new CloudFileDeviceDataProvider();
-            return result;
+            return new CloudFileDeviceDataProvider();
         }
     }
 }

@@ -16,14 +16,12 @@ namespace DeviceSync
 
         public override ISyncTransferProvider CreateSourceProvider()
         {
-            ISyncTransferProvider result = new CloudFilePCTransferProvider();
-            return result;
+            return new CloudFilePCTransferProvider();
         }
 
         public override ISyncTransferProvider CreateTargetProvider()
         {
-            ISyncTransferProvider result = new CloudFileDeviceTransferProvider();
-            return result;
+            return new CloudFileDeviceTransferProvider();
         }
     }
 }

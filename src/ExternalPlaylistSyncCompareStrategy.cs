@@ -63,8 +63,7 @@ namespace DeviceSync
         /// </summary>
         public static ISyncCompareStrategy CreateInstance(SyncMode syncMode)
         {
-            SyncMode mode = syncMode;
-            switch (mode)
+            switch (syncMode)
             {
                 case SyncMode.Basic:
                 case SyncMode.Mirror:

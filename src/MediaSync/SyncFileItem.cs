@@ -296,7 +296,7 @@ namespace DeviceSync.MediaSync
         public bool? IsProtectedContent
         {
             // A sync item carries no protection information.
-            get { return (bool?)null; }
+            get { return null; }
         }
 
         /// <summary>
