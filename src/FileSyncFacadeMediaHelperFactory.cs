@@ -39,16 +39,16 @@ namespace DeviceSync
                 // The kind test ignores case; a null MediaKindString would throw here.
                 var fileItems = from item in mediaLibrary.Entities.File where item.MediaKindString.ToLower() == "file" select item;
 
-                List<Ellemex.MediaLibrary.File> newItems = new List<Ellemex.MediaLibrary.File>();
+                List<Ellemex.MediaLibrary.File> existingFiles = new List<Ellemex.MediaLibrary.File>();
                 foreach (Ellemex.MediaLibrary.File item in fileItems)
                 {
                     if (item.Uri != null && System.IO.File.Exists(item.Uri.LocalPath))
                     {
-                        newItems.Add(item);
+                        existingFiles.Add(item);
                     }
                 }
 
-                foreach (var item in newItems)
+                foreach (var item in existingFiles)
                 {
                     if (item == null)
                     {
