@@ -1726,10 +1726,10 @@ namespace DeviceSync
 
             // Tracked playlists no longer selected. The sync row is removed first, and its name is
             // used to find the device playlist to delete.
-            var allDevicePlaylistIdOut = targetPlaylists.Except(sourcePlaylists);
+            var deselectedPlaylistIds = targetPlaylists.Except(sourcePlaylists);
             var playlistNamesOnDevice = GetPlaylistNamesOnDevice(deviceItem);
 
-            foreach (var item in allDevicePlaylistIdOut)
+            foreach (var item in deselectedPlaylistIds)
             {
                 string playListName = string.Empty;
                 SyncMediaLibraryAdapter.Instance.Invoke((syncMediaLibrary) =>
