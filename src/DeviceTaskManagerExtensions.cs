@@ -191,9 +191,9 @@ namespace DeviceSync
             //if the physical target device is remote PC type, then use SyncToRemotePCTask
             if (targetDevice.DeviceType == Nero.DeviceManagerLibrary.DeviceType.RemotePC)
             {
-                DeviceTask synToRemotePCTask = new SyncToRemotePCTask(items, targetDevice);
-                ((SyncToRemotePCTask)synToRemotePCTask).IsFileUpdated = isUpdated;
-                deviceManager.AddSyncTask(synToRemotePCTask, items.Count());
+                SyncToRemotePCTask remotePCTask = new SyncToRemotePCTask(items, targetDevice);
+                remotePCTask.IsFileUpdated = isUpdated;
+                deviceManager.AddSyncTask(remotePCTask, items.Count());
                 return;
             }
 
@@ -202,8 +202,8 @@ namespace DeviceSync
             // The query is lazy, so each Count re-enumerates the items; empty groups get no task.
             if (pictures.Count() > 0)
             {
-                DeviceTask imagesTask = new SyncImageToDeviceTask(pictures, targetDevice);
-                ((SyncImageToDeviceTask)imagesTask).IsFileUpdated = isUpdated;
+                SyncImageToDeviceTask imagesTask = new SyncImageToDeviceTask(pictures, targetDevice);
+                imagesTask.IsFileUpdated = isUpdated;
                 deviceManager.AddSyncTask(imagesTask, pictures.Count());
             }
 
@@ -211,8 +211,8 @@ namespace DeviceSync
             var documents = from item in items where item.MediaKind == MediaKind.Document select item;
             if (documents.Count() > 0)
             {
-                DeviceTask documentsTask = new SyncSimpleFileToDeviceTask(documents, targetDevice);
-                ((SyncSimpleFileToDeviceTask)documentsTask).IsFileUpdated = isUpdated;
+                SyncSimpleFileToDeviceTask documentsTask = new SyncSimpleFileToDeviceTask(documents, targetDevice);
+                documentsTask.IsFileUpdated = isUpdated;
                 deviceManager.AddSyncTask(documentsTask, documents.Count());
             }
 
@@ -220,8 +220,8 @@ namespace DeviceSync
             var audio = from item in items where item.MediaKind == MediaKind.Audio || item.MediaKind == MediaKind.Video select item;
             if (audio.Count() > 0)
             {
-                DeviceTask audioTask = new SyncMediaToDeviceTask(audio, targetDevice);
-                ((SyncMediaToDeviceTask)audioTask).IsFileUpdated = isUpdated;
+                SyncMediaToDeviceTask audioTask = new SyncMediaToDeviceTask(audio, targetDevice);
+                audioTask.IsFileUpdated = isUpdated;
                 deviceManager.AddSyncTask(audioTask, audio.Count());
             }
 
