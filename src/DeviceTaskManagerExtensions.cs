@@ -217,12 +217,12 @@ namespace DeviceSync
             }
 
             //create SyncMediaToDeviceTask to WMP Sync for audio and video items
-            var audio = from item in items where item.MediaKind == MediaKind.Audio || item.MediaKind == MediaKind.Video select item;
-            if (audio.Count() > 0)
+            var audioAndVideo = from item in items where item.MediaKind == MediaKind.Audio || item.MediaKind == MediaKind.Video select item;
+            if (audioAndVideo.Count() > 0)
             {
-                SyncMediaToDeviceTask audioTask = new SyncMediaToDeviceTask(audio, targetDevice);
-                audioTask.IsFileUpdated = isUpdated;
-                deviceManager.AddSyncTask(audioTask, audio.Count());
+                SyncMediaToDeviceTask audioAndVideoTask = new SyncMediaToDeviceTask(audioAndVideo, targetDevice);
+                audioAndVideoTask.IsFileUpdated = isUpdated;
+                deviceManager.AddSyncTask(audioAndVideoTask, audioAndVideo.Count());
             }
 
         }
