@@ -11,7 +11,7 @@ using DeviceSync.SyncImpl;
 namespace DeviceSync
 {
     /// <summary>
-    /// Extenstions method for DeviceTaskManager. The purpose of this class is registered all the 
+    /// Extension methods for DeviceTaskManager. The purpose of this class is to register all the 
     /// tasks in DeviceTaskManager
     /// </summary>
     public static class DeviceTaskManagerExtensions
@@ -241,9 +241,9 @@ namespace DeviceSync
             deviceManager.AddSyncTask(task, items.Count());
         }
         /// <summary>
-        /// ToDeviceTask.DeleteMediaOnPC
+        /// Deletes the PC copies of the items.
         /// </summary>
-        /// <param name="deviceManager"> the ToDeviceTask manager. </param>
+        /// <param name="deviceManager"> the device task manager. </param>
         /// <param name="items"> the deleting items. </param>
         public static void DeleteMediaOnPC(this DeviceTaskManager deviceManager, IEnumerable<IOperatingMediaItem> items)
         {
