@@ -30,7 +30,7 @@ namespace DeviceSync
         /// <summary>
         /// Pictures are copied as they are; returning null means no transcoded file is produced.
         /// </summary>
-        protected override Uri TranscodeAndCopy(IOperatingMediaItem sourceFile, TranscoderInfo transcoderInfo, bool isHarewareAccelerationEnabled)
+        protected override Uri TranscodeAndCopy(IOperatingMediaItem sourceFile, TranscoderInfo transcoderInfo, bool isHardwareAccelerationEnabled)
         {
             return null;
         }

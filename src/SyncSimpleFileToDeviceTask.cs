@@ -38,7 +38,7 @@ namespace DeviceSync
         /// Office files go to SyncUP/Documents/Office and PDFs to SyncUP/Documents/PDF; any other
         /// extension gets no target.
         /// </summary>
-        private Uri GetDocumentTargerUri(IOperatingMediaItem operatingItem, string targetFileExtension, Uri targetVolume)
+        private Uri GetDocumentTargetUri(IOperatingMediaItem operatingItem, string targetFileExtension, Uri targetVolume)
         {
             if (null == operatingItem)
                 throw new ArgumentNullException("operatingItem");
@@ -145,7 +145,7 @@ namespace DeviceSync
             }
             if (operatingItem.MediaKind == MediaKind.Document)
             {
-                return GetDocumentTargerUri(operatingItem, targetFileExtension, targetVolume);
+                return GetDocumentTargetUri(operatingItem, targetFileExtension, targetVolume);
             }
 
             return null;
