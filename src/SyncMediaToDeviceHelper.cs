@@ -35,9 +35,9 @@ namespace DeviceSync
         /// <summary>
         /// Gets the virtual album name.
         /// </summary>
-        /// <param name="fkLIst">The fk L ist.</param>
+        /// <param name="fkList">The key of the sync list: a playlist or a face group.</param>
         /// <returns>The album name.</returns>
-        public static string GetVirtualAlbumName(long fkLIst)
+        public static string GetVirtualAlbumName(long fkList)
         {
             string virtualAlbumName = string.Empty;
 
@@ -47,12 +47,12 @@ namespace DeviceSync
                 mediaLibrary =>
                 {
                     virtualAlbumName = mediaLibrary.Entities.Playlist
-                                                    .Where(item => item.PKPlaylist == fkLIst)
+                                                    .Where(item => item.PKPlaylist == fkList)
                                                     .Select(item => item.Name).FirstOrDefault();
                     if (string.IsNullOrEmpty(virtualAlbumName))
                     {
                         virtualAlbumName = mediaLibrary.Entities.FaceGroup
-                                                        .Where(item => item.PKGroup == fkLIst)
+                                                        .Where(item => item.PKGroup == fkList)
                                                         .Select(item => item.GroupName).FirstOrDefault();
                     }
                 },

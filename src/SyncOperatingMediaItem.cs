@@ -9,7 +9,7 @@ using Nero.MediaLibrary;namespace DeviceSync.SyncImpl
         public SyncOperatingMediaItem(IUIMediaItem item) :base(item)
         { }
 
-        //fk file in file-list
+        //key of the sync list (a playlist or a face group)
         public long FKList { get; set; }
     }
 }
