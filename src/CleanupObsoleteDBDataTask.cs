@@ -68,16 +68,16 @@ namespace DeviceSync
                 // even if individual rows differ.
                 if (countLeftFiles != countRightFiles) 
                 {
-                    var syncedFiles = Left.GetSyncedFiles(syncMediaLibrary.SyncEntities, 0, deviceKey).Select(item => new SyncDBFile(item.FKSourceDrive, item.FKTargetDrive, item.FKFile)).ToList();
+                    var leftFiles = Left.GetSyncedFiles(syncMediaLibrary.SyncEntities, 0, deviceKey).Select(item => new SyncDBFile(item.FKSourceDrive, item.FKTargetDrive, item.FKFile)).ToList();
                     // Source and target are passed swapped and FKSyncFrom stands in for FKFile, so
                     // a Right row maps onto the same (source, target, file) triple as its matching
                     // Left row and Except can pair them.
-                    var syncFiles = Right.GetSyncedFiles(syncMediaLibrary.SyncEntities, deviceKey, 0).Select(item => new SyncDBFile(item.FKTargetDrive, item.FKSourceDrive, item.FKSyncFrom)).ToList();
+                    var rightFiles = Right.GetSyncedFiles(syncMediaLibrary.SyncEntities, deviceKey, 0).Select(item => new SyncDBFile(item.FKTargetDrive, item.FKSourceDrive, item.FKSyncFrom)).ToList();
                     
                     // Rows present on one side with no counterpart on the other are the ones to
                     // remove; rows present on both sides stay.
-                    var itemsNeedToRemoveFromLeft = syncedFiles.Except(syncFiles, new FileCompare()).ToList();
-                    var itemsNeedToRemoveFromRight = syncFiles.Except(syncedFiles, new FileCompare()).ToList();
+                    var itemsNeedToRemoveFromLeft = leftFiles.Except(rightFiles, new FileCompare()).ToList();
+                    var itemsNeedToRemoveFromRight = rightFiles.Except(leftFiles, new FileCompare()).ToList();
 
                     foreach (var removeItem in itemsNeedToRemoveFromLeft)
                     {
