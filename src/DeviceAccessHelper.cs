@@ -50,10 +50,10 @@ namespace DeviceSync
             if (client == null)
                 throw new InvalidOperationException("client");
 
-            DesktopClientLib.Services.FileAttributes fa = DesktopClientLib.Services.FileService.getFileAttibutes(client, deviceFilePath);
+            DesktopClientLib.Services.FileAttributes attributes = DesktopClientLib.Services.FileService.getFileAttibutes(client, deviceFilePath);
 
             // The path must exist and be a file; a directory or a null result gives false.
-            if (fa != null && fa.isFile && fa.isExists)
+            if (attributes != null && attributes.isFile && attributes.isExists)
                 return true;
             
             return false;
