@@ -47,7 +47,7 @@ namespace DeviceSync
                 return;
             }
             // Creates an empty root file first so the load below does not fail on a first run.
-            GetAndCreateXMLFile();
+            CreateXmlFileIfMissing();
 
             XElement xElement = XElement.Load(RemotePCFolderXmlFilePath);
             IEnumerable<XElement> nodes =
@@ -69,7 +69,7 @@ namespace DeviceSync
         /// Writes a file holding only the empty root element when none exists; an existing file is
         /// left as it is.
         /// </summary>
-        private static void GetAndCreateXMLFile()
+        private static void CreateXmlFileIfMissing()
         {
             if (!File.Exists(RemotePCFolderXmlFilePath))
             {
@@ -85,7 +85,7 @@ namespace DeviceSync
         public static void UpdateRemotePCFolderNode(string deviceId, string sourcePath, string targetPath)
         {
             bool changed = false;
-            GetAndCreateXMLFile();
+            CreateXmlFileIfMissing();
             XElement xElement = XElement.Load(RemotePCFolderXmlFilePath);
 
             IEnumerable<XElement> deviceNodes =
