@@ -186,7 +186,7 @@ namespace DeviceSync
 
         private void AddOneFile(string hashValueAtImport, Nero.MediaLibrary.IUIMediaItem mediaItem)
         {
-            Action<Nero.Framework.MediaLibrary.MediaLibrary> asyncAction = (mediaLibrary) =>
+            Action<Nero.Framework.MediaLibrary.MediaLibrary> addFileAction = (mediaLibrary) =>
             {
                 var drive = mediaLibrary.FindConnectedDrive(LibraryPathHelper.GetLocalDriveNamePart(mediaItem.Uri.LocalPath));
                 if (drive != null)
@@ -205,7 +205,7 @@ namespace DeviceSync
                 }
             };
 
-            Nero.MediaLibrary.MediaLibraries.LocalLibrary.Invoke(asyncAction, DispatcherPriority.Normal);
+            Nero.MediaLibrary.MediaLibraries.LocalLibrary.Invoke(addFileAction, DispatcherPriority.Normal);
         }
 
         private void AddFile(Nero.Framework.MediaLibrary.MediaLibrary mediaLibrary, FileUpdateInfo fileUpdateInfo, Nero.Framework.MediaLibrary.Drive drive, string hashValueAtImport, Nero.MediaLibrary.IUIMediaItem mediaItem)
