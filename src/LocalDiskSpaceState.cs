@@ -16,7 +16,7 @@ namespace DeviceSync
         SystemPartitionNotEnough,
 
         /// <summary>
-        /// The free space of other partition which is the dir of MediaHut backup saving path is not enough
+        /// The free space of other partition which is the dir of MediaHub backup saving path is not enough
         /// </summary>
         NormalPartitionNotEnough
     };
