@@ -25,7 +25,7 @@ namespace DeviceSync.SyncImpl
     /// <summary>
     /// A DeviceTask implementation to copy the files on the Local System to remote PC.
     /// </summary>
-    /// <remarks><see cref="DeviceExtension"/> defines an extension method to invoke this task directly from the target device item.</remarks>
+    /// <remarks><see cref="DeviceTaskManagerExtensions"/> defines the extension method that starts this task for a remote PC target device.</remarks>
     internal class SyncToRemotePCTask : CopyToDeviceTask
     {
         #region Const
