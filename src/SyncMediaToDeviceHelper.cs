@@ -500,8 +500,8 @@ namespace DeviceSync
             }
 
             // The escaped file name is joined onto a folder URI that always ends with a separator.
-            var tempUri = new Uri(Uri.EscapeDataString(fileName + targetFileExtension), UriKind.Relative);
-            Uri targetUri = new Uri(folderUri.OriginalString + tempUri.OriginalString);
+            var fileNameUri = new Uri(Uri.EscapeDataString(fileName + targetFileExtension), UriKind.Relative);
+            Uri targetUri = new Uri(folderUri.OriginalString + fileNameUri.OriginalString);
             return targetUri;
         }
 
@@ -628,8 +628,8 @@ namespace DeviceSync
                 fileName = "Unknown File";
             }
 
-            var tempUri = new Uri(Uri.EscapeDataString(fileName + targetFileExtension), UriKind.Relative);
-            Uri targetUri = new Uri(folderUri.OriginalString + tempUri.OriginalString);
+            var fileNameUri = new Uri(Uri.EscapeDataString(fileName + targetFileExtension), UriKind.Relative);
+            Uri targetUri = new Uri(folderUri.OriginalString + fileNameUri.OriginalString);
             return targetUri;
         }
 

@@ -84,11 +84,11 @@ namespace DeviceSync
                     return null;
                 }
 
-            Uri localizedUri = new Uri(Uri.EscapeDataString(operatingItem.FileName + targetFileExtension),
+            Uri fileNameUri = new Uri(Uri.EscapeDataString(operatingItem.FileName + targetFileExtension),
                 UriKind.Relative);
             // Combined with the base Uri, so targetFolder must end in a separator or its last
             // segment would be replaced.
-            return new Uri(targetFolder, localizedUri);
+            return new Uri(targetFolder, fileNameUri);
 
         }
 
@@ -121,9 +121,9 @@ namespace DeviceSync
                     return null;
                 }
 
-            Uri localizedUri = new Uri(Uri.EscapeDataString(operatingItem.FileName + targetFileExtension),
+            Uri fileNameUri = new Uri(Uri.EscapeDataString(operatingItem.FileName + targetFileExtension),
                 UriKind.Relative);
-            return new Uri(targetFolder, localizedUri);
+            return new Uri(targetFolder, fileNameUri);
         }
 
         /// <summary>
