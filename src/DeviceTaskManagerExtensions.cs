@@ -11,7 +11,7 @@ using DeviceSync.SyncImpl;
 namespace DeviceSync
 {
     /// <summary>
-    /// Extenstions method for DeviceTaskManager. The purpose of this class is registered all the 
+    /// Extension methods for DeviceTaskManager. The purpose of this class is to register all the 
     /// tasks in DeviceTaskManager
     /// </summary>
     public static class DeviceTaskManagerExtensions
@@ -191,9 +191,9 @@ namespace DeviceSync
             //if the physical target device is remote PC type, then use SyncToRemotePCTask
             if (targetDevice.DeviceType == Nero.DeviceManagerLibrary.DeviceType.RemotePC)
             {
-                DeviceTask synToRemotePCTask = new SyncToRemotePCTask(items, targetDevice);
-                ((SyncToRemotePCTask)synToRemotePCTask).IsFileUpdated = isUpdated;
-                deviceManager.AddSyncTask(synToRemotePCTask, items.Count());
+                SyncToRemotePCTask remotePCTask = new SyncToRemotePCTask(items, targetDevice);
+                remotePCTask.IsFileUpdated = isUpdated;
+                deviceManager.AddSyncTask(remotePCTask, items.Count());
                 return;
             }
 
@@ -202,8 +202,8 @@ namespace DeviceSync
             // The query is lazy, so each Count re-enumerates the items; empty groups get no task.
             if (pictures.Count() > 0)
             {
-                DeviceTask imagesTask = new SyncImageToDeviceTask(pictures, targetDevice);
-                ((SyncImageToDeviceTask)imagesTask).IsFileUpdated = isUpdated;
+                SyncImageToDeviceTask imagesTask = new SyncImageToDeviceTask(pictures, targetDevice);
+                imagesTask.IsFileUpdated = isUpdated;
                 deviceManager.AddSyncTask(imagesTask, pictures.Count());
             }
 
@@ -211,18 +211,18 @@ namespace DeviceSync
             var documents = from item in items where item.MediaKind == MediaKind.Document select item;
             if (documents.Count() > 0)
             {
-                DeviceTask documentsTask = new SyncSimpleFileToDeviceTask(documents, targetDevice);
-                ((SyncSimpleFileToDeviceTask)documentsTask).IsFileUpdated = isUpdated;
+                SyncSimpleFileToDeviceTask documentsTask = new SyncSimpleFileToDeviceTask(documents, targetDevice);
+                documentsTask.IsFileUpdated = isUpdated;
                 deviceManager.AddSyncTask(documentsTask, documents.Count());
             }
 
             //create SyncMediaToDeviceTask to WMP Sync for audio and video items
-            var audio = from item in items where item.MediaKind == MediaKind.Audio || item.MediaKind == MediaKind.Video select item;
-            if (audio.Count() > 0)
+            var audioAndVideo = from item in items where item.MediaKind == MediaKind.Audio || item.MediaKind == MediaKind.Video select item;
+            if (audioAndVideo.Count() > 0)
             {
-                DeviceTask audioTask = new SyncMediaToDeviceTask(audio, targetDevice);
-                ((SyncMediaToDeviceTask)audioTask).IsFileUpdated = isUpdated;
-                deviceManager.AddSyncTask(audioTask, audio.Count());
+                SyncMediaToDeviceTask audioAndVideoTask = new SyncMediaToDeviceTask(audioAndVideo, targetDevice);
+                audioAndVideoTask.IsFileUpdated = isUpdated;
+                deviceManager.AddSyncTask(audioAndVideoTask, audioAndVideo.Count());
             }
 
         }
@@ -241,9 +241,9 @@ namespace DeviceSync
             deviceManager.AddSyncTask(task, items.Count());
         }
         /// <summary>
-        /// ToDeviceTask.DeleteMediaOnPC
+        /// Deletes the PC copies of the items.
         /// </summary>
-        /// <param name="deviceManager"> the ToDeviceTask manager. </param>
+        /// <param name="deviceManager"> the device task manager. </param>
         /// <param name="items"> the deleting items. </param>
         public static void DeleteMediaOnPC(this DeviceTaskManager deviceManager, IEnumerable<IOperatingMediaItem> items)
         {

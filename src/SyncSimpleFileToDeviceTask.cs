@@ -38,7 +38,7 @@ namespace DeviceSync
         /// Office files go to SyncUP/Documents/Office and PDFs to SyncUP/Documents/PDF; any other
         /// extension gets no target.
         /// </summary>
-        private Uri GetDocumentTargerUri(IOperatingMediaItem operatingItem, string targetFileExtension, Uri targetVolume)
+        private Uri GetDocumentTargetUri(IOperatingMediaItem operatingItem, string targetFileExtension, Uri targetVolume)
         {
             if (null == operatingItem)
                 throw new ArgumentNullException("operatingItem");
@@ -84,11 +84,11 @@ namespace DeviceSync
                     return null;
                 }
 
-            Uri localizedUri = new Uri(Uri.EscapeDataString(operatingItem.FileName + targetFileExtension),
+            Uri fileNameUri = new Uri(Uri.EscapeDataString(operatingItem.FileName + targetFileExtension),
                 UriKind.Relative);
             // Combined with the base Uri, so targetFolder must end in a separator or its last
             // segment would be replaced.
-            return new Uri(targetFolder, localizedUri);
+            return new Uri(targetFolder, fileNameUri);
 
         }
 
@@ -121,9 +121,9 @@ namespace DeviceSync
                     return null;
                 }
 
-            Uri localizedUri = new Uri(Uri.EscapeDataString(operatingItem.FileName + targetFileExtension),
+            Uri fileNameUri = new Uri(Uri.EscapeDataString(operatingItem.FileName + targetFileExtension),
                 UriKind.Relative);
-            return new Uri(targetFolder, localizedUri);
+            return new Uri(targetFolder, fileNameUri);
         }
 
         /// <summary>
@@ -145,7 +145,7 @@ namespace DeviceSync
             }
             if (operatingItem.MediaKind == MediaKind.Document)
             {
-                return GetDocumentTargerUri(operatingItem, targetFileExtension, targetVolume);
+                return GetDocumentTargetUri(operatingItem, targetFileExtension, targetVolume);
             }
 
             return null;
