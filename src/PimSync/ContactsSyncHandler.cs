@@ -326,20 +326,20 @@ namespace DeviceSync.PimSync
 						deletedSyncVersion.Add(item);
 						syncVersionIndexer.Remove(item);
                         
-                        var key2 = new KeyValuePair<string, string>(leftEntryId, newVersionId);
-						addedSyncVersion.Add(key2);
-                        var syncNode2 = new SyncControlItem();
-                        syncNode2.localEntryID = leftEntryId;
-                        syncNode2.localVersionR = contact.metadata.iVersion.Value;
-                        syncNode2.localVersionRSpecified = true;
-                        syncNode2.localVersionW = contact.metadata.iVersion.Value;
-                        syncNode2.localVersionWSpecified = true;
-                        syncNode2.remoteEntryID = newVersionId;
-                        syncNode2.remoteVersionR = remoteVersion;
-                        syncNode2.remoteVersionRSpecified = true;
-                        syncNode2.remoteVersionW = remoteVersion;
-                        syncNode2.remoteVersionWSpecified = true;
-						syncVersionIndexer.Add(key2, syncNode2);
+                        var newKey = new KeyValuePair<string, string>(leftEntryId, newVersionId);
+						addedSyncVersion.Add(newKey);
+                        var syncNode = new SyncControlItem();
+                        syncNode.localEntryID = leftEntryId;
+                        syncNode.localVersionR = contact.metadata.iVersion.Value;
+                        syncNode.localVersionRSpecified = true;
+                        syncNode.localVersionW = contact.metadata.iVersion.Value;
+                        syncNode.localVersionWSpecified = true;
+                        syncNode.remoteEntryID = newVersionId;
+                        syncNode.remoteVersionR = remoteVersion;
+                        syncNode.remoteVersionRSpecified = true;
+                        syncNode.remoteVersionW = remoteVersion;
+                        syncNode.remoteVersionWSpecified = true;
+						syncVersionIndexer.Add(newKey, syncNode);
 				    }
 				}
 				else
@@ -457,9 +457,9 @@ namespace DeviceSync.PimSync
 								var item = new KeyValuePair<string, string>(versionLeftId, rightEntryId);
 								deletedSyncVersion.Add(item);
 								syncVersionIndexer.Remove(item);
-							    var key2 = new KeyValuePair<string, string>(newRawContact.metadata.lID.ToString(), rightEntryId);
+							    var newKey = new KeyValuePair<string, string>(newRawContact.metadata.lID.ToString(), rightEntryId);
 						        var syncNode = new SyncControlItem();
-						        syncNode.localEntryID = key2.Key;
+						        syncNode.localEntryID = newKey.Key;
 							    syncNode.localVersionR = newRawContact.metadata.iVersion.Value;
                                 syncNode.localVersionRSpecified = true;
                                 syncNode.localVersionW = syncNode.localVersionR;
@@ -472,8 +472,8 @@ namespace DeviceSync.PimSync
 							    syncNode.remoteVersionRSpecified = true;
 							    syncNode.remoteVersionW = syncNode.remoteVersionR;
 							    syncNode.remoteVersionWSpecified = true;
-                                syncVersionIndexer.Add(key2, syncNode);
-                                addedSyncVersion.Add(key2);
+                                syncVersionIndexer.Add(newKey, syncNode);
+                                addedSyncVersion.Add(newKey);
 							}
 						}
 						catch (ServiceClientException e)
