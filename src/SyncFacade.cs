@@ -1482,10 +1482,10 @@ namespace DeviceSync
                 return;
             }
 
-            var deviceplaylists = GetPlaylistNamesOnDevice(deviceItem);
+            var devicePlaylistNames = GetPlaylistNamesOnDevice(deviceItem);
             // A playlist missing on the device is created there. It is recorded in the sync
             // database only if a PC playlist with the same name exists.
-            if (!deviceplaylists.Contains(playlistName))
+            if (!devicePlaylistNames.Contains(playlistName))
             {
                 CollectionOfMSPlaylist addingPlaylist = new CollectionOfMSPlaylist();
                 addingPlaylist.item = new MSPlaylist[1];
@@ -1607,7 +1607,7 @@ namespace DeviceSync
             // tracked {2,4} give to add {1,3}, to modify {2}, and (in DeletePlaylistOnTarget) to
             // delete {4}.
             var playlistsAdd = playlistIdList.Except(targetPlaylists);
-            var deviceplaylists = GetPlaylistNamesOnDevice(deviceItem);
+            var devicePlaylistNames = GetPlaylistNamesOnDevice(deviceItem);
             var playlistNamesToAdd = new List<string>();
             // GetPlaylistNamesOnPC clears and refills playlistDictionaryOnSource. The name-to-key
             // lookups in the loop below therefore rely on this call coming first. A missing name
@@ -1615,7 +1615,7 @@ namespace DeviceSync
             GetPlaylistNamesOnPC(playlistNamesToAdd, playlistsAdd);
             foreach (var playlistName in playlistNamesToAdd)
             {
-                if (!deviceplaylists.Contains(playlistName))
+                if (!devicePlaylistNames.Contains(playlistName))
                 {
                     CollectionOfMSPlaylist addingPlaylist = new CollectionOfMSPlaylist();
                     addingPlaylist.item = new MSPlaylist[1];
@@ -1648,16 +1648,16 @@ namespace DeviceSync
 
             var playlistsModify = playlistIdList.Intersect(targetPlaylists);
             var playlistNamesToModify = new List<string>();
-            deviceplaylists.Clear();
+            devicePlaylistNames.Clear();
             // Re-read after the add loop, so playlists created there count as present.
-            deviceplaylists = GetPlaylistNamesOnDevice(deviceItem);
+            devicePlaylistNames = GetPlaylistNamesOnDevice(deviceItem);
             GetPlaylistNamesOnPC(playlistNamesToModify, playlistsModify);
             foreach (var playlistName in playlistNamesToModify)
             {
                 // A tracked playlist whose name is missing on the device is taken as renamed on
                 // the PC. The new name is created, the sync row gets the new name, and the device
                 // playlist under the old name from the row is deleted.
-                if (!deviceplaylists.Contains(playlistName))
+                if (!devicePlaylistNames.Contains(playlistName))
                 {
                     CollectionOfMSPlaylist addingPlaylist = new CollectionOfMSPlaylist();
                     addingPlaylist.item = new MSPlaylist[1];
